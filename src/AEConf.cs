@@ -1,0 +1,7 @@
+/// <summary>
+/// Holds one shared compile-time constant, a Z-position padding of one unit.
+/// </summary>
+public class AEConf
+{
+	public const float ZPosPadding = 1;
+}

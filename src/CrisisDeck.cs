@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CrisisDeck : MonoBehaviour
+{
+	public CrisisCard[] cards;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LocationLevelPanel : MonoBehaviour 
+{
+	public UILabel levelNameLabel;
+	public UILabel highScoreLabel;
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class MapAnimationRoot : MonoBehaviour
+{
+	public void GenerateAnimations(BetterList<GameObject> mapAnimations, float width)
+		{
+		while (transform.childCount > 0)
+			NGUITools.Destroy(transform.GetChild(0).gameObject);
+		
+		foreach (var mapAnimation in mapAnimations)
+			{
+			var go = NGUITools.AddChild(gameObject, mapAnimation, false, false);
+			go.name = mapAnimation.name;
+
+			go.transform.localScale = new Vector3(width / 640, go.transform.localScale.y, go.transform.localScale.z);
+			}
+		}
+}

@@ -1,0 +1,11 @@
+/*
+ * A marker attribute taking a type; its constructor stores nothing.
+ */
+using UnityEngine;
+
+public sealed class MonoPInvokeCallbackAttribute : System.Attribute
+{
+	public MonoPInvokeCallbackAttribute(System.Type type)
+	{
+	}
+}

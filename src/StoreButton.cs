@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class StoreButton : MonoBehaviour {
+	private void OnClick() {
+		BuyCoinsPopup.Show();
+	}
+}

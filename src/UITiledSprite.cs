@@ -1,0 +1,21 @@
+/*
+ * Makes NGUI draw this sliced sprite as tiled instead of stretched.
+ */
+using System;
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class UITiledSprite : UISlicedSprite
+{
+    public UITiledSprite() : base()
+    {
+    }
+
+    public override UISprite.Type type
+    {
+        get
+        {
+            return Type.Tiled;
+        }
+    }
+}
