@@ -1,0 +1,36 @@
+// Stand-in for Unity's Renderer and SpriteRenderer: they hold their values and draw nothing
+// (engine stand-in: a plain replacement that lets the game's code run headless)
+namespace UnityEngine
+{
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public string sortingLayerName = "Default";
+		public int sortingOrder;
+		Material materialValue;
+
+		public Material sharedMaterial
+		{
+			get { return materialValue; }
+			set { materialValue = value; }
+		}
+
+		// Unity hands each renderer its own copy of the shared material on first use.
+		public Material material
+		{
+			get
+			{
+				if (materialValue == null)
+					materialValue = new Material();
+				return materialValue;
+			}
+			set { materialValue = value; }
+		}
+	}
+
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+	}
+}
