@@ -4,10 +4,12 @@ using System;
 
 namespace UnityEngine
 {
+#pragma warning disable CS8981
 	public struct jvalue
 	{
 		public IntPtr l;
 	}
+#pragma warning restore CS8981
 
 	public class AndroidJavaObject : IDisposable
 	{

@@ -91,7 +91,7 @@ namespace UnityEngine
 				bool engine = t.Namespace == "UnityEngine" && t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(Flags))
 				{
-					if (f.IsLiteral || f.IsInitOnly || f.IsNotSerialized)
+					if (f.IsLiteral || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
 						continue;
 					if (engine)
 					{
@@ -117,7 +117,7 @@ namespace UnityEngine
 				return depth == 0 && Serializable(t.GetGenericArguments()[0], 1);
 			if (t.Namespace == "UnityEngine" && t.IsValueType)
 				return true;
-			return !t.IsAbstract && !t.IsInterface && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t) && t.IsSerializable
+			return !t.IsAbstract && !t.IsInterface && !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false)
 				&& t.Assembly != typeof(object).Assembly && (t.Namespace == null || !t.Namespace.StartsWith("System"));
 		}
 
