@@ -65,7 +65,7 @@ namespace UnityEngine
 		{
 			if (routine == null)
 				return null;
-			if (owner.destroyed || !owner.gameObject.activeInHierarchy || owner.gameObject.IsAsset)
+			if (owner.destroyed || !owner.gameObject.InScene)
 			{
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;

@@ -77,6 +77,12 @@ namespace UnityEngine
 			get { return transformValue.root.gameObject.assetRoot; }
 		}
 
+		// Active in a scene: scripts get messages (an asset's never do).
+		internal bool InScene
+		{
+			get { return activeInHierarchy && !IsAsset; }
+		}
+
 		public void SetActive(bool value)
 		{
 			if (value == activeSelfValue)

@@ -33,7 +33,7 @@ namespace UnityEngine
 					return;
 			Vector3 pos = position, scale = lossyScale;
 			Quaternion rot = rotation;
-			bool wasActive = go.activeInHierarchy;
+			bool wasActive = go.InScene;
 			if ((object)parentValue != null)
 				parentValue.children.Remove(this);
 			parentValue = p;
@@ -46,7 +46,7 @@ namespace UnityEngine
 				Vector3 ps = (object)p == null ? Vector3.one : p.lossyScale;
 				localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
-			if (wasActive != go.activeInHierarchy)
+			if (wasActive != go.InScene)
 				Engine.HierarchyActiveChanged(go, !wasActive);
 		}
 

@@ -223,7 +223,7 @@ namespace UnityEngine.Hosting
 		// Awake (once, when the object is first active), then OnEnable.
 		internal static void Activate(MonoBehaviour b)
 		{
-			if (b.destroyed || b.awoken || b.deferred || !b.go.activeInHierarchy || b.go.IsAsset)
+			if (b.destroyed || b.awoken || b.deferred || !b.go.InScene)
 				return;
 			b.awoken = true;
 			pendingStart.Add(b);
@@ -235,7 +235,7 @@ namespace UnityEngine.Hosting
 		// OnEnable or OnDisable when enabled && active in hierarchy changes.
 		internal static void Refresh(MonoBehaviour b)
 		{
-			bool want = b.awoken && !b.destroyed && !b.dying && b.enabledValue && b.go.activeInHierarchy;
+			bool want = b.awoken && !b.destroyed && !b.dying && b.enabledValue && b.go.InScene;
 			if (want == b.live)
 				return;
 			b.live = want;
@@ -431,7 +431,7 @@ namespace UnityEngine.Hosting
 
 		internal static bool IsLive(GameObject go)
 		{
-			return !go.destroyed && go.activeInHierarchy && !go.IsAsset;
+			return !go.destroyed && go.InScene;
 		}
 
 		internal static IEnumerable<Object> FindAll(Type type)
