@@ -171,14 +171,14 @@ public class BoardOverlayer : MonoBehaviour {
                 ObjectiveController.Main.FenceClear();
             }
         }
-        else if (type == AttachTile.Type.Goo || type == AttachTile.Type.Ice)
+        else if (type == AttachTile.Type.Brush || type == AttachTile.Type.Ice)
         {
-            M3Board.Main.AnimateSlot(slot, type == AttachTile.Type.Goo ? "goo_break" : "ice_break", 0f);
+            M3Board.Main.AnimateSlot(slot, type == AttachTile.Type.Brush ? "goo_break" : "ice_break", 0f);
             if (attachedTile != null)
             {
                 DestroyImmediate(attachedTile.gameObject);
             }
-            if (ObjectiveController.Main != null && type == AttachTile.Type.Goo)
+            if (ObjectiveController.Main != null && type == AttachTile.Type.Brush)
             {
                 ObjectiveController.Main.BrushClear();
             }
@@ -245,7 +245,7 @@ public class BoardOverlayer : MonoBehaviour {
         }
         for (int i = 0; i < toRemove.size; i++)
         {
-            if (toRemove[i].AttachType == AttachTile.Type.Goo)
+            if (toRemove[i].AttachType == AttachTile.Type.Brush)
             {
                 if ((hasType[(int)AttachTile.Type.Ice]) || (hasType[(int)AttachTile.Type.Prison]))
                 {
@@ -279,14 +279,14 @@ public class BoardOverlayer : MonoBehaviour {
         }
         foreach (AttachTile t in toRemove)
         {
-            if (t.AttachType == AttachTile.Type.Goo || t.AttachType == AttachTile.Type.Ice)
+            if (t.AttachType == AttachTile.Type.Brush || t.AttachType == AttachTile.Type.Ice)
             {
-                M3Board.Main.AnimateSlot(slot, t.AttachType == AttachTile.Type.Goo ? "goo_break" : "ice_break", 0f);
+                M3Board.Main.AnimateSlot(slot, t.AttachType == AttachTile.Type.Brush ? "goo_break" : "ice_break", 0f);
                 if (t != null)
                 {
                     DestroyImmediate(t.gameObject);
                 }
-                if (ObjectiveController.Main != null && t.AttachType == AttachTile.Type.Goo)
+                if (ObjectiveController.Main != null && t.AttachType == AttachTile.Type.Brush)
                 {
                     ObjectiveController.Main.BrushClear();
                 }

@@ -11,7 +11,7 @@ public class BoardSublayer : MonoBehaviour
             for (int y = 0; y < board.BoardDimensions.y; y++)
             {
                 M3Slot currentSlot = columns[x][y];
-                if ((currentSlot.Type != M3Slot.SlotType.Normal) || 
+                if ((currentSlot.Type != M3Slot.SlotType.Empty) || 
                     (currentSlot.EmptyType == M3Slot.EmptySlotType.Boss))
                 {
                     BackTile spawn = NGUITools.AddChild(this.gameObject, prefab).GetComponent<BackTile>();
@@ -19,16 +19,16 @@ public class BoardSublayer : MonoBehaviour
 
                     // Fill in neighbors
                     M3Slot top = board.FindAdjacentSlot(columns, currentSlot, 0, 1);
-                    spawn.LineTop = (null == top || (top.Type == M3Slot.SlotType.Normal &&
+                    spawn.LineTop = (null == top || (top.Type == M3Slot.SlotType.Empty &&
                         (top.EmptyType != M3Slot.EmptySlotType.Boss)));
                     M3Slot bottom = board.FindAdjacentSlot(columns, currentSlot, 0, -1);
-                    spawn.LineBottom = (null == bottom || (bottom.Type == M3Slot.SlotType.Normal &&
+                    spawn.LineBottom = (null == bottom || (bottom.Type == M3Slot.SlotType.Empty &&
                         (bottom.EmptyType != M3Slot.EmptySlotType.Boss)));
                     M3Slot left = board.FindAdjacentSlot(columns, currentSlot, -1, 0);
-                    spawn.LineLeft = (null == left || (left.Type == M3Slot.SlotType.Normal &&
+                    spawn.LineLeft = (null == left || (left.Type == M3Slot.SlotType.Empty &&
                         (left.EmptyType != M3Slot.EmptySlotType.Boss)));
                     M3Slot right = board.FindAdjacentSlot(columns, currentSlot, 1, 0);
-                    spawn.LineRight = (null == right || (right.Type == M3Slot.SlotType.Normal &&
+                    spawn.LineRight = (null == right || (right.Type == M3Slot.SlotType.Empty &&
                         (right.EmptyType != M3Slot.EmptySlotType.Boss)));
                 }
             }

@@ -99,7 +99,7 @@ public class CrisisPanel : MonoBehaviour
 		}
 		else if (card.ObjectiveMask[(int)PuzzleObjective.Type.Clear])
 		{
-			if (card.ClearTypeMask[(int)PuzzleObjective.ClearType.Brush])
+			if (card.ClearTypeMask[(int)PuzzleObjective.ClearType.Slime])
 			{
 				titleLabel.text = M3GameData.Main.stickerTitleClearSlime;
 				sticker.mainTexture = Resources.Load(M3GameData.Main.stickerArtClearSlime, typeof(Texture2D)) as Texture2D;
@@ -187,7 +187,7 @@ public class CrisisPanel : MonoBehaviour
 			}
 			else if (objective.type == PuzzleObjective.Type.Clear)
 			{
-				if (objective.clearType == PuzzleObjective.ClearType.Brush)
+				if (objective.clearType == PuzzleObjective.ClearType.Slime)
 				{
 					needIcons[i].sprite = brushSprite;
 					iconAnimators[i].Play("brush_1");
@@ -244,7 +244,7 @@ public class CrisisPanel : MonoBehaviour
 				{
 					if (slot.IsBoss)
 					{
-						if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Standard)
+						if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Tank)
 							matchFound = true;
 						else if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Icy)
 							miniBossFound = true;

@@ -3,7 +3,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class EndNode : MapNode {
 	protected override void HandleTap() {
-		if (nodeState != NodeState.Unknown) {
+		if (nodeState != NodeState.Locked) {
 			SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent("Map Screen - End Node Clicked");
             ToBeContinuedPopup.Display();
 		}

@@ -6,7 +6,7 @@ public class FacebookRefresher : MonoBehaviour {
 	public TweenSpin tween;
 	
 	private void Update() {
-		if (SingletonMonoBehaviour<FacebookManager>.Instance.State != FacebookManager.FacebookState.Ready
+		if (SingletonMonoBehaviour<FacebookManager>.Instance.State != FacebookManager.FacebookState.ReadyAndIdle
 		&& SingletonMonoBehaviour<FacebookManager>.Instance.State != FacebookManager.FacebookState.NotAuthorized) {
 			NGUITools.SetActive(background, true);
 			NGUITools.SetActive(spinner, true);

@@ -52,7 +52,7 @@ public class LevelNode : MapNode
 					bossAnimator.Active = true;
 					bossSprite.enabled = false;
 					
-					if (bossType == M3Slot.BossEnemyType.Orc)
+					if (bossType == M3Slot.BossEnemyType.Tank)
 					{
 						bossAnimator.Scale = 0.6f;
 						bossAnimator.Play("Orc Boss", true, "Default");
@@ -73,7 +73,7 @@ public class LevelNode : MapNode
 					bossAnimator.Active = false;
 					bossSprite.enabled = true;
 					
-					if (bossType == M3Slot.BossEnemyType.Orc)
+					if (bossType == M3Slot.BossEnemyType.Tank)
 						bossSprite.sprite = Resources.Load<Sprite>("Art/dead_boss_node");
 					else if (bossType == M3Slot.BossEnemyType.Icy)
 						bossSprite.sprite = Resources.Load<Sprite>("Art/ice_dragon_dead");

@@ -135,7 +135,7 @@ public class M3Action
     /// <param name='slot'> The main slot involved with the action being added </param>
     /// <param name='type'> The type of action to add </param>
     /// </summary>
-    public static M3Action AddAction(BetterList<M3Action> queue, M3Slot slot, ActionType type, bool colorbind=false, M3Slot.BasicSlotType colorbindType=M3Slot.BasicSlotType.Invalid)
+    public static M3Action AddAction(BetterList<M3Action> queue, M3Slot slot, ActionType type, bool colorbind=false, M3Slot.BasicSlotType colorbindType=(M3Slot.BasicSlotType)(-1))
     {
         if (slot == null)
             return null;
@@ -147,7 +147,7 @@ public class M3Action
             slot.SpecialType != M3Slot.SpecialSlotType.VIP &&
             slot.SpecialType != M3Slot.SpecialSlotType.Protector)
         {
-            if (slot.DetonationType == M3Slot.SpecialSlotType.None)
+            if (slot.DetonationType == M3Slot.SpecialSlotType.Gold)
             {
                 if (slot.enhanced && slot.enhancedType == M3Slot.SpecialSlotType.Super)
                     a.Detonate = DetonateType.ColorOverload;
@@ -189,7 +189,7 @@ public class M3Action
         return a;
     }
 
-    public static M3Action AddAction(BetterList<M3Action> queue, M3Slot[] slots, ActionType type, bool colorbind=false, M3Slot.BasicSlotType colorbindType=M3Slot.BasicSlotType.Invalid)
+    public static M3Action AddAction(BetterList<M3Action> queue, M3Slot[] slots, ActionType type, bool colorbind=false, M3Slot.BasicSlotType colorbindType=(M3Slot.BasicSlotType)(-1))
     {
         if (slots == null)
             return null;
@@ -249,7 +249,7 @@ public class M3Action
         {
             foreach (M3Slot slot in slots)
             {
-                if (slot.Type == M3Slot.SlotType.Special && slot.SpecialType == M3Slot.SpecialSlotType.None)
+                if (slot.Type == M3Slot.SlotType.Special && slot.SpecialType == M3Slot.SpecialSlotType.Gold)
                 {
                     slot.DetonationShape = slot.GoldType;
                 }

@@ -46,7 +46,7 @@ public partial class M3Board : MonoBehaviour {
                     if(checkingSlot.Type == M3Slot.SlotType.Special && checkingSlot.SpecialType == M3Slot.SpecialSlotType.Ingredient)
                     {
                         M3Slot potentialMatch = FindAdjacentSlot(checkingSlot, Vector3.down);
-                        if(potentialMatch != null && potentialMatch.Type == M3Slot.SlotType.Empty && potentialMatch.EmptyType == M3Slot.EmptySlotType.Normal)
+                        if(potentialMatch != null && potentialMatch.Type == M3Slot.SlotType.Empty && potentialMatch.EmptyType == M3Slot.EmptySlotType.EmptyDrop)
                         {
                             currentMatch.slots.Add(checkingSlot);
                             matches.Add(currentMatch);
@@ -72,12 +72,12 @@ public partial class M3Board : MonoBehaviour {
             }
             else if(targetSlot.Type == M3Slot.SlotType.Special)
             {
-                if(targetSlot.SpecialType == M3Slot.SpecialSlotType.Normal || targetSlot.SpecialType == M3Slot.SpecialSlotType.Platinum || targetSlot.SpecialType == M3Slot.SpecialSlotType.Super)
+                if(targetSlot.SpecialType == M3Slot.SpecialSlotType.Gold || targetSlot.SpecialType == M3Slot.SpecialSlotType.Platinum || targetSlot.SpecialType == M3Slot.SpecialSlotType.Super)
                 {
                     // Target slot is bomb, platinum or super slot
                     if(adjacentSlot.Type == M3Slot.SlotType.Special)
                     {
-                        if(adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Normal || adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Platinum || adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Super)
+                        if(adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Gold || adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Platinum || adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Super)
                         {
                             // Adjacent slot is bomb, platinum or super slot
                             if(adjacentSlot.SpecialType == M3Slot.SpecialSlotType.Super)
@@ -471,7 +471,7 @@ public partial class M3Board : MonoBehaviour {
         {
             foreach (M3Slot slot in match.slots)
             {
-                if(slot.Type == M3Slot.SlotType.Special && slot.SpecialType == M3Slot.SpecialSlotType.Normal)
+                if(slot.Type == M3Slot.SlotType.Special && slot.SpecialType == M3Slot.SpecialSlotType.Gold)
                 {
                     slot.DetonationShape = slot.GoldType;
                 }
@@ -572,7 +572,7 @@ public partial class M3Board : MonoBehaviour {
             
         }
 
-        yield return StartCoroutine(MinimumTurnDelay());
+        yield return StartCoroutine(MinimumTurnDelay(MINIMUM_TURN_DELAY));
 
         if (clearSlots.size > 0)
         {
@@ -594,7 +594,7 @@ public partial class M3Board : MonoBehaviour {
                 delayedDetonationSlots.RemoveAt(i);
                 i--;
             }
-            else if (delayedDetonationSlots[i].SpecialType == M3Slot.SpecialSlotType.Normal)
+            else if (delayedDetonationSlots[i].SpecialType == M3Slot.SpecialSlotType.Gold)
             {
                 delayedDetonationSlots[i].DetonationShape = delayedDetonationSlots[i].GoldType;
             }
@@ -712,7 +712,7 @@ public partial class M3Board : MonoBehaviour {
             }
         }
 
-        yield return StartCoroutine(MinimumTurnDelay());
+        yield return StartCoroutine(MinimumTurnDelay(MINIMUM_TURN_DELAY));
 
         if (clearSlots.size > 0)
         {
@@ -843,7 +843,7 @@ public partial class M3Board : MonoBehaviour {
         }
 
         else if (actionSlot.Type == M3Slot.SlotType.Conflict && 
-            (actionSlot.ConflictType == M3Slot.ConflictSlotType.Normal || actionSlot.ConflictType == M3Slot.ConflictSlotType.Debris))
+            (actionSlot.ConflictType == M3Slot.ConflictSlotType.Wound || actionSlot.ConflictType == M3Slot.ConflictSlotType.Debris))
         {
             if (actionSlot.Immune > 0)
             {
@@ -894,7 +894,7 @@ public partial class M3Board : MonoBehaviour {
         else if (actionSlot.Type == M3Slot.SlotType.Conflict && actionSlot.ConflictType == M3Slot.ConflictSlotType.Crate)
         {
             AnimateSlotClear(actionSlot);
-            if (actionSlot.CrateCondition == M3Slot.CrateConditionLevel.Damaged)
+            if (actionSlot.CrateCondition == M3Slot.CrateConditionLevel.Cracked)
             {
                 actionSlot.BreakOpenCrate();
             }

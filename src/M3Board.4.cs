@@ -101,7 +101,7 @@ public partial class M3Board : MonoBehaviour
                 slot.DoBossAttackAnimation();
 
                 // hardcoded rock zombie down below overlay
-                if (slot.BossType == M3Slot.BossSpawnType.RockZombies) {
+                if (slot.BossType == M3Slot.BossEnemyType.Tank) {
                     M3Slot slotBelow = FindAdjacentSlot(slot, Vector3.down);
                     if (slotBelow != null) {
                         AnimateSlot(slot, "boss_zombie_rocks", 0f, "BossAnimations", false);

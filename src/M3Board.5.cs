@@ -315,7 +315,7 @@ public partial class M3Board : MonoBehaviour
                 currentCandidates = GetCandidateSlots();
                 if (attempts++ > 10)
                 {
-                    if (hasFire && (!Puzzle.Main.Card.ObjectiveMask[(int)Objective.ClearFire] || !Puzzle.Main.Card.ClearTypeMask[(int)Objective.ClearFire]))
+                    if (hasFire && (!Puzzle.Main.Card.ObjectiveMask[(int)PuzzleObjective.Type.Clear] || !Puzzle.Main.Card.ClearTypeMask[(int)PuzzleObjective.ClearType.Fire]))
                     {
                         ObjectiveController.Main.WarningTooMuchFire();
                     }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using CrazyDefense.Levels;
 
 public partial class M3Board : MonoBehaviour
 {
@@ -105,7 +104,7 @@ public partial class M3Board : MonoBehaviour
 			{
 				slots[slotIdx].Type = M3Slot.SlotType.Special;
 				slots[slotIdx].SpecialType = M3Slot.SpecialSlotType.Gold;
-				slots[slotIdx].GoldType = UnityEngine.Random.Range(0, 2) == 1 ? M3Slot.Shape.Cross : M3Slot.Shape.L;
+				slots[slotIdx].GoldType = UnityEngine.Random.Range(0, 2) == 1 ? M3Slot.Shape.Horizontal : M3Slot.Shape.Vertical;
 				slots[slotIdx].DetonationShape = slots[slotIdx].GoldType;
 				slots[slotIdx].suppressed = false;
 			}
@@ -611,7 +610,7 @@ public partial class M3Board : MonoBehaviour
 		
 		M3Slot.TradeZombieAttributes(ref originSlot, ref targetSlot);
 		
-		if(targetSlot.Type == M3Slot.SlotType.None)
+		if(targetSlot.Type == M3Slot.SlotType.Empty)
 		{
 			targetSlot.Type = M3Slot.SlotType.Basic;
 			targetSlot.RandomizeBasicSlot();

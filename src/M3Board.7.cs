@@ -28,7 +28,7 @@ public partial class M3Board : MonoBehaviour {
             AnimateSlot(slot, overrideIsFlipped ? "party_zombie_death_rw" : "party_zombie_death", delay, "BoardAnimations");
         } else if(overrideType == M3Slot.SlotType.Conflict && overrideConflictType == M3Slot.ConflictSlotType.Zombie) {
             bool animateBullet = true;
-            if (slot.ZombieType == HordeSpawnTile.ZombieType.Limper) {
+            if (slot.ZombieType == HordeSpawnTile.ZombieType.Normal) {
                 AnimateSlot(slot, overrideIsFlipped ? "zombie_limper_death_reverse" : "zombie_limper_death", delay, "BoardAnimations");
             } else if (slot.ZombieType == HordeSpawnTile.ZombieType.Walker) {
                 AnimateSlot(slot, overrideIsFlipped ? "zombie_death_reverse" : "zombie_death", delay, "BoardAnimations");
@@ -66,7 +66,7 @@ public partial class M3Board : MonoBehaviour {
             if (slot.BossHealth > 0) {
                 slot.DoBossHurtAnimation();
             } else {
-                if (slot.BossType == M3Slot.BossEnemyType.Orc) {
+                if (slot.BossType == M3Slot.BossEnemyType.Tank) {
                     var deathAnimation = AnimateSlot(slot, "Orc Death", delay, "BossAnimations", true);
                     deathAnimation.aeAnimator.XOffset = 0.5f;
                     deathAnimation.aeAnimator.YOffset = 0.5f;
@@ -346,7 +346,7 @@ public partial class M3Board : MonoBehaviour {
             var originSlot = bossTargetAnimation.clearOriginSlot;
 
             BoardAnimation missileAnimation = null;
-            if(originSlot.BossAttack == M3Slot.BossAttackType.ThrowDebris) {
+            if(originSlot.BossAttack == M3Slot.BossAttackType.SpawnZombies) {
                 missileAnimation = BoardAnimationController.Main.AddAnimation("rockmissile", originSlot.transform.localPosition, 0.0f, false, "BossAnimations");
             } else if(originSlot.BossAttack == M3Slot.BossAttackType.CastIce) {
                 missileAnimation = BoardAnimationController.Main.AddAnimation("icemissile", originSlot.transform.localPosition, 0.0f, false, "MinibossAnimations");

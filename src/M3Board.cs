@@ -101,7 +101,7 @@ public partial class M3Board : MonoBehaviour
     DateTime lastSlotInputTime = DateTime.Now;
 
     public TutorialInfo tutorial;
-    PowerUp mPowerUpMode = null;
+    PowerUp mPowerUpMode = PowerUp.None;
     int mTurnCount = 0;
     int mPauseCount = 0;
     int animationWaitCounter = 0;
@@ -574,7 +574,7 @@ public partial class M3Board : MonoBehaviour
                 if( curr.Type != M3Slot.SlotType.Basic && curr.Type != M3Slot.SlotType.Special )
                     continue;
             
-                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Clear && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
+                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Gold && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
                     continue;
                     
                 validTargets.Add(curr);
@@ -626,7 +626,7 @@ public partial class M3Board : MonoBehaviour
                 if( curr.Type != M3Slot.SlotType.Basic && curr.Type != M3Slot.SlotType.Special )
                     continue;
             
-                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Clear && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
+                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Gold && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
                     continue;
                    
                 bool hasIce = false;
@@ -693,7 +693,7 @@ public partial class M3Board : MonoBehaviour
                 if( curr.Type != M3Slot.SlotType.Basic && curr.Type != M3Slot.SlotType.Special )
                     continue;
             
-                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Clear && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
+                if(curr.Type == M3Slot.SlotType.Special && curr.SpecialType != M3Slot.SpecialSlotType.Gold && curr.SpecialType != M3Slot.SpecialSlotType.Platinum && curr.SpecialType != M3Slot.SpecialSlotType.Super )
                     continue;
                     
                 if( curr.Coloured == true && curr.BasicType == M3Slot.BasicSlotType.Water )

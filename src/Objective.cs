@@ -145,7 +145,7 @@ public class Objective : MonoBehaviour
 			{
 				if ( slot.IsBoss == true )
 				{
-					if ( slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Orc )
+					if ( slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Tank )
 						bossOrc = true;
 					else if ( slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Icy )
 						bossIce = true;

@@ -431,7 +431,7 @@ public class ObjectiveController : MonoBehaviour {
 				
 				if ( slot.Type == M3Slot.SlotType.Special ) {
 					switch ( slot.SpecialType ) {
-						case ( M3Slot.SpecialSlotType.M4Bonus ) :
+						case ( M3Slot.SpecialSlotType.Gold ) :
 							score = SCORE_NORMAL ;
 							source = "M4 Line" ;
 							break ;
@@ -934,7 +934,7 @@ public class ObjectiveController : MonoBehaviour {
 		{
 			int points = 0 ;
 			
-				if ( type == M3Slot.SpecialSlotType.M4Bonus  )		points = SCORE_BONUS_M4 ;
+				if ( type == M3Slot.SpecialSlotType.Gold  )		points = SCORE_BONUS_M4 ;
 				if ( type == M3Slot.SpecialSlotType.Platinum )		points = SCORE_BONUS_PLATINUM ;
 				if ( type == M3Slot.SpecialSlotType.Super )			points = SCORE_BONUS_M5 ;
 
@@ -952,7 +952,7 @@ public class ObjectiveController : MonoBehaviour {
 				PuzzleObjective objective = mPuzzleCard.objectives[i] ;
 				Objective cell = objectiveCells[i] ;
 				
-				if ( objective.type == PuzzleObjective.Type.Clear && objective.clearType == PuzzleObjective.ClearType.Brush ) {
+				if ( objective.type == PuzzleObjective.Type.Clear && objective.clearType == PuzzleObjective.ClearType.Slime ) {
 					objective.progress++ ;
 					cell.Score = objective.progress ;
 				}
