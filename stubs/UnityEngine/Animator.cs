@@ -1,6 +1,5 @@
 // Stand-in for Unity's Animator: Play holds a state for half a second, then the animator goes to "Empty"
 // (engine stand-in: a plain replacement that lets the game's code run headless)
-using System.Collections.Generic;
 using System.Text;
 using UnityEngine.Hosting;
 
@@ -15,7 +14,6 @@ namespace UnityEngine
 		public float speed = 1f;
 		int stateHash = EmptyHash;
 		double playedAt;
-		internal readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
 		public static int StringToHash(string name)
 		{
@@ -45,55 +43,23 @@ namespace UnityEngine
 		{
 			if (stateHash != EmptyHash && Elapsed >= StateLength)
 				stateHash = EmptyHash;
-			float t = stateHash == EmptyHash ? 0f : Elapsed / StateLength;
-			return new AnimatorStateInfo(stateHash, t);
+			return new AnimatorStateInfo(stateHash);
 		}
 
-		public void SetTrigger(string name)
-		{
-			parameters[name] = true;
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			parameters[name] = value;
-		}
-
-		public void SetInteger(string name, int value)
-		{
-			parameters[name] = value;
-		}
-
-		public void SetFloat(string name, float value)
-		{
-			parameters[name] = value;
-		}
 	}
 
 	public struct AnimatorStateInfo
 	{
 		readonly int hash;
-		readonly float time;
 
-		internal AnimatorStateInfo(int hash, float time)
+		internal AnimatorStateInfo(int hash)
 		{
 			this.hash = hash;
-			this.time = time;
 		}
 
 		public int nameHash
 		{
 			get { return hash; }
-		}
-
-		public float normalizedTime
-		{
-			get { return time; }
-		}
-
-		public float length
-		{
-			get { return Animator.StateLength; }
 		}
 
 		public bool IsName(string name)

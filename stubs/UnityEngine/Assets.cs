@@ -7,27 +7,21 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public int width = 2, height = 2;
 	}
 
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height)
 		{
-			this.width = width;
-			this.height = height;
 		}
 	}
 
 	public class Sprite : Object
 	{
-		public Texture2D texture = new Texture2D(100, 100);
-		public Rect rect = new Rect(0f, 0f, 100f, 100f);
-		public float pixelsPerUnit = 100f;
-
+		// A blank sprite is 100 pixels square at 100 pixels a unit.
 		public Bounds bounds
 		{
-			get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
+			get { return new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)); }
 		}
 	}
 
@@ -72,36 +66,21 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		public Texture mainTexture;
 
 		public Material()
 		{
 			colors["_Color"] = Color.white;
 		}
 
-		public Material(Material source)
-		{
-			objectName = source.objectName;
-			mainTexture = source.mainTexture;
-			foreach (KeyValuePair<string, Color> c in source.colors)
-				colors[c.Key] = c.Value;
-		}
-
 		public Color color
 		{
-			get { return GetColor("_Color"); }
+			get { return colors["_Color"]; }
 			set { SetColor("_Color", value); }
 		}
 
 		public bool HasProperty(string property)
 		{
 			return property == "_MainTex" || colors.ContainsKey(property);
-		}
-
-		public Color GetColor(string property)
-		{
-			Color c;
-			return colors.TryGetValue(property, out c) ? c : Color.clear;
 		}
 
 		public void SetColor(string property, Color value)

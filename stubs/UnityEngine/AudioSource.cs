@@ -8,21 +8,14 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
 		public bool mute;
-		public bool playOnAwake = true;
 		bool playing;
-		double startedAt, endsAt;
+		double endsAt;
 
 		public bool isPlaying
 		{
 			get { return playing && (loop || Engine.unscaledTime < endsAt); }
-		}
-
-		public float time
-		{
-			get { return isPlaying ? (float)(Engine.unscaledTime - startedAt) : 0f; }
 		}
 
 		public void Play()
@@ -30,8 +23,7 @@ namespace UnityEngine
 			if (clip == null)
 				return;
 			playing = true;
-			startedAt = Engine.unscaledTime;
-			endsAt = startedAt + clip.length;
+			endsAt = Engine.unscaledTime + clip.length;
 		}
 
 		public void Stop()
@@ -39,8 +31,5 @@ namespace UnityEngine
 			playing = false;
 		}
 
-		public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
-		{
-		}
 	}
 }

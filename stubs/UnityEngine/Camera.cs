@@ -9,11 +9,9 @@ namespace UnityEngine
 	{
 		public bool orthographic = true;
 		public float orthographicSize = 5f;
-		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+		public float nearClipPlane = 0.3f;
 		public float depth;
 		public int cullingMask = -1;
-		public Color backgroundColor = Color.black;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		float aspectValue = -1f;
 
@@ -45,18 +43,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static int allCamerasCount
-		{
-			get { return allCameras.Length; }
-		}
-
-		public Rect pixelRect
+		internal Rect pixelRect
 		{
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
 		}
-
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
 
 		public float aspect
 		{
@@ -88,26 +78,5 @@ namespace UnityEngine
 			return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.rotation * Vector3.forward);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 v)
-		{
-			return ScreenToWorldPoint(ViewportToScreenPoint(v));
-		}
-
-		public Vector3 WorldToViewportPoint(Vector3 w)
-		{
-			return ScreenToViewportPoint(WorldToScreenPoint(w));
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 v)
-		{
-			Rect r = pixelRect;
-			return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 p)
-		{
-			Rect r = pixelRect;
-			return new Vector3(r.width > 0f ? (p.x - r.x) / r.width : 0f, r.height > 0f ? (p.y - r.y) / r.height : 0f, p.z);
-		}
 	}
 }

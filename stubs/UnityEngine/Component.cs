@@ -36,22 +36,12 @@ namespace UnityEngine
 				go.name = value;
 		}
 
-		public bool CompareTag(string t)
-		{
-			return go.tag == t;
-		}
-
 		public T GetComponent<T>()
 		{
 			return go.GetComponent<T>();
 		}
 
 		public Component GetComponent(Type type)
-		{
-			return go.GetComponent(type);
-		}
-
-		public Component GetComponent(string type)
 		{
 			return go.GetComponent(type);
 		}
@@ -64,11 +54,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>()
 		{
 			return go.GetComponentInChildren<T>();
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return go.GetComponentInChildren(type);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -142,10 +127,6 @@ namespace UnityEngine
 			get { return go.GetComponent<ParticleSystem>(); }
 		}
 
-		public AudioSource audio
-		{
-			get { return go.GetComponent<AudioSource>(); }
-		}
 	}
 
 	public class Behaviour : Component
@@ -162,11 +143,6 @@ namespace UnityEngine
 				enabledValue = value;
 				EnabledChanged();
 			}
-		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return enabledValue && go != null && go.activeInHierarchy; }
 		}
 
 		internal virtual void EnabledChanged()

@@ -66,12 +66,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		internal bool IsAsset
 		{
 			get { return transformValue.root.gameObject.assetRoot; }
@@ -91,11 +85,6 @@ namespace UnityEngine
 			activeSelfValue = value;
 			if (before != activeInHierarchy)
 				Engine.HierarchyActiveChanged(this, !before);
-		}
-
-		public bool CompareTag(string t)
-		{
-			return tag == t;
 		}
 
 		public T AddComponent<T>() where T : Component
@@ -121,25 +110,10 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (!c.destroyed && c.GetType().Name == type)
-					return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
 			Collect(typeof(T), false, true, list);
-			return list.ToArray();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			Collect(type, false, true, list);
 			return list.ToArray();
 		}
 
@@ -164,13 +138,6 @@ namespace UnityEngine
 		{
 			List<T> list = new List<T>();
 			Collect(typeof(T), true, includeInactive, list);
-			return list.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			List<Component> list = new List<Component>();
-			Collect(type, true, includeInactive, list);
 			return list.ToArray();
 		}
 
@@ -258,14 +225,6 @@ namespace UnityEngine
 			return Engine.FindGameObject(name);
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.objects)
-				if (go.tag == tag && Engine.IsLive(go))
-					return go;
-			return null;
-		}
-
 		// Unity 4 shortcut properties
 		public Renderer renderer
 		{
@@ -287,9 +246,5 @@ namespace UnityEngine
 			get { return GetComponent<ParticleSystem>(); }
 		}
 
-		public AudioSource audio
-		{
-			get { return GetComponent<AudioSource>(); }
-		}
 	}
 }

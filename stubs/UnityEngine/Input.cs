@@ -51,9 +51,5 @@ namespace UnityEngine
 			return down.Contains(key);
 		}
 
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return false;
-		}
 	}
 }

@@ -37,13 +37,6 @@ namespace UnityEngine
 					Coroutines.Stop(c);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in routines.ToArray())
-				if (c.routine == routine)
-					Coroutines.Stop(c);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null && routine.owner == this)
@@ -55,9 +48,5 @@ namespace UnityEngine
 			Coroutines.StopAll(this);
 		}
 
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 }

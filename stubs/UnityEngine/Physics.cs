@@ -1,7 +1,6 @@
 // Stand-in for Unity's physics queries: Collider, BoxCollider, Ray, RaycastHit, Physics.Raycast, LayerMask
 // (engine stand-in: a plain replacement that lets the game's code run headless)
 using System;
-using System.Collections.Generic;
 using UnityEngine.Hosting;
 
 namespace UnityEngine
@@ -72,17 +71,11 @@ namespace UnityEngine
 			set { directionValue = value.normalized; }
 		}
 
-		public Vector3 GetPoint(float distance)
-		{
-			return originValue + directionValue * distance;
-		}
 	}
 
 	public struct RaycastHit
 	{
 		public Collider collider;
-		public Vector3 point;
-		public float distance;
 
 		public Transform transform
 		{
@@ -118,8 +111,6 @@ namespace UnityEngine
 				{
 					best = d;
 					hit.collider = c;
-					hit.distance = d;
-					hit.point = ray.GetPoint(d);
 				}
 			}
 			return hit.collider != null;
@@ -148,9 +139,5 @@ namespace UnityEngine
 			return string.IsNullOrEmpty(layerName) ? -1 : i;
 		}
 
-		public static string LayerToName(int layer)
-		{
-			return layer >= 0 && layer < names.Length ? names[layer] : "";
-		}
 	}
 }

@@ -7,25 +7,6 @@ namespace UnityEngine
 		public bool enabled = true;
 		public string sortingLayerName = "Default";
 		public int sortingOrder;
-		Material materialValue;
-
-		public Material sharedMaterial
-		{
-			get { return materialValue; }
-			set { materialValue = value; }
-		}
-
-		// Unity hands each renderer its own copy of the shared material on first use.
-		public Material material
-		{
-			get
-			{
-				if (materialValue == null)
-					materialValue = new Material();
-				return materialValue;
-			}
-			set { materialValue = value; }
-		}
 	}
 
 	public class SpriteRenderer : Renderer

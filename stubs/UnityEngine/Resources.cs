@@ -43,9 +43,5 @@ namespace UnityEngine
 			return found;
 		}
 
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			return new AsyncOperation { done = true };
-		}
 	}
 }

@@ -114,14 +114,6 @@ namespace UnityEngine
 			return Find(path);
 		}
 
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; (object)t != null; t = t.parentValue)
-				if ((object)t == (object)p)
-					return true;
-			return false;
-		}
-
 		public Vector3 position
 		{
 			get { return (object)parentValue == null ? localPosition : parentValue.TransformPoint(localPosition); }
@@ -164,14 +156,5 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 d)
-		{
-			return rotation * d;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
-		}
 	}
 }
