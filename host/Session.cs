@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Hosting;
+
+namespace Host
+{
+	/// <summary>
+	/// One run of the game: sets the engine stand-in up, starts the game-server stand-in, registers
+	/// the scenes and prefabs, loads "TitleScene" and carries out the host's commands.
+	/// </summary>
+	public class Session
+	{
+		public bool Quit { get { return Engine.QuitRequested; } }
+
+		public void Start()
+		{
+			if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+			{
+				HTTP.Request.RedirectBase = GameServer.Server.Start(System.IO.Path.Combine(Engine.DataPath, "server"));
+			}
+			Scenes.Register();
+			Engine.LoadScene("TitleScene");
+			Engine.Step();
+		}
+
+		public void Stop()
+		{
+			GameServer.Server.Stop();
+		}
+
+		public string Execute(string line)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				return "";
+			}
+			try
+			{
+				switch (words[0])
+				{
+				case "show":
+					return Show();
+				case "click":
+					return Click(line.Trim().Substring(5).Trim());
+				case "key":
+					Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
+					Engine.Step();
+					return "";
+				case "wait":
+					Engine.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+					return "";
+				case "swipe":
+					return Touches.Swipe(int.Parse(words[1]), int.Parse(words[2]), words[3]);
+				case "tap":
+					return Touches.Tap(int.Parse(words[1]), int.Parse(words[2]));
+				case "drag":
+					return Touches.Drag(float.Parse(words[1], CultureInfo.InvariantCulture));
+				case "quit":
+					Engine.QuitRequested = true;
+					return "";
+				default:
+					return "unknown command: " + words[0] + "\n";
+				}
+			}
+			catch (Exception e)
+			{
+				return "error: " + e.Message + "\n";
+			}
+		}
+
+		/// <summary>What NGUI's UICamera does on a tap: OnClick on the active button of that name.</summary>
+		public string Click(string name)
+		{
+			GameObject button = null;
+			foreach (GameObject go in ActiveObjects())
+			{
+				if (go.name == name && Clickable(go))
+				{
+					button = go;
+				}
+			}
+			if (button == null)
+			{
+				return "no button " + name + "\n";
+			}
+			button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			Engine.Step();
+			return "";
+		}
+
+		static bool Clickable(GameObject go)
+		{
+			foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+			{
+				if (behaviour.enabled && behaviour.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public static IEnumerable<GameObject> ActiveObjects()
+		{
+			List<GameObject> found = new List<GameObject>();
+			foreach (GameObject root in Engine.SceneRoots)
+			{
+				Collect(root.transform, found);
+			}
+			return found;
+		}
+
+		static void Collect(Transform t, List<GameObject> found)
+		{
+			if (t == null || !t.gameObject.activeSelf)
+			{
+				return;
+			}
+			found.Add(t.gameObject);
+			for (int i = 0; i < t.childCount; i++)
+			{
+				Collect(t.GetChild(i), found);
+			}
+		}
+
+		public string Show()
+		{
+			StringBuilder sb = new StringBuilder();
+			sb.Append("scene: ").Append(Engine.CurrentScene).Append('\n');
+			List<string> buttons = new List<string>();
+			foreach (GameObject go in ActiveObjects())
+			{
+				UILabel label = go.GetComponent<UILabel>();
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+				{
+					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", " / ")).Append('\n');
+				}
+				if (Clickable(go) && !buttons.Contains(go.name))
+				{
+					buttons.Add(go.name);
+				}
+			}
+			foreach (string popup in Popups())
+			{
+				sb.Append("popup: ").Append(popup).Append('\n');
+			}
+			sb.Append("buttons: ").Append(string.Join(", ", buttons)).Append('\n');
+			sb.Append(Board.Show());
+			return sb.ToString();
+		}
+
+		/// <summary>The open popups: the active children of the GUI camera's first child.</summary>
+		static IEnumerable<string> Popups()
+		{
+			List<string> names = new List<string>();
+			foreach (Camera cam in Camera.allCameras)
+			{
+				if (cam.gameObject.layer == LayerMask.NameToLayer("GUI") && cam.transform.childCount > 0)
+				{
+					Transform panel = cam.transform.GetChild(0);
+					for (int i = 0; i < panel.childCount; i++)
+					{
+						if (panel.GetChild(i).gameObject.activeSelf)
+						{
+							names.Add(panel.GetChild(i).name);
+						}
+					}
+				}
+			}
+			return names;
+		}
+	}
+}
