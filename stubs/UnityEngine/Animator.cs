@@ -12,8 +12,8 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController runtimeAnimatorController;
 		public float speed = 1f;
-		int stateHash = EmptyHash;
-		double playedAt;
+		[System.NonSerialized] int stateHash = EmptyHash;
+		[System.NonSerialized] double playedAt;
 
 		public static int StringToHash(string name)
 		{

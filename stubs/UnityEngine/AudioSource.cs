@@ -10,8 +10,8 @@ namespace UnityEngine
 		public float volume = 1f;
 		public bool loop;
 		public bool mute;
-		bool playing;
-		double endsAt;
+		[System.NonSerialized] bool playing;
+		[System.NonSerialized] double endsAt;
 
 		public bool isPlaying
 		{

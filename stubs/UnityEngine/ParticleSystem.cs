@@ -4,7 +4,7 @@ namespace UnityEngine
 {
 	public sealed class ParticleSystem : Component
 	{
-		bool playing;
+		[System.NonSerialized] bool playing;
 
 		public bool isPlaying
 		{

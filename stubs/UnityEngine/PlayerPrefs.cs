@@ -18,6 +18,7 @@ namespace UnityEngine
 		}
 
 		static Store store;
+		static string loadedFrom;
 
 		static string FilePath
 		{
@@ -28,7 +29,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (store == null)
+				if (store == null || loadedFrom != Engine.DataPath)
 					Reload();
 				return store;
 			}
@@ -37,6 +38,7 @@ namespace UnityEngine
 		internal static void Reload()
 		{
 			store = null;
+			loadedFrom = Engine.DataPath;
 			try
 			{
 				if (File.Exists(FilePath))

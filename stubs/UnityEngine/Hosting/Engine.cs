@@ -303,7 +303,11 @@ namespace UnityEngine.Hosting
 				foreach (GameObject g in all)
 					foreach (Component c in g.components.ToArray())
 						if (c is MonoBehaviour)
-							Quit((MonoBehaviour)c);
+							Disable((MonoBehaviour)c);
+				foreach (GameObject g in all)
+					foreach (Component c in g.components.ToArray())
+						if (c is MonoBehaviour && ((MonoBehaviour)c).awoken)
+							Messages.Send((MonoBehaviour)c, "OnDestroy");
 				foreach (GameObject g in all)
 				{
 					foreach (Component c in g.components)
@@ -322,20 +326,23 @@ namespace UnityEngine.Hosting
 			if (comp != null)
 			{
 				comp.dying = true;
-				if (comp is MonoBehaviour)
-					Quit((MonoBehaviour)comp);
+				MonoBehaviour b = comp as MonoBehaviour;
+				if (b != null)
+				{
+					Disable(b);
+					if (b.awoken)
+						Messages.Send(b, "OnDestroy");
+				}
 				comp.go.components.Remove(comp);
 			}
 			obj.destroyed = true;
 		}
 
-		static void Quit(MonoBehaviour b)
+		static void Disable(MonoBehaviour b)
 		{
 			b.dying = true;
 			Refresh(b);
 			Coroutines.StopAll(b);
-			if (b.awoken)
-				Messages.Send(b, "OnDestroy");
 		}
 
 		static void Subtree(GameObject go, List<GameObject> all)
