@@ -38,8 +38,6 @@ namespace UnityEngine
 		{
 			get { return done ? 1f : 0f; }
 		}
-
-		public bool allowSceneActivation = true;
 	}
 
 	public sealed class Coroutine : YieldInstruction

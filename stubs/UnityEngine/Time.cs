@@ -5,11 +5,30 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float deltaTime { get { return Engine.FixedStep * Engine.timeScale; } }
-		public static float unscaledDeltaTime { get { return Engine.FixedStep; } }
-		public static float time { get { return (float)Engine.time; } }
-		public static float realtimeSinceStartup { get { return (float)Engine.unscaledTime; } }
-		public static int frameCount { get { return Engine.frameCount; } }
+		public static float deltaTime
+		{
+			get { return Engine.FixedStep * Engine.timeScale; }
+		}
+
+		public static float unscaledDeltaTime
+		{
+			get { return Engine.FixedStep; }
+		}
+
+		public static float time
+		{
+			get { return (float)Engine.time; }
+		}
+
+		public static float realtimeSinceStartup
+		{
+			get { return (float)Engine.unscaledTime; }
+		}
+
+		public static int frameCount
+		{
+			get { return Engine.frameCount; }
+		}
 
 		public static float timeScale
 		{
