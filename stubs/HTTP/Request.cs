@@ -37,6 +37,7 @@ namespace HTTP
 		public float timeout;
 
 		volatile bool done;
+		Task task;
 		volatile float progress;
 		Exception error;
 		Response result;
@@ -53,9 +54,18 @@ namespace HTTP
 			set { bytes = value == null ? null : Encoding.UTF8.GetBytes(value); }
 		}
 
+		/// <summary>
+		/// The headless host's frames take no wall-clock time, so a poll of a request still under way
+		/// gives it up to a frame's worth of real time (50 ms), as a device's frame would.
+		/// </summary>
 		public bool isDone
 		{
-			get { return done; }
+			get
+			{
+				if (!done && task != null)
+					task.Wait(50);
+				return done;
+			}
 		}
 
 		public Exception exception
@@ -80,7 +90,7 @@ namespace HTTP
 			progress = 0;
 			error = null;
 			result = null;
-			Task.Run(Run);
+			task = Task.Run(Run);
 		}
 
 		async Task Run()
