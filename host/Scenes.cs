@@ -13,6 +13,7 @@ namespace Host
 			Engine.RegisterScene("TransitionEndScene", TransitionEnd);
 			Prefab("UI/Transition", Transition("Transition", "LoadNextScene", true));
 			Popups.Register();
+			Packages.Register();
 		}
 
 		/// <summary>The scene change: a fade whose tween sends LoadNextScene (start) or DoneTransitioning (end).</summary>

@@ -16,12 +16,13 @@ namespace Host
 	{
 		public bool Quit { get { return Engine.QuitRequested; } }
 
+		/// <summary>Where HTTP goes instead of the stand-in game server (the setting GAME_SERVER_URL); null starts the stand-in.</summary>
+		public string ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+
 		public void Start()
 		{
-			if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
-			{
-				HTTP.Request.RedirectBase = GameServer.Server.Start(System.IO.Path.Combine(Engine.DataPath, "server"));
-			}
+			Engine.Reset();
+			HTTP.Request.RedirectBase = ServerUrl ?? GameServer.Server.Start(System.IO.Path.Combine(Engine.DataPath, "server"));
 			Scenes.Register();
 			Engine.LoadScene("TitleScene");
 			Engine.Step();

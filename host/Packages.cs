@@ -1,0 +1,77 @@
+using UnityEngine;
+using UnityEngine.Hosting;
+
+namespace Host
+{
+	/// <summary>
+	/// The level packages: the master package "MasterDK/MasterDK" that ships with the game, with one
+	/// level for each kind of objective, a star gate partway and its map page.
+	/// </summary>
+	public static class Packages
+	{
+		public class Level
+		{
+			public string Name;
+			public int[] StarGoals;
+			public ObjectiveController.LevelRewardType Reward;
+
+			public Level(string name, int one, int two, int three, ObjectiveController.LevelRewardType reward = ObjectiveController.LevelRewardType.DefaultReward)
+			{
+				Name = name;
+				StarGoals = new[] { one, two, three };
+				Reward = reward;
+			}
+		}
+
+		public const string Master = "MasterDK";
+		public const int MasterGateLevel = 8;
+		public const int MasterGateStars = 10;
+
+		/// <summary>The master package's levels in order (level 1 first), each a puzzle "MasterDK/Puzzles/Name".</summary>
+		public static readonly Level[] MasterLevels =
+		{
+			new Level("Score", 1000, 2000, 3000),
+			new Level("Tutorial", 500, 1000, 1500),
+			new Level("Gems", 1000, 2000, 3000),
+			new Level("Slime", 1000, 2000, 3000),
+			new Level("Fence", 1000, 2000, 3000),
+			new Level("Ice", 1000, 2000, 3000),
+			new Level("Crate", 1000, 2000, 3000),
+			new Level("Vault", 1000, 2000, 3000),
+			new Level("Fire", 1000, 2000, 3000),
+			new Level("Rescue", 1000, 2000, 3000),
+			new Level("Zombies", 1000, 2000, 3000),
+			new Level("Survive", 1000, 2000, 3000),
+			new Level("Boss", 1000, 2000, 3000),
+			new Level("TimeLimit", 1000, 2000, 3000),
+		};
+
+		public static void Register()
+		{
+			Build.Prefab(Master + "/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars));
+		}
+
+		/// <summary>A PuzzlePackage prefab with its level list and one star gate.</summary>
+		public static GameObject Package(string name, string version, string expiration, Level[] levels, int gateLevel, int gateStars)
+		{
+			GameObject go = Engine.CreatePrefab(name);
+			PuzzlePackage package = go.AddComponent<PuzzlePackage>();
+			package.version = version;
+			package.expiration = expiration;
+			package.icon = Resources.Load<Sprite>("Art/" + name + "_icon");
+			package.numMapPages = 1;
+			package.gates = gateLevel > 0 ? new[] { new PuzzleGateData { level = gateLevel, starsRequired = gateStars } } : new PuzzleGateData[0];
+			package.PuzzleDataList = new PuzzleData[levels.Length];
+			for (int i = 0; i < levels.Length; i++)
+			{
+				PuzzleData data = new PuzzleData(package);
+				data.Level = i + 1;
+				data.Name = levels[i].Name;
+				data.StarGoals = levels[i].StarGoals;
+				data.rewardType = levels[i].Reward;
+				package.PuzzleDataList[i] = data;
+			}
+			return go;
+		}
+	}
+}

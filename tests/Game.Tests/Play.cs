@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Text;
+using Host;
+using UnityEngine.Hosting;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// A run of the game as the host plays it, in a fresh data folder: the commands a user types,
+	/// and what `show` answers.
+	/// </summary>
+	public sealed class Play : IDisposable
+	{
+		public readonly Session Session = new Session();
+		public readonly string DataPath;
+
+		public Play(bool developmentBuild = false, string dataPath = null)
+		{
+			DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			Engine.DataPath = DataPath;
+			Engine.DevelopmentBuild = developmentBuild;
+			ClearGameStatics();
+			Session.Start();
+		}
+
+		/// <summary>Runs each command as typed at the host, and returns what `show` then answers.</summary>
+		public string Do(params string[] commands)
+		{
+			StringBuilder output = new StringBuilder();
+			foreach (string command in commands)
+			{
+				output.Append(Session.Execute(command));
+			}
+			Assert.DoesNotContain("error:", output.ToString());
+			return Session.Show();
+		}
+
+		/// <summary>Waits until the screen shows the text, or fails after the given game seconds.</summary>
+		public string WaitFor(string text, float seconds = 10f)
+		{
+			for (float t = 0; t < seconds; t += 0.5f)
+			{
+				string shown = Session.Show();
+				if (shown.Contains(text))
+				{
+					return shown;
+				}
+				Session.Execute("wait 0.5");
+			}
+			string last = Session.Show();
+			Assert.Contains(text, last);
+			return last;
+		}
+
+		/// <summary>Starts the game and plays on to the world map.</summary>
+		public string ToMap()
+		{
+			WaitFor("Play");
+			Do("click Play");
+			return WaitFor("scene: Overworld");
+		}
+
+		/// <summary>The game's static state lives on between runs in one process: a new run starts clean.</summary>
+		static void ClearGameStatics()
+		{
+			SaveData.packageSaveData.Clear();
+			SaveData.PowerUpsDict.Clear();
+			SaveData.PowerUpsLimitDict.Clear();
+			SaveData.OneTimeDeals.Clear();
+			TransitionScene.nextScene = null;
+		}
+
+		public void Dispose()
+		{
+			Session.Stop();
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+		}
+	}
+}
