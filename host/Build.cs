@@ -59,7 +59,7 @@ namespace Host
 			return root;
 		}
 
-		public static void Prefab(string path, GameObject prefab)
+		public static void Prefab(string path, Object prefab)
 		{
 			UnityEngine.Hosting.Engine.RegisterResource(path, prefab);
 		}

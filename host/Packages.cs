@@ -46,20 +46,35 @@ namespace Host
 			new Level("TimeLimit", 1000, 2000, 3000),
 		};
 
+		public const string Event = "EventDK";
+
+		/// <summary>The event package that the stand-in bucket holds: four levels, three map pages, no gate.</summary>
+		public static readonly Level[] EventLevels =
+		{
+			new Level("Event 1", 1000, 2000, 3000),
+			new Level("Event 2", 1000, 2000, 3000),
+			new Level("Event 3", 1000, 2000, 3000),
+			new Level("Event 4", 1000, 2000, 3000),
+		};
+
 		public static void Register()
 		{
-			Build.Prefab(Master + "/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars));
+			Build.Prefab(Master + "/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, 1));
+			// What the bucket's bundles hold: a bundle's main asset is the package itself, which
+			// Resources (as Unity's) doesn't hand out.
+			Build.Prefab(Master + "/Bundle/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, 1).GetComponent<PuzzlePackage>());
+			Build.Prefab(Event + "/" + Event, Package(Event, "Thu, 01 Jan 2015 00:00:00 GMT", "2099-12-31T00:00:00Z", EventLevels, 0, 0, 3).GetComponent<PuzzlePackage>());
 		}
 
 		/// <summary>A PuzzlePackage prefab with its level list and one star gate.</summary>
-		public static GameObject Package(string name, string version, string expiration, Level[] levels, int gateLevel, int gateStars)
+		public static GameObject Package(string name, string version, string expiration, Level[] levels, int gateLevel, int gateStars, int mapPages)
 		{
 			GameObject go = Engine.CreatePrefab(name);
 			PuzzlePackage package = go.AddComponent<PuzzlePackage>();
 			package.version = version;
 			package.expiration = expiration;
 			package.icon = Resources.Load<Sprite>("Art/" + name + "_icon");
-			package.numMapPages = 1;
+			package.numMapPages = mapPages;
 			package.gates = gateLevel > 0 ? new[] { new PuzzleGateData { level = gateLevel, starsRequired = gateStars } } : new PuzzleGateData[0];
 			package.PuzzleDataList = new PuzzleData[levels.Length];
 			for (int i = 0; i < levels.Length; i++)

@@ -80,7 +80,7 @@ namespace Host
 			GameObject button = null;
 			foreach (GameObject go in ActiveObjects())
 			{
-				if (go.name == name && Clickable(go))
+				if (Name(go) == name && Clickable(go))
 				{
 					button = go;
 				}
@@ -94,10 +94,21 @@ namespace Host
 			return "";
 		}
 
+		/// <summary>An object's name as the scene names it: a copy keeps the name of what it copies.</summary>
+		public static string Name(GameObject go)
+		{
+			return go.name.EndsWith("(Clone)") ? go.name.Substring(0, go.name.Length - 7) : go.name;
+		}
+
 		static bool Clickable(GameObject go)
 		{
 			foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
 			{
+				UIButton button = behaviour as UIButton;
+				if (button != null && !button.isEnabled)
+				{
+					return false;
+				}
 				if (behaviour.enabled && behaviour.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null)
 				{
 					return true;
@@ -139,11 +150,11 @@ namespace Host
 				UILabel label = go.GetComponent<UILabel>();
 				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
 				{
-					sb.Append("label ").Append(go.name).Append(": ").Append(label.text.Replace("\n", " / ")).Append('\n');
+					sb.Append("label ").Append(Name(go)).Append(": ").Append(label.text.Replace("\n", " / ")).Append('\n');
 				}
-				if (Clickable(go) && !buttons.Contains(go.name))
+				if (Clickable(go) && !buttons.Contains(Name(go)))
 				{
-					buttons.Add(go.name);
+					buttons.Add(Name(go));
 				}
 			}
 			foreach (string popup in Popups())
@@ -168,7 +179,7 @@ namespace Host
 					{
 						if (panel.GetChild(i).gameObject.activeSelf)
 						{
-							names.Add(panel.GetChild(i).name);
+							names.Add(Name(panel.GetChild(i).gameObject));
 						}
 					}
 				}

@@ -843,7 +843,7 @@ public class SaveData
 
 
         Credits = PlayerPrefs.GetInt( "credits" );
-        Lives = PlayerPrefs.GetInt( "playerLives" );
+        mLives = PlayerPrefs.GetInt( "playerLives" );
         CapacityUpgrades = PlayerPrefs.GetInt( "capacityUpgrades" );
 
         mZombiesKilled = PlayerPrefs.GetInt( "totalZombiesKilled" );

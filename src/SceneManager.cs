@@ -57,6 +57,7 @@ public class SceneManager : SingletonMonoBehaviour<SceneManager>
 	{
 		CurrentScene = Application.loadedLevelName;
 		LastLevelPlayed = -1;
+		SaveData.Load();
 	}
 
 	public void LoadLevel(string sceneName)
