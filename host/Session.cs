@@ -163,6 +163,41 @@ namespace Host
 			}
 			sb.Append("buttons: ").Append(string.Join(", ", buttons)).Append('\n');
 			sb.Append(Board.Show());
+			sb.Append(Services());
+			return sb.ToString();
+		}
+
+		/// <summary>What the outside services show over the game: ads, the achievements screen, a web view, the review prompt.</summary>
+		static string Services()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (GoogleMobileAds.Api.BannerView banner in GoogleMobileAds.Api.BannerView.All)
+			{
+				if (banner.IsShown)
+				{
+					sb.Append("banner ad: ").Append(banner.Position).Append('\n');
+				}
+			}
+			if (ChartboostSDK.CBExternal.ShownCount > 0)
+			{
+				sb.Append("interstitial ads shown: ").Append(ChartboostSDK.CBExternal.ShownCount).Append('\n');
+			}
+			if (AdColony.VideosPlayed > 0)
+			{
+				sb.Append("video ads played: ").Append(AdColony.VideosPlayed).Append('\n');
+			}
+			if (PlayGameServices.AchievementsShown)
+			{
+				sb.Append("achievements shown\n");
+			}
+			if (EtceteraAndroid.InlineWebViewOpen || EtceteraAndroid.LastWebViewUrl != null)
+			{
+				sb.Append("web view: ").Append(EtceteraAndroid.LastWebViewUrl).Append('\n');
+			}
+			if (EtceteraAndroid.ReviewAsked)
+			{
+				sb.Append("review asked: ").Append(EtceteraAndroid.ReviewTitle).Append('\n');
+			}
 			return sb.ToString();
 		}
 

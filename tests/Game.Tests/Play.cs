@@ -17,14 +17,22 @@ namespace Game.Tests
 	{
 		public readonly Session Session = new Session();
 		public readonly string DataPath;
+		readonly bool ownsData;
 
+		/// <summary>A run in a new data folder, or in the folder of an earlier run (which its caller deletes).</summary>
 		public Play(bool developmentBuild = false, string dataPath = null)
 		{
-			DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			ownsData = dataPath == null;
+			DataPath = dataPath ?? NewDataPath();
 			Engine.DataPath = DataPath;
 			Engine.DevelopmentBuild = developmentBuild;
 			ClearGameStatics();
 			Session.Start();
+		}
+
+		public static string NewDataPath()
+		{
+			return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		}
 
 		/// <summary>Runs each command as typed at the host, and returns what `show` then answers.</summary>
@@ -72,12 +80,26 @@ namespace Game.Tests
 			SaveData.PowerUpsLimitDict.Clear();
 			SaveData.OneTimeDeals.Clear();
 			TransitionScene.nextScene = null;
+			PlayGameServices.AchievementsShown = false;
+			EtceteraAndroid.ReviewAsked = false;
+			EtceteraAndroid.LastWebViewUrl = null;
+			GoogleMobileAds.Api.BannerView.All.Clear();
+			ChartboostSDK.CBExternal.ShownCount = 0;
+			AdColony.VideosPlayed = 0;
 		}
 
 		public void Dispose()
 		{
 			Session.Stop();
-			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+			if (ownsData)
+			{
+				Delete(DataPath);
+			}
+		}
+
+		public static void Delete(string dataPath)
+		{
+			try { Directory.Delete(dataPath, true); } catch (IOException) { }
 		}
 	}
 }

@@ -16,6 +16,87 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SettingsOpenAndCloseAndNotificationsAreRemembered()
+		{
+			string data = Play.NewDataPath();
+			using (Play game = new Play(dataPath: data))
+			{
+				Assert.Contains("NOTIFICATIONS: ON", game.Do("click Settings"));
+				Assert.Contains("NOTIFICATIONS: OFF", game.Do("click Notifications"));
+				Assert.DoesNotContain("Notifications", game.Do("click CloseSettings"));
+			}
+			using (Play game = new Play(dataPath: data))
+			{
+				Assert.Contains("NOTIFICATIONS: OFF", game.Do("click Settings"));
+			}
+			Play.Delete(data);
+		}
+
+		[Fact]
+		public void HelpPagesTurnAndCloseAfterTheLast()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("Swap two tiles", game.Do("click Settings", "click Help"));
+				Assert.Contains("Use power-ups", game.Do("click NextPage", "click NextPage"));
+				Assert.DoesNotContain("NextPage", game.Do("click NextPage"));
+			}
+		}
+
+		[Fact]
+		public void AchievementsOpenThePlayGamesScreen()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("achievements shown", game.Do("click Settings", "click Achievements"));
+			}
+		}
+
+		[Fact]
+		public void ResetAfterConfirmationWipesProgressAndCancelKeepsIt()
+		{
+			using (Play game = new Play(developmentBuild: true))
+			{
+				game.WaitFor("Play");
+				game.Do("click Cheats", "click UnlockLevels", "wait 1");
+				PuzzlePackage master = PuzzlePackageManager.GetPackageByName("MasterDK");
+				Assert.True(SaveData.GetTotalStars(master) > 0);
+				game.Do("click Settings", "click ResetData", "click CancelReset");
+				Assert.True(SaveData.GetTotalStars(master) > 0);
+				game.Do("click Settings", "click ResetData", "click ConfirmReset");
+				Assert.Equal(0, SaveData.GetTotalStars(master));
+				Assert.Equal(SaveData.LIFE_MAXIMUM, SaveData.Lives);
+			}
+		}
+
+		[Fact]
+		public void CheatsOnlyInADevelopmentBuildAndRestockFillsPowerUps()
+		{
+			using (Play game = new Play())
+			{
+				Assert.DoesNotContain("Cheats", game.WaitFor("Play"));
+			}
+			using (Play game = new Play(developmentBuild: true))
+			{
+				game.Do("click Cheats", "click Restock");
+				Assert.Equal(6, SaveData.GetPowerUpInventory("pu_game_hammer"));
+				Assert.DoesNotContain("Restock", game.Session.Show());
+			}
+		}
+
+		[Fact]
+		public void FacebookConnectLogsInAndTheButtonHides()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("Facebook", game.WaitFor("Play"));
+				string shown = game.Do("click Facebook", "wait 1");
+				Assert.True(FB.IsLoggedIn);
+				Assert.DoesNotContain("Facebook", shown);
+			}
+		}
+
+		[Fact]
 		public void BackKeyAsksToQuitAndCancelStays()
 		{
 			using (Play game = new Play())
