@@ -14,6 +14,7 @@ namespace Host
 			Prefab("UI/Transition", Transition("Transition", "LoadNextScene", true));
 			Popups.Register();
 			Packages.Register();
+			LevelScene.Register();
 		}
 
 		/// <summary>The scene change: a fade whose tween sends LoadNextScene (start) or DoneTransitioning (end).</summary>
