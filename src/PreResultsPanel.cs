@@ -102,7 +102,7 @@ public class PreResultsPanel : MonoBehaviour
 			{
 				SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent("Too Much Fire Popup - Watch Ads Clicked", "Level = " + SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level, "Coins = " + SingletonMonoBehaviour<CurrencyManager>.Instance.Balance);
 				SingletonMonoBehaviour<CurrencyManager>.Instance.FreeClearFire(() => {
-					ObjectiveController.Main.ClearFireAndPlayOn(SingletonMonoBehaviour<GameParameters>.Instance.GetIntValue(GameParameters.Key.FreeAmountForClearFire));
+					ObjectiveController.Main.ClearFireAndPlayOn(SingletonMonoBehaviour<GameParameters>.Instance.GetFloatValue(GameParameters.Key.FreeAmountForClearFire));
 					TogglePanel();
 				});
 			}
