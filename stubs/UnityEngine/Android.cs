@@ -1,5 +1,5 @@
 // Stand-in for Unity's Android JNI bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI, AndroidJNIHelper, jvalue):
-// takes the calls and does nothing (engine stand-in: a plain replacement that lets the game's code run headless)
+// takes the calls and does nothing but note the static calls in StaticCalls (engine stand-in: a plain replacement that lets the game's code run headless)
 using System;
 
 namespace UnityEngine
@@ -13,8 +13,14 @@ namespace UnityEngine
 
 	public class AndroidJavaObject : IDisposable
 	{
+		/// <summary>"class.method(string arguments)" of each static call without a result, in order.</summary>
+		public static readonly System.Collections.Generic.List<string> StaticCalls = new System.Collections.Generic.List<string>();
+
+		readonly string className;
+
 		public AndroidJavaObject(string className, params object[] args)
 		{
+			this.className = className;
 		}
 
 		public void Call(string methodName, params object[] args)
@@ -28,6 +34,7 @@ namespace UnityEngine
 
 		public void CallStatic(string methodName, params object[] args)
 		{
+			StaticCalls.Add(className + "." + methodName + "(" + string.Join(", ", Array.FindAll(args, a => a is string)) + ")");
 		}
 
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)

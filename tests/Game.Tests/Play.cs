@@ -20,8 +20,9 @@ namespace Game.Tests
 		readonly bool ownsData;
 
 		/// <summary>A run in a new data folder, or in the folder of an earlier run (which its caller deletes).</summary>
-		public Play(bool developmentBuild = false, string dataPath = null)
+		public Play(bool developmentBuild = false, string dataPath = null, string serverUrl = null)
 		{
+			Session.ServerUrl = serverUrl;
 			ownsData = dataPath == null;
 			DataPath = dataPath ?? NewDataPath();
 			Engine.DataPath = DataPath;
@@ -70,6 +71,13 @@ namespace Game.Tests
 			WaitFor("Play");
 			Do("click Play");
 			return WaitFor("scene: Overworld");
+		}
+
+		/// <summary>What the game-server stand-in keeps, as text.</summary>
+		public string ServerState()
+		{
+			string path = Path.Combine(DataPath, "server", "game-server.json");
+			return File.Exists(path) ? File.ReadAllText(path) : "";
 		}
 
 		/// <summary>The game's static state lives on between runs in one process: a new run starts clean.</summary>

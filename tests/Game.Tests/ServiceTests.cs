@@ -1,0 +1,117 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>Saved progress and the services under every screen (S1 to S6).</summary>
+	public class ServiceTests
+	{
+		static PuzzlePackage Master { get { return PuzzlePackageManager.GetPackageByName("MasterDK"); } }
+
+		[Fact]
+		public void ProgressPowerUpsAndLivesComeBackOnTheNextRun()
+		{
+			string data = Play.NewDataPath();
+			using (Play game = new Play(developmentBuild: true, dataPath: data))
+			{
+				game.WaitFor("Play");
+				game.Do("click Cheats", "click UnlockLevels", "wait 1", "click Cheats", "click Restock");
+				SaveData.Lives = SaveData.Lives - 1;
+			}
+			using (Play game = new Play(dataPath: data))
+			{
+				game.WaitFor("Play");
+				Assert.Equal(Master.PuzzleDataList.Length, SaveData.GetTotalStars(Master));
+				Assert.Equal(1337, SaveData.GetScore(Master.GetLevelData(1)));
+				Assert.Equal(6, SaveData.GetPowerUpInventory("pu_game_hammer"));
+				Assert.Equal(SaveData.LIFE_MAXIMUM - 1, SaveData.Lives);
+				Assert.InRange(SaveData.RegenCounter, 1, SaveData.LIFE_REGEN_SECONDS);
+			}
+			Play.Delete(data);
+		}
+
+		[Fact]
+		public void LoginSendsLocalResultsAndBringsTheServersBack()
+		{
+			string first = Play.NewDataPath();
+			using (Play game = new Play(developmentBuild: true, dataPath: first))
+			{
+				game.WaitFor("Play");
+				game.Do("click Cheats", "click UnlockLevels", "wait 1", "click Facebook", "wait 1");
+				Assert.Contains("\"score\":\"1337\"", game.ServerState());
+			}
+			// The same player on a new device: the server's results come back at login.
+			string second = Play.NewDataPath();
+			Directory.CreateDirectory(Path.Combine(second, "server"));
+			File.Copy(Path.Combine(first, "server", "game-server.json"), Path.Combine(second, "server", "game-server.json"));
+			using (Play game = new Play(dataPath: second))
+			{
+				game.WaitFor("Play");
+				Assert.Equal(0, SaveData.GetTotalStars(Master));
+				game.Do("click Facebook", "wait 1");
+				Assert.Equal(1337, SaveData.GetScore(Master.GetLevelData(2)));
+			}
+			Play.Delete(first);
+			Play.Delete(second);
+		}
+
+		[Fact]
+		public void GameParametersComeFromTheServerAndAreRemembered()
+		{
+			string data = Play.NewDataPath();
+			using (Play game = new Play(dataPath: data))
+			{
+				GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate);
+				game.Do("wait 1");
+				Assert.Equal(40, GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate));
+			}
+			using (Play game = new Play(dataPath: data, serverUrl: "http://127.0.0.1:1"))
+			{
+				Assert.Equal(40, GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate));
+			}
+			Play.Delete(data);
+		}
+
+		[Fact]
+		public void SessionAndPlayLogsReachTheServerAndEventsTheAnalytics()
+		{
+			string data = Play.NewDataPath();
+			using (Play game = new Play(dataPath: data))
+			{
+				game.WaitFor("Play");
+				Assert.Contains("com.flurry.android.FlurryAgent.logEvent(Title Screen - Game Launched)", AndroidJavaObject.StaticCalls);
+				game.Do("click Facebook", "wait 1");
+				// The session's end is noted every five seconds of the clock, and sent with the next upload.
+				System.Threading.Thread.Sleep(5100);
+				game.Do("wait 0.1");
+			}
+			using (Play game = new Play(dataPath: data))
+			{
+				game.WaitFor("Play");
+				game.Do("click Facebook", "wait 1");
+				Assert.Contains("\"session_log\":[{", game.ServerState());
+			}
+			Play.Delete(data);
+		}
+
+		[Fact]
+		public void TenThreeStarWinsOfAVersionAskForAReviewOnce()
+		{
+			using (Play game = new Play())
+			{
+				int[] goals = { 10, 20, 30 };
+				for (int i = 0; i < 9; i++)
+				{
+					SaveData.CheckAndCountVictory(30, goals);
+				}
+				SaveData.CheckAndCountVictory(29, goals);
+				Assert.False(SaveData.ShouldAskForReview());
+				SaveData.CheckAndCountVictory(30, goals);
+				SaveData.CheckAndAskForReview();
+				Assert.True(EtceteraAndroid.ReviewAsked);
+				Assert.False(SaveData.ShouldAskForReview());
+			}
+		}
+	}
+}
