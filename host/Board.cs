@@ -64,6 +64,22 @@ namespace Host
 				string kind = (goals[i].type == PuzzleObjective.Type.Clear ? goals[i].clearType.ToString() : goals[i].type == PuzzleObjective.Type.Ingredient ? "rescue" : goals[i].type.ToString()).ToLowerInvariant();
 				sb.Append("objective: ").Append(kind).Append(goals[i].type == PuzzleObjective.Type.Gem ? " " + Colours[(int)goals[i].gemType] : "").Append(' ').Append(objectives.objectiveCells[i].label.text).Append('\n');
 			}
+			StringBuilder hint = new StringBuilder();
+			for (int r = 0; r < height; r++)
+			{
+				for (int c = 0; c < width; c++)
+				{
+					TweenSpriteAlpha pulse = SlotAt(c, r) == null ? null : SlotAt(c, r).GetComponent<TweenSpriteAlpha>();
+					if (pulse != null && pulse.enabled && pulse.style == UITweener.Style.PingPong)
+					{
+						hint.Append(' ').Append(c).Append(',').Append(r);
+					}
+				}
+			}
+			if (hint.Length > 0)
+			{
+				sb.Append("hint:").Append(hint).Append('\n');
+			}
 			if (board.PowerUpMode != M3Board.PowerUp.None)
 			{
 				sb.Append("power-up: ").Append(board.PowerUpMode == M3Board.PowerUp.Hammer ? "sniper shot" : "bodyguard").Append(", tap a tile\n");
@@ -75,6 +91,18 @@ namespace Host
 				{
 					sb.Append("combo: ").Append(w).Append('\n');
 				}
+			}
+			foreach (M3Slot slot in board.Slots)
+			{
+				if (slot.Active && slot.Type == M3Slot.SlotType.Conflict && slot.ConflictType == M3Slot.ConflictSlotType.Boss)
+				{
+					sb.Append("boss health: ").Append(slot.BossHealth).Append('\n');
+				}
+			}
+			Transform music = AudioController.Main == null ? null : AudioController.Main.transform.Find("MusicSource(Clone)");
+			if (music != null && music.GetComponent<AudioSource>().isPlaying)
+			{
+				sb.Append("music: ").Append(music.GetComponent<AudioSource>().clip.name.Replace("Audio/", "")).Append('\n');
 			}
 			if (objectives.MadnessStarted && !objectives.MadnessEnded)
 			{

@@ -32,16 +32,17 @@ namespace Host
 			}
 		}
 
-		// A board with one move (swipe 2 2 down makes a row of three A), on a pattern with no other.
+		// A board whose pattern has no move but three: swipe 2 2 down makes a row of three A (the one the levels
+		// use), swipe 6 2 left a column of A, swipe 2 5 down a row of G.
 		static readonly string[] Plain =
 		{
 			"A F G R W A F",
-			"G R W A F G R",
+			"G R W A F A R",
 			"W A A G R W A",
 			"A A R W A F G",
 			"R W A F G R W",
 			"A F G R W A F",
-			"G R W A F G R",
+			"G G W A F G R",
 		};
 
 		public static readonly Spec[] All =
@@ -52,7 +53,7 @@ namespace Host
 				"!1s Villain My horde will eat your supplies!",
 				"!1g Friend Swipe the supplies down to make a row of three.",
 				"!2o Friend Well done! Match more supplies to reach the goal."),
-			new Spec("Score", "moves=5 score=1500 colors=AFGRW 4,6=G| 5,6=G 6,5=G 6,0=@"),
+			new Spec("Score", "moves=2 score=1500 colors=AFGRW 4,6=G| 5,6=G 6,5=G 6,0=@"),
 			new Spec("Gems", "moves=10 gem=A:6 colors=AFGRW"),
 			new Spec("Slime", "moves=10 slime=4 colors=AFGRW 0,3=A~ 1,3=A~ 2,3=R~ 6,6=R~"),
 			new Spec("Fence", "moves=10 fence=2 colors=AFGRW 0,3=A# 5,5=A#"),
@@ -60,18 +61,18 @@ namespace Host
 			new Spec("Crate", "moves=10 crate=2 colors=AFGRW 2,4=C1 5,1=C2"),
 			new Spec("Vault", "moves=10 vault=1 score=500 colors=AFGRW 2,4=La"),
 			new Spec("Fire", "moves=10 fire=all colors=AFGRW 0,3=W 1,3=W 2,2=W 3,3=^ 6,0=^"),
-			new Spec("Rescue", "moves=10 rescue=2 survivors=1 colors=AFGRW",
+			new Spec("Rescue", "moves=10 rescue=2 survivors=1 colors=AFGRW 5,1=A",
 				"A F G R W A F", "G R W A F G R", "W A A G R W A", "A A R W A F G", "R W A F G R W", "A F G S W A F", "v v v v v v v"),
 			new Spec("Zombies", "moves=10 kill=3 horde=3 colors=AFGRW 0,3=F 2,2=F 1,3=A 2,3=A 3,2=A 3,4=F! 5,5=B 4,3=R"),
 			new Spec("Sniper", "moves=10 score=500 colors=AFGRW lesson=hammer tile=4,5,1+2,point",
 				"!2p Friend Tap the glowing tile to shoot it."),
 			new Spec("Survive", "moves=10 survive=3 horde=5 colors=AFGRW 0,6=V 6,0=F!"),
 			new Spec("Boss", "moves=10 boss=1 bosshp=6 colors=AFGRW",
-				"A F k k k A F", "G R k Kt k G R", "W A k k k W A", "F G R R A F G", "R W A F R R W", "A F G R W A F", "G R W A F G R"),
+				"A F G R W A F", "G R W A F A R", "W A F G R W A", "F G R R A F G", "R W k k k R W", "A F k Kt k A F", "G R k k k G R"),
 			new Spec("Grenade", "moves=10 score=500 colors=AFGRW lesson=grenade grenade=3,5 tile=3,5,1+2,right tile=4,5,2,none",
 				"!2p Friend Swipe the grenade into the supplies."),
-			new Spec("TimeLimit", "time=30 score=1000 colors=AFGRW"),
-			new Spec("Specials", "moves=10 score=2000 colors=AFGRW",
+			new Spec("TimeLimit", "time=30 score=3000 colors=AFGRW 0,3=F 1,3=G 2,2=F 5,1=G 1,6=R"),
+			new Spec("Specials", "moves=10 score=2000 colors=AFGRW 4,6=G* 6,5=G",
 				"A F A R W A F", "A A W A A G R", "W A F G R R A", "F G R W R F R", "R W F F G R W", "F F G F W R F", "G R W A F G R"),
 			new Spec("Bodyguard", "moves=10 kill=1 colors=AFGRW lesson=bodyguard tile=3,2,1+2,point 3,0=Z",
 				"!2p Friend Tap a tile to place your bodyguard."),

@@ -1,0 +1,284 @@
+using System.IO;
+using System.Threading;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The jobs of a level (L1-L12), each played through the host on the master package's puzzles.</summary>
+	public class LevelTests
+	{
+		/// <summary>Opens a level of the master package, with Random seeded, and waits out its objective sticker.</summary>
+		internal static string ToLevel(Play game, int level, int seed = 1)
+		{
+			if (!game.Session.Show().Contains("board:"))
+			{
+				game.WaitFor("Play");
+			}
+			Engine.Seed(seed);
+			SceneManager scenes = SingletonMonoBehaviour<SceneManager>.Instance;
+			scenes.CurrentLevelData = PuzzlePackageManager.GetPackageByName("MasterDK").GetLevelData(level);
+			scenes.LoadLevel("LevelScene");
+			game.Do("wait 1");
+			game.WaitFor("board:");
+			return game.Do("wait 4");
+		}
+
+		/// <summary>The grid lines of what show answers.</summary>
+		internal static string Board(string shown)
+		{
+			return string.Join("\n", System.Array.FindAll(shown.Split('\n'), l => l.StartsWith("    ")));
+		}
+
+		[Fact]
+		public void StartShowsTheObjectiveAndTheFirstMoveTakesALife()
+		{
+			using (Play game = new Play())
+			{
+				string shown = ToLevel(game, 3);
+				Assert.Contains("StickerTitle: Scavenge!", shown);
+				Assert.Contains("LevelTitle: LEVEL 3", shown);
+				Assert.Contains("objective: gem A 0/6", shown);
+				Assert.Contains("moves: 10", shown);
+				Assert.Contains("music: puzzle_music", shown);
+				Assert.Equal(5, SaveData.Lives);
+				shown = game.Do("swipe 2 2 down", "wait 3");
+				Assert.Contains("objective: gem A 3/6", shown);
+				Assert.Equal(4, SaveData.Lives);
+			}
+		}
+
+		[Fact]
+		public void SwapsMatchFallAndCascadeOrSwapBack()
+		{
+			using (Play game = new Play())
+			{
+				string start = ToLevel(game, 2);
+				string shown = game.Do("swipe 0 0 right", "wait 1");
+				Assert.Equal(Board(start), Board(shown));
+				shown = game.Do("swipe 2 2 down", "wait 2");
+				Assert.Contains("score: 150  moves: 1", shown);
+				Assert.Contains("    2 G   R   W   G", shown);
+				Assert.Contains("    3 W   A   R   W", shown);
+				game.Do("swipe 6 5 down");
+				Assert.Contains("score: 900", game.WaitFor("combo: funky"));
+			}
+		}
+
+		[Fact]
+		public void AHintAfterAPauseAndAReshuffleWhenNoMoveIsLeft()
+		{
+			using (Play game = new Play())
+			{
+				game.WaitFor("Play");
+				Engine.Seed(1);
+				SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = PuzzlePackageManager.GetPackageByName("MasterDK").GetLevelData(16);
+				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("LevelScene");
+				game.WaitFor("No more moves! Shuffling...");
+				string shown = game.Do("wait 4");
+				Assert.DoesNotContain("hint:", shown);
+				Thread.Sleep(3100);
+				Assert.Contains("hint:", game.Do("wait 0.5"));
+			}
+		}
+
+		[Fact]
+		public void EachObjectiveCountsWhatItAsks()
+		{
+			string[][] levels =
+			{
+				new[] { "3", "swipe 2 2 down", "objective: gem A 3/6" },
+				new[] { "4", "swipe 2 2 down", "objective: slime 3/4" },
+				new[] { "5", "swipe 2 2 down", "objective: fence 1/2" },
+				new[] { "6", "swipe 2 2 down", "objective: ice 1/2" },
+				new[] { "7", "swipe 2 2 down", "objective: crate 1/2" },
+				new[] { "8", "swipe 2 2 down", "    4 R   W   La  F   G   A" },
+				new[] { "9", "swipe 2 2 down", "zombie madness!" },
+				new[] { "10", "swipe 2 2 down", "objective: rescue 1/2" },
+				new[] { "11", "swipe 3 2 down", "objective: kill 1/3" },
+				new[] { "13", "swipe 2 2 down", "objective: survive 2 turns to go" },
+				new[] { "14", "swipe 4 2 down", "boss health: 3" },
+				new[] { "16", "tap 0 0", "time: 28" },
+			};
+			foreach (string[] level in levels)
+			{
+				using (Play game = new Play())
+				{
+					ToLevel(game, int.Parse(level[0]));
+					Assert.Contains(level[2], game.Do(level[1], "wait 2.5"));
+				}
+			}
+		}
+
+		[Fact]
+		public void TheBoardsTurnZombiesSpawnAndBodyguardsShoot()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("    4 R   W   A   Z   G", ToLevel(game, 11));
+				string shown = game.Do("swipe 3 2 down", "wait 3");
+				Assert.Contains("objective: kill 1/3", shown);
+				Assert.Contains("    4 R   W   A   Z", shown);
+				shown = game.Do("swipe 1 1 right", "wait 3");
+				Assert.Contains("objective: kill 2/3", shown);
+				Assert.Contains("B", Board(shown));
+			}
+		}
+
+		[Fact]
+		public void ZombiesWalkAndTheBossSummonsThem()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("    0 A   F   G   R   W   A   Z", ToLevel(game, 13));
+				string shown = game.Do("swipe 2 2 down", "wait 3");
+				Assert.Contains("    1 A   F   G   A   F   A   Z", shown);
+				ToLevel(game, 14);
+				game.Do("swipe 4 2 down", "wait 4");
+				shown = game.Do("swipe 6 2 left", "wait 4");
+				Assert.Contains("Z", Board(shown));
+				Assert.Contains("boss health: 3", shown);
+			}
+		}
+
+		[Fact]
+		public void PowerUpsFromTheInventory()
+		{
+			using (Play game = new Play(true))
+			{
+				game.WaitFor("Play");
+				game.Do("click Cheats", "click Restock");
+				string shown = ToLevel(game, 19);
+				Assert.Contains("SniperShotCount: 6", shown);
+				Assert.Contains("BodyguardCount: 2", shown);
+				shown = game.Do("click SniperShot", "tap 4 4", "wait 2");
+				Assert.Contains("SniperShotCount: 5", shown);
+				Assert.Contains("score: 50  moves: 3", shown);
+				shown = game.Do("click Bodyguard", "tap 3 3", "wait 2");
+				Assert.Contains("BodyguardCount: 1", shown);
+				Assert.Contains("    3 A   A   R   B", shown);
+			}
+		}
+
+		[Fact]
+		public void AWinPlaysTheMadnessAndSavesTheStarsAndTheLifeAndTheReward()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 20);
+				game.Do("swipe 2 2 down", "wait 1.5");
+				Assert.Equal(4, SaveData.Lives);
+				game.WaitFor("zombie madness!");
+				game.WaitFor("LEVEL COMPLETE!", 20);
+				game.WaitFor("Star3: *");
+				Assert.Equal(5, SaveData.Lives);
+				Assert.Equal(3, SaveData.GetStars(SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData));
+				Assert.Contains("SniperShotCount: 1", game.Do("wait 6"));
+			}
+		}
+
+		[Fact]
+		public void OutOfMovesContinuesWithCoins()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 2);
+				CurrencyManager.Instance.AwardCoins(50);
+				string shown = game.Do("swipe 2 2 down", "wait 2", "swipe 6 5 down", "wait 5");
+				Assert.Contains("YOU ARE OUT OF MOVES!", shown);
+				Assert.Contains("BuyMovesCost: 15", shown);
+				shown = game.Do("click BuyMoves", "wait 1");
+				Assert.DoesNotContain("popup: PreResultsPanel", shown);
+				Assert.Contains("moves: 5", shown);
+				Assert.Equal(35, CurrencyManager.Instance.Balance);
+			}
+		}
+
+		[Fact]
+		public void OutOfTimeOrTooMuchFireContinuesFreeAfterAVideo()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 16);
+				string shown = game.Do("tap 0 0", "wait 31");
+				Assert.Contains("YOU ARE OUT OF TIME!", shown);
+				shown = game.Do("click FreeMoves", "wait 1");
+				Assert.Contains("video ads played: 1", shown);
+				Assert.Contains("time: 14", shown);
+				ToLevel(game, 21);
+				shown = game.Do("swipe 2 0 right", "wait 4");
+				Assert.Contains("TOO MUCH FIRE!", shown);
+				Assert.Contains("    0 ^   ^   A   ^", shown);
+				shown = game.Do("click FreeMoves", "wait 3");
+				Assert.DoesNotContain("popup: PreResultsPanel", shown);
+				Assert.Equal(5, Board(shown).Split('^').Length - 1);
+			}
+		}
+
+		[Fact]
+		public void ALossShowsTheUnmetObjectiveAndRetries()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 2);
+				string shown = game.Do("swipe 2 2 down", "wait 2", "swipe 6 5 down", "wait 5", "click EndGame", "wait 1");
+				Assert.Contains("LEVEL FAILED", shown);
+				Assert.Contains("Unmet: 900/1500", shown);
+				Assert.Equal(4, SaveData.Lives);
+				game.Do("click Retry");
+				shown = game.WaitFor("score: 0  moves: 2");
+				Assert.DoesNotContain("LEVEL FAILED", shown);
+			}
+		}
+
+		[Fact]
+		public void TheTutorialTellsItsStoryAndShowsTheMove()
+		{
+			using (Play game = new Play())
+			{
+				string shown = ToLevel(game, 1);
+				Assert.Contains("Speech: The dead are walking!", shown);
+				Assert.Contains("Speech: My horde will eat your supplies!", game.Do("click StoryNext"));
+				shown = game.Do("click StoryNext");
+				Assert.Contains("Speech: Swipe the supplies down", shown);
+				Assert.Contains("    2 /// /// A v /// /// ///", shown);
+				Assert.Contains("    3 A   A   R   /// /// ///", shown);
+				Assert.Contains("moves: 10", game.Do("swipe 1 4 right", "wait 1"));
+				shown = game.Do("swipe 2 2 down", "wait 3");
+				Assert.Contains("moves: 9", shown);
+				Assert.Contains("Speech: Well done!", shown);
+				Assert.DoesNotContain("///", shown);
+				Assert.DoesNotContain("Speech:", game.Do("click TutorialGuy"));
+			}
+		}
+
+		[Fact]
+		public void TheLevelMenuMutesShowsHelpAndQuits()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 3);
+				Assert.Contains("SoundOff: sound off", game.Do("click Menu", "click Sound"));
+				Assert.Equal(1, SaveData.SoundMuted);
+				Assert.Contains("popup: HelpPanel", game.Do("click Help"));
+				game.Do("click CloseHelp");
+				Assert.Contains("popup: OptionsPanel", game.Do("click Menu", "click QuitLevel", "wait 1"));
+				Assert.Contains("LEVEL FAILED", game.Do("click QuitConfirm", "wait 1"));
+			}
+		}
+
+		[Fact]
+		public void ResultsShareAThreeStarScoreAndRateTheGame()
+		{
+			using (Play game = new Play())
+			{
+				ToLevel(game, 19);
+				game.Do("swipe 2 2 down");
+				game.WaitFor("LEVEL COMPLETE!", 20);
+				game.Do("click Share", "wait 1");
+				Assert.Contains("I just scored", File.ReadAllText(Path.Combine(game.DataPath, "facebook-graph.json")));
+				Assert.Contains("review asked", game.Do("click Rate"));
+			}
+		}
+	}
+}
