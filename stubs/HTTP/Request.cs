@@ -38,6 +38,7 @@ namespace HTTP
 
 		volatile bool done;
 		Task task;
+		int sentFrame = -1;
 		volatile float progress;
 		Exception error;
 		Response result;
@@ -55,13 +56,16 @@ namespace HTTP
 		}
 
 		/// <summary>
-		/// The headless host's frames take no wall-clock time, so a poll of a request still under way
-		/// gives it up to a frame's worth of real time (50 ms), as a device's frame would.
+		/// As on a device, an answer comes a frame after the request at the earliest. The headless
+		/// host's frames take no wall-clock time, so a later poll of a request still under way gives
+		/// it up to a frame's worth of real time (50 ms), as a device's frame would.
 		/// </summary>
 		public bool isDone
 		{
 			get
 			{
+				if (UnityEngine.Time.frameCount == sentFrame)
+					return false;
 				if (!done && task != null)
 					task.Wait(50);
 				return done;
@@ -90,6 +94,7 @@ namespace HTTP
 			progress = 0;
 			error = null;
 			result = null;
+			sentFrame = UnityEngine.Time.frameCount;
 			task = Task.Run(Run);
 		}
 

@@ -45,20 +45,34 @@ namespace Game.Tests
 				output.Append(Session.Execute(command));
 			}
 			Assert.DoesNotContain("error:", output.ToString());
+			Assert.DoesNotContain("no button", output.ToString());
 			return Session.Show();
+		}
+
+		/// <summary>The names of the buttons that `show` lists.</summary>
+		public static string[] Buttons(string shown)
+		{
+			foreach (string line in shown.Split('\n'))
+			{
+				if (line.StartsWith("buttons: "))
+				{
+					return line.Substring(9).Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries);
+				}
+			}
+			return new string[0];
 		}
 
 		/// <summary>Waits until the screen shows the text, or fails after the given game seconds.</summary>
 		public string WaitFor(string text, float seconds = 10f)
 		{
-			for (float t = 0; t < seconds; t += 0.5f)
+			for (float t = 0; t < seconds; t += Engine.FixedStep)
 			{
 				string shown = Session.Show();
 				if (shown.Contains(text))
 				{
 					return shown;
 				}
-				Session.Execute("wait 0.5");
+				Engine.Step();
 			}
 			string last = Session.Show();
 			Assert.Contains(text, last);

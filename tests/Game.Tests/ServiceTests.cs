@@ -86,10 +86,10 @@ namespace Game.Tests
 				System.Threading.Thread.Sleep(5100);
 				game.Do("wait 0.1");
 			}
+			// The next run logs in again by itself, and its upload carries the session before.
 			using (Play game = new Play(dataPath: data))
 			{
-				game.WaitFor("Play");
-				game.Do("click Facebook", "wait 1");
+				game.Do("wait 1");
 				Assert.Contains("\"session_log\":[{", game.ServerState());
 			}
 			Play.Delete(data);

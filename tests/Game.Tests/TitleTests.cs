@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
@@ -16,11 +17,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ANewerPackageOnTheServerIsDownloadedAndPlayedFrom()
+		{
+			using (Play game = new Play())
+			{
+				Assert.Contains("FINISHED!", game.WaitFor("FINISHED!", 1));
+				game.WaitFor("Play");
+				Assert.True(SingletonMonoBehaviour<SceneManager>.Instance.MasterPackage.isAssetBundle);
+			}
+		}
+
+		[Fact]
 		public void SettingsOpenAndCloseAndNotificationsAreRemembered()
 		{
 			string data = Play.NewDataPath();
 			using (Play game = new Play(dataPath: data))
 			{
+				game.WaitFor("Play");
 				Assert.Contains("NOTIFICATIONS: ON", game.Do("click Settings"));
 				Assert.Contains("NOTIFICATIONS: OFF", game.Do("click Notifications"));
 				Assert.DoesNotContain("Notifications", game.Do("click CloseSettings"));
@@ -78,6 +91,7 @@ namespace Game.Tests
 			}
 			using (Play game = new Play(developmentBuild: true))
 			{
+				game.WaitFor("Play");
 				game.Do("click Cheats", "click Restock");
 				Assert.Equal(6, SaveData.GetPowerUpInventory("pu_game_hammer"));
 				Assert.DoesNotContain("Restock", game.Session.Show());
@@ -89,10 +103,10 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				Assert.Contains("Facebook", game.WaitFor("Play"));
+				Assert.Contains("Facebook", Play.Buttons(game.WaitFor("Play")));
 				string shown = game.Do("click Facebook", "wait 1");
 				Assert.True(FB.IsLoggedIn);
-				Assert.DoesNotContain("Facebook", shown);
+				Assert.DoesNotContain("Facebook", Play.Buttons(shown));
 			}
 		}
 
