@@ -81,12 +81,18 @@ namespace Host
 			new Spec("Inferno", "moves=5 score=1000 colors=GD", "F F A F", "^ ^ ^ ^", "^ ^ ^ ^"),
 		};
 
+		// The event package's levels play boards of the master package's.
+		static readonly string[] EventBoards = { "Gems", "Crate", "Zombies", "Boss" };
+
 		public static void Register()
 		{
 			foreach (Packages.Level level in Packages.MasterLevels)
 			{
-				Spec spec = Array.Find(All, s => s.Name == level.Name);
-				Prefab(Packages.Master + "/Puzzles/" + level.Name, Puzzle(spec, level.StarGoals));
+				Prefab(Packages.Master + "/Puzzles/" + level.Name, Puzzle(Array.Find(All, s => s.Name == level.Name), level.StarGoals));
+			}
+			for (int i = 0; i < Packages.EventLevels.Length; i++)
+			{
+				Prefab(Packages.Event + "/Puzzles/" + Packages.EventLevels[i].Name, Puzzle(Array.Find(All, s => s.Name == EventBoards[i % EventBoards.Length]), Packages.EventLevels[i].StarGoals));
 			}
 		}
 
