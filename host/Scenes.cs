@@ -15,6 +15,7 @@ namespace Host
 			Popups.Register();
 			Packages.Register();
 			LevelScene.Register();
+			Overworld.Register();
 		}
 
 		/// <summary>The scene change: a fade whose tween sends LoadNextScene (start) or DoneTransitioning (end).</summary>

@@ -44,6 +44,6 @@ namespace Host
 			Engine.Step();
 			return "";
 		}
-		public static string Drag(float dx) { return "no map\n"; }
+		public static string Drag(float dx) { return Overworld.Drag(dx); }
 	}
 }
