@@ -202,7 +202,9 @@ namespace Host
 			List<string> nodes = new List<string>();
 			MapNode markerNode = null;
 			Vector3 marker = map.playerMarker.transform.position;
-			foreach (MapNode node in map.GetComponentsInChildren<MapNode>(true))
+			List<MapNode> all = new List<MapNode>(map.GetComponentsInChildren<MapNode>(true));
+			all.Sort((a, b) => a.levelID.CompareTo(b.levelID));
+			foreach (MapNode node in all)
 			{
 				string text = (node is EndNode ? "end" : node.levelID.ToString()) + " " + node.Node_State.ToString().ToLower();
 				LevelNode level = node as LevelNode;
