@@ -23,9 +23,9 @@ namespace Host
 			Prefab("UI/LevelNode/Rating", RatingPrefab());
 			Prefab("UI/LevelNode/Boss", BossPrefab());
 			// The master package as it ships and as the bucket's bundle holds it, each with its own pages.
-			RegisterPages(Resources.Load<PuzzlePackage>("MasterDK/MasterDK"), "MasterDK", MasterPages);
-			RegisterPages(Resources.Load<PuzzlePackage>("MasterDK/Bundle/MasterDK"), "MasterDK/Bundle", MasterPages);
-			RegisterPages(Resources.Load<PuzzlePackage>("EventDK/EventDK"), "EventDK", EventPages);
+			RegisterPages(Resources.Load<PuzzlePackage>("MasterDK/MasterDK"), "MasterDK");
+			RegisterPages(Resources.Load<PuzzlePackage>("MasterDK/Bundle/MasterDK"), "MasterDK/Bundle");
+			RegisterPages(Resources.Load<PuzzlePackage>("EventDK/EventDK"), "EventDK");
 		}
 
 		/// <summary>The node's sprite: an animator that is also its button (MapNode points it at the node) and the number label.</summary>
@@ -57,13 +57,13 @@ namespace Host
 		}
 
 		/// <summary>The package's pages under "folder/Map/Pages/Map i", each its board (a chapter texture at the page's offset) holding the node map.</summary>
-		static void RegisterPages(PuzzlePackage package, string folder, int pages)
+		static void RegisterPages(PuzzlePackage package, string folder)
 		{
 			if (package == null)
 			{
 				return;
 			}
-			package.numMapPages = pages;
+			int pages = package.numMapPages;
 			int levels = package.PuzzleDataList.Length;
 			int perPage = (levels + pages - 2) / (pages - 2);
 			for (int page = 0; page < pages; page++)

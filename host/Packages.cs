@@ -55,7 +55,7 @@ namespace Host
 
 		public const string Event = "EventDK";
 
-		/// <summary>The event package that the stand-in bucket holds: four levels, three map pages, no gate.</summary>
+		/// <summary>The event package that the stand-in bucket holds: four levels, four map pages, no gate.</summary>
 		public static readonly Level[] EventLevels =
 		{
 			new Level("Event 1", 1000, 2000, 3000),
@@ -66,11 +66,11 @@ namespace Host
 
 		public static void Register()
 		{
-			Build.Prefab(Master + "/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, 1));
+			Build.Prefab(Master + "/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, MapPages.MasterPages));
 			// What the bucket's bundles hold: a bundle's main asset is the package itself, which
 			// Resources (as Unity's) doesn't hand out.
-			Build.Prefab(Master + "/Bundle/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, 1).GetComponent<PuzzlePackage>());
-			Build.Prefab(Event + "/" + Event, Package(Event, "Thu, 01 Jan 2015 00:00:00 GMT", "2099-12-31T00:00:00Z", EventLevels, 0, 0, 3).GetComponent<PuzzlePackage>());
+			Build.Prefab(Master + "/Bundle/" + Master, Package(Master, "Thu, 01 Jan 2015 00:00:00 GMT", "", MasterLevels, MasterGateLevel, MasterGateStars, MapPages.MasterPages).GetComponent<PuzzlePackage>());
+			Build.Prefab(Event + "/" + Event, Package(Event, "Thu, 01 Jan 2015 00:00:00 GMT", "2099-12-31T00:00:00Z", EventLevels, 0, 0, MapPages.EventPages).GetComponent<PuzzlePackage>());
 		}
 
 		/// <summary>A PuzzlePackage prefab with its level list and one star gate.</summary>

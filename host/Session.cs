@@ -87,7 +87,7 @@ namespace Host
 			}
 			if (button == null)
 			{
-				return "no button " + name + "\n";
+				return Overworld.Click(name) ?? "no button " + name + "\n";
 			}
 			button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			Engine.Step();
@@ -143,7 +143,9 @@ namespace Host
 		public string Show()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.Append("scene: ").Append(Engine.CurrentScene).Append('\n');
+			// Scenes after the first come in additively, so the game's SceneManager tells which is shown.
+			SceneManager scenes = UnityEngine.Object.FindObjectOfType<SceneManager>();
+			sb.Append("scene: ").Append(scenes != null ? scenes.CurrentScene : Engine.CurrentScene).Append('\n');
 			List<string> buttons = new List<string>();
 			foreach (GameObject go in ActiveObjects())
 			{
@@ -162,6 +164,7 @@ namespace Host
 				sb.Append("popup: ").Append(popup).Append('\n');
 			}
 			sb.Append("buttons: ").Append(string.Join(", ", buttons)).Append('\n');
+			sb.Append(Overworld.Show());
 			sb.Append(Board.Show());
 			sb.Append(Services());
 			return sb.ToString();

@@ -11,45 +11,6 @@ namespace Game.Tests
 	{
 		static PuzzlePackage Master { get { return PuzzlePackageManager.GetPackageByName("MasterDK"); } }
 
-		/// <summary>
-		/// Runs host commands and returns what `show` answers; a `click` the session finds no button
-		/// for goes to the map (a node, "NAME#N") and the map's lines join `show`, as the session
-		/// is to do (Overworld.Click, Overworld.Show).
-		/// </summary>
-		static string Do(Play game, params string[] commands)
-		{
-			foreach (string command in commands)
-			{
-				string answer = game.Session.Execute(command);
-				if (command.StartsWith("click ") && answer.StartsWith("no button"))
-				{
-					answer = Overworld.Click(command.Substring(6)) ?? answer;
-				}
-				Assert.Equal("", answer);
-			}
-			string shown = game.Session.Show();
-			return shown.Contains("map x:") ? shown : shown + Overworld.Show();
-		}
-
-		static string ToMap(Play game)
-		{
-			game.WaitFor("Play");
-			Do(game, "click Play");
-			WaitFor(game, "map x:");
-			return Do(game, "wait 1");
-		}
-
-		static string WaitFor(Play game, string text)
-		{
-			string shown = "";
-			for (int i = 0; i < 20 && !shown.Contains(text); i++)
-			{
-				shown = Do(game, "wait 0.5");
-			}
-			Assert.Contains(text, shown);
-			return shown;
-		}
-
 		/// <summary>Levels 1 to last cleared with the given stars, as the level saves a win; then the map again.</summary>
 		static string Cleared(Play game, int last, int stars, int score = 400)
 		{
@@ -59,8 +20,8 @@ namespace Game.Tests
 				SaveData.SaveStars(Master.GetLevelData(level), stars);
 			}
 			SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("Overworld");
-			Do(game, "wait 1");
-			return WaitFor(game, "map x:");
+			game.Do("wait 1");
+			return game.WaitFor("map x:");
 		}
 
 		/// <summary>The requests the player sent through the Facebook stand-in.</summary>
@@ -80,7 +41,7 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				string shown = ToMap(game);
+				string shown = game.ToMap();
 				Assert.Contains("nodes: 1 available, 2 locked, 3 locked", shown);
 				Assert.Contains("marker: level 1\n", shown);
 				// A win of level 1 with three stars (what the level saves), back on the map.
@@ -88,7 +49,7 @@ namespace Game.Tests
 				shown = Cleared(game, 1, 3);
 				Assert.Contains("nodes: 1 cleared***, 2 available, 3 locked", shown);
 				Assert.Contains("marker: level 1 (moving)", shown);
-				shown = WaitFor(game, "popup: LevelPanel");
+				shown = game.WaitFor("popup: LevelPanel");
 				Assert.Contains("marker: level 2", shown);
 				Assert.Contains("LevelTitle: LEVEL 2", shown);
 			}
@@ -99,13 +60,13 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
-				int x = MapX(Do(game, "drag -300", "wait 2"));
+				game.ToMap();
+				int x = MapX(game.Do("drag -300", "wait 2"));
 				Assert.InRange(x, -400, -300);
-				Assert.Equal(0, MapX(Do(game, "drag 500", "wait 2")));
+				Assert.Equal(0, MapX(game.Do("drag 500", "wait 2")));
 				// Past the last page of nodes it comes back to it; a drag stops half a page past the edge.
-				Assert.Equal(-(MapPages.MasterPages - 3) * 640, MapX(Do(game, "drag -1000", "drag -1000", "wait 3")));
-				Assert.InRange(MapX(Do(game, "drag -2000")), -(MapPages.MasterPages - 3) * 640 - 400, -(MapPages.MasterPages - 3) * 640);
+				Assert.Equal(-(MapPages.MasterPages - 3) * 640, MapX(game.Do("drag -1000", "drag -1000", "wait 3")));
+				Assert.InRange(MapX(game.Do("drag -2000")), -(MapPages.MasterPages - 3) * 640 - 400, -(MapPages.MasterPages - 3) * 640);
 			}
 		}
 
@@ -114,19 +75,19 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
-				Assert.DoesNotContain("popup: LevelPanel", Do(game, "click Level 2"));
-				string shown = Do(game, "click Level 1");
+				game.ToMap();
+				Assert.DoesNotContain("popup: LevelPanel", game.Do("click Level 2"));
+				string shown = game.Do("click Level 1");
 				Assert.Contains("LevelTitle: LEVEL 1", shown);
 				Assert.Contains("TargetScore: " + Master.GetLevelData(1).StarGoals[0], shown);
 				Assert.DoesNotContain("PowerUpsTitle", shown);
 				SaveData.Lives = 0;
-				shown = Do(game, "click PlayLevel", "wait 1");
+				shown = game.Do("click PlayLevel", "wait 1");
 				Assert.DoesNotContain("popup: LevelPanel", shown);
 				Assert.Contains("popup: GetMoreLives", shown);
 				Assert.Contains("LivesTitle: No More Lives", shown);
 				SaveData.Lives = 5;
-				Do(game, "click CloseLives", "click Level 1", "click PlayLevel", "wait 2");
+				game.Do("click CloseLives", "click Level 1", "click PlayLevel", "wait 2");
 				game.WaitFor("board:");
 				Assert.Equal(1, SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level);
 			}
@@ -137,14 +98,14 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				Cleared(game, PowerUps.LEVEL_REQ_HAMMER, 1);
-				string shown = Do(game, "click Level " + PowerUps.LEVEL_REQ_HAMMER);
+				string shown = game.Do("click Level " + PowerUps.LEVEL_REQ_HAMMER);
 				Assert.Contains("TargetScore: " + Master.GetLevelData(PowerUps.LEVEL_REQ_HAMMER).StarGoals[1], shown);
 				Assert.Contains("SniperCount", shown);
 				Assert.DoesNotContain("GrenadeCount", shown);
 				SaveData.SaveStars(Master.GetLevelData(PowerUps.LEVEL_REQ_HAMMER), 3);
-				Assert.Contains("TargetScore: 400", Do(game, "click CloseLevel", "click Level " + PowerUps.LEVEL_REQ_HAMMER));
+				Assert.Contains("TargetScore: 400", game.Do("click CloseLevel", "click Level " + PowerUps.LEVEL_REQ_HAMMER));
 			}
 		}
 
@@ -153,17 +114,17 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				string shown = Cleared(game, Packages.MasterGateLevel - 1, 1);
 				Assert.Contains(", " + Packages.MasterGateLevel + " gated,", shown);
-				shown = Do(game, "click Level " + Packages.MasterGateLevel);
+				shown = game.Do("click Level " + Packages.MasterGateLevel);
 				Assert.Contains("GateStars: " + (Packages.MasterGateLevel - 1) + "/" + Packages.MasterGateStars, shown);
-				shown = Do(game, "click UnlockGate");
+				shown = game.Do("click UnlockGate");
 				Assert.Contains("popup: BuyCoinsPopup", shown);
 				Assert.Contains(", " + Packages.MasterGateLevel + " gated,", shown);
 				CurrencyManager.Instance.AwardCoins(100);
 				int cost = GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate);
-				shown = Do(game, "click CloseStore", "click UnlockGate");
+				shown = game.Do("click CloseStore", "click UnlockGate");
 				Assert.DoesNotContain("popup: LevelGate", shown);
 				Assert.Contains(", " + Packages.MasterGateLevel + " available,", shown);
 				Assert.Contains("Coins: " + (100 - cost), shown);
@@ -175,12 +136,12 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				Cleared(game, Packages.MasterGateLevel - 1, 1);
 				// Not connected: the gifts are not read; asking connects first, then asks every friend.
-				Do(game, "click Level " + Packages.MasterGateLevel, "click AskGateHelp", "wait 2", "click CloseRequests");
+				game.Do("click Level " + Packages.MasterGateLevel, "click AskGateHelp", "wait 2", "click CloseRequests");
 				Assert.Contains("REQUESTING_GATE", Sent(game));
-				string shown = Do(game, "click CloseGate", "click Level " + Packages.MasterGateLevel, "wait 1");
+				string shown = game.Do("click CloseGate", "click Level " + Packages.MasterGateLevel, "wait 1");
 				Assert.DoesNotContain("popup: LevelGate", shown);
 				Assert.Contains(", " + Packages.MasterGateLevel + " available,", shown);
 				Assert.DoesNotContain(SingletonMonoBehaviour<FacebookManager>.Instance.AppRequests, r => r.Data == "RECEIVED_GATE");
@@ -196,9 +157,9 @@ namespace Game.Tests
 			File.WriteAllText(Path.Combine(data, "facebook-graph.json"), graph.Replace("\"from\": \"100000000000005\", \"message\": \"Casey Brown helped you!\"", "\"from\": \"100000000000002\", \"message\": \"Alex Morgan helped you!\""));
 			using (Play game = new Play(dataPath: data))
 			{
-				ToMap(game);
+				game.ToMap();
 				Cleared(game, Packages.MasterGateLevel - 1, 1);
-				string shown = Do(game, "click Avatar", "wait 2", "click CloseRequests", "click Level " + Packages.MasterGateLevel, "wait 1");
+				string shown = game.Do("click Avatar", "wait 2", "click CloseRequests", "click Level " + Packages.MasterGateLevel, "wait 1");
 				Assert.Contains("popup: LevelGate", shown);
 				Assert.Contains("gate helpers: 2", shown);
 			}
@@ -211,13 +172,13 @@ namespace Game.Tests
 			using (Play game = new Play(developmentBuild: true))
 			{
 				game.WaitFor("Play");
-				Do(game, "click Cheats", "click UnlockLevels", "wait 1");
-				string shown = ToMap(game);
+				game.Do("click Cheats", "click UnlockLevels", "wait 1");
+				string shown = game.ToMap();
 				Assert.Contains("end available", shown);
 				Assert.Contains("marker: end", shown);
-				shown = Do(game, "click End");
+				shown = game.Do("click End");
 				Assert.Contains("popup: To Be Continued", shown);
-				Assert.DoesNotContain("popup: To Be Continued", Do(game, "click CloseContinued"));
+				Assert.DoesNotContain("popup: To Be Continued", game.Do("click CloseContinued"));
 			}
 		}
 
@@ -226,23 +187,24 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				SaveData.Lives = 3;
-				string shown = Do(game, "wait 1.1", "click LifeCounter");
+				// The counter looks once a second and shows the change a quarter second later.
+				string shown = game.Do("wait 1.5", "click LifeCounter");
 				Assert.Contains("label Lives: 3", shown);
 				Assert.Matches(@"LifeTimer: 19:5\d", shown);
 				Assert.Contains("LivesTitle: 3 Lives Left", shown);
 				Assert.Contains("notifications: on", shown);
-				Assert.Contains("notifications: off", Do(game, "click Notifications", "wait 0.1"));
+				Assert.Contains("notifications: off", game.Do("click Notifications", "wait 0.1"));
 				Assert.False(SingletonMonoBehaviour<NotificationManager>.Instance.NotificationsEnabled);
-				Assert.Contains("popup: BuyCoinsPopup", Do(game, "click RefillLives"));
+				Assert.Contains("popup: BuyCoinsPopup", game.Do("click RefillLives"));
 				CurrencyManager.Instance.AwardCoins(100);
-				shown = Do(game, "click CloseStore", "click LifeCounter", "click RefillLives", "wait 1.1");
+				shown = game.Do("click CloseStore", "click LifeCounter", "click RefillLives", "wait 1.1");
 				Assert.DoesNotContain("popup: GetMoreLives", shown);
 				Assert.Contains("label Lives: 5", shown);
 				Assert.Contains("LifeTimer: FULL", shown);
 				Assert.Contains("Coins: " + (100 - GameParameters.Instance.GetIntValue(GameParameters.Key.CostForExtraLives)), shown);
-				Do(game, "click LifeCounter", "click AskForLives", "wait 2");
+				game.Do("click LifeCounter", "click AskForLives", "wait 2");
 				Assert.Contains("REQUESTING_LIFE", Sent(game));
 			}
 		}
@@ -252,19 +214,19 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
-				string shown = Do(game, "click Store");
+				game.ToMap();
+				string shown = game.Do("click Store");
 				Assert.Contains("popup: BuyCoinsPopup", shown);
 				Assert.Equal(4, Regex.Matches(shown, "PackBonus: BONUS / ").Count);
 				Assert.Contains("PackPrice: $0.99", shown);
 				Assert.Contains("PackPrice: $19.99", shown);
-				shown = Do(game, "click Pack4", "wait 1");
+				shown = game.Do("click Pack4", "wait 1");
 				Assert.Contains("com.flurry.android.FlurryAgent.logEvent(Buy Coins Popup - Purchase Cancelled", string.Join("\n", AndroidJavaObject.StaticCalls));
 				Assert.Contains("popup: BuyCoinsPopup", shown);
 				Assert.DoesNotContain("LOADING", shown);
 				Assert.Contains("label Coins: 0", shown);
-				Assert.DoesNotContain("popup: BuyCoinsPopup", Do(game, "click CloseStore"));
-				Assert.Contains("popup: BuyCoinsPopup", Do(game, "click CoinBalance"));
+				Assert.DoesNotContain("popup: BuyCoinsPopup", game.Do("click CloseStore"));
+				Assert.Contains("popup: BuyCoinsPopup", game.Do("click CoinBalance"));
 			}
 		}
 
@@ -273,14 +235,14 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				Cleared(game, PowerUps.LEVEL_REQ_REINFORCE - 1, 1);
-				string shown = Do(game, "click Level " + PowerUps.LEVEL_REQ_REINFORCE, "click BuyGrenade");
+				string shown = game.Do("click Level " + PowerUps.LEVEL_REQ_REINFORCE, "click BuyGrenade");
 				Assert.Contains("PowerUpTitle: " + M3GameData.Main.powerupGrenadeTitle.ToUpper(), shown);
 				Assert.Contains("PowerUpCount: x0", shown);
-				Assert.Contains("popup: BuyCoinsPopup", Do(game, "click BuyPowerUp"));
+				Assert.Contains("popup: BuyCoinsPopup", game.Do("click BuyPowerUp"));
 				CurrencyManager.Instance.AwardCoins(100);
-				shown = Do(game, "click CloseStore", "click BuyPowerUp");
+				shown = game.Do("click CloseStore", "click BuyPowerUp");
 				Assert.Contains("PowerUpCount: x1", shown);
 				Assert.Contains("GrenadeCount: 1", shown);
 				Assert.Contains("Coins: " + (100 - PowerUps.CostForPowerup(PowerUps.Type.GameGrenade)), shown);
@@ -293,20 +255,20 @@ namespace Game.Tests
 			string data = Play.NewDataPath();
 			using (Play game = new Play(dataPath: data))
 			{
-				ToMap(game);
-				string shown = Do(game, "click Menu", "click Sound", "click Music");
+				game.ToMap();
+				string shown = game.Do("click Menu", "click Sound", "click Music");
 				Assert.Contains("SoundOff: sound off", shown);
 				Assert.Contains("MusicOff: music off", shown);
-				Assert.Contains("PageText: ", Do(game, "click Help"));
+				Assert.Contains("PageText: ", game.Do("click Help"));
 			}
 			using (Play game = new Play(dataPath: data))
 			{
-				ToMap(game);
-				string shown = Do(game, "click Menu");
+				game.ToMap();
+				string shown = game.Do("click Menu");
 				Assert.Contains("SoundOff: sound off", shown);
 				Assert.Contains("MusicOff: music off", shown);
-				Assert.DoesNotContain("SoundOff", Do(game, "click Sound"));
-				Do(game, "click Exit", "wait 2");
+				Assert.DoesNotContain("SoundOff", game.Do("click Sound"));
+				game.Do("click Exit", "wait 2");
 				game.WaitFor("buttons: Play");
 			}
 			Play.Delete(data);
@@ -317,21 +279,21 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				SaveData.Lives = 3;
-				string shown = Do(game, "click Avatar", "wait 2");
+				string shown = game.Do("click Avatar", "wait 2");
 				Assert.Contains("avatar: Facebook picture", shown);
 				Assert.Contains("RequestCount: 3", shown);
 				Assert.Contains("popup: FacebookRequestsPopup", shown);
 				Assert.Contains("RequestMessage: Alex Morgan sent you a life!\nlabel ReplyText: Accept", shown);
-				Do(game, "click Reply#1", "wait 0.5", "click Reply#1", "wait 0.5", "click Reply#1", "wait 0.5");
+				game.Do("click Reply#1", "wait 0.5", "click Reply#1", "wait 0.5", "click Reply#1", "wait 0.5");
 				Assert.Equal(4, SaveData.Lives);
 				Assert.Contains("\"to\":[\"100000000000003\"],\"message\":\"Sam Taylor sent you a life!\",\"data\":\"RECEIVED_LIFE\"", Sent(game));
 				Assert.Contains("\"to\":[\"100000000000004\"],\"message\":\"Sam Taylor helped you!\",\"data\":\"RECEIVED_GATE\"", Sent(game));
 				// Refreshed, only the gate gifts are left, which the badge doesn't count.
-				shown = Do(game, "click CloseRequests", "click Refresh", "wait 1");
+				shown = game.Do("click CloseRequests", "click Refresh", "wait 1");
 				Assert.DoesNotContain("RequestCount", shown);
-				shown = Do(game, "click Requests");
+				shown = game.Do("click Requests");
 				Assert.Contains("popup: FacebookRequestsPopup", shown);
 				Assert.DoesNotContain("RequestMessage", shown);
 			}
@@ -342,15 +304,15 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				ToMap(game);
+				game.ToMap();
 				Cleared(game, 1, 2, 3500);
-				string shown = Do(game, "click Avatar", "wait 2", "click CloseRequests", "click Level 1", "wait 2");
+				string shown = game.Do("click Avatar", "wait 2", "click CloseRequests", "click Level 1", "wait 2");
 				Assert.Contains("label Name: Alex\nlabel Score: 4200", shown);
 				Assert.Contains("banner ad: Top", shown);
 				// The next target is the friend just ahead of the player.
 				Assert.Contains("FriendScore: 4200", shown);
 				Assert.Contains("gift to Alex: ready", shown);
-				shown = Do(game, "click Gift#1", "click CloseLevel", "wait 1", "click Level 1", "wait 2");
+				shown = game.Do("click Gift#1", "click CloseLevel", "wait 1", "click Level 1", "wait 2");
 				Assert.Contains("gift to Alex: sent", shown);
 				Assert.Contains("gift to Jamie: ready", shown);
 				Assert.Contains("\"to\":[\"100000000000002\"],\"message\":\"Sam Taylor sent you a life!\"", Sent(game));
@@ -362,13 +324,13 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				string shown = ToMap(game);
+				string shown = game.ToMap();
 				Assert.Contains("event button: Art/EventDK_icon", shown);
-				shown = Do(game, "click EventButton", "wait 3");
+				shown = game.Do("click EventButton", "wait 3");
 				Assert.Contains("nodes: 1 available, 2 locked, 3 locked, 4 locked, end locked", shown);
 				Assert.Contains("event button: Art/MasterDK_icon", shown);
-				Assert.Contains("PowerUpsTitle", Do(game, "click Level 1"));
-				shown = Do(game, "click CloseLevel", "click EventButton", "wait 3");
+				Assert.Contains("PowerUpsTitle", game.Do("click Level 1"));
+				shown = game.Do("click CloseLevel", "click EventButton", "wait 3");
 				Assert.Contains("nodes: 1 available, 2 locked", shown);
 				Assert.Contains("21 locked, end locked", shown);
 			}
@@ -382,16 +344,16 @@ namespace Game.Tests
 			{
 				using (Play game = new Play(dataPath: data))
 				{
-					string shown = ToMap(game);
+					string shown = game.ToMap();
 					Assert.Contains("banner ad: Bottom", shown);
 					Assert.Equal(launch == 3, shown.Contains("interstitial ads shown: 1"));
 					if (launch == 3)
 					{
 						// Not twice within three minutes; the level hides the banner.
-						Do(game, "click Menu", "click Exit", "wait 2", "click Play");
-						shown = WaitFor(game, "map x:");
+						game.Do("click Menu", "click Exit", "wait 2", "click Play");
+						shown = game.WaitFor("map x:");
 						Assert.Contains("interstitial ads shown: 1", shown);
-						Assert.DoesNotContain("banner ad", Do(game, "click Level 1", "click PlayLevel", "wait 2"));
+						Assert.DoesNotContain("banner ad", game.Do("click Level 1", "click PlayLevel", "wait 2"));
 					}
 				}
 			}

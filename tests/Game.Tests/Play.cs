@@ -84,7 +84,8 @@ namespace Game.Tests
 		{
 			WaitFor("Play");
 			Do("click Play");
-			return WaitFor("scene: Overworld");
+			WaitFor("map x:");
+			return Do("wait 1");
 		}
 
 		/// <summary>What the game-server stand-in keeps, as text.</summary>

@@ -37,9 +37,11 @@ namespace UnityEngine.Hosting
 
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray())
-				if ((object)go.transform.parent == null)
-					DestroyNow(go);
+			// An OnDestroy may make a new object (a manager asked for again): destroy until none is left.
+			while (objects.Exists(go => !go.destroyed && (object)go.transform.parent == null))
+				foreach (GameObject go in objects.ToArray())
+					if (!go.destroyed && (object)go.transform.parent == null)
+						DestroyNow(go);
 			objects.Clear();
 			behaviours.Clear();
 			pendingStart.Clear();
