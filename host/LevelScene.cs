@@ -238,6 +238,7 @@ namespace Host
 			Button("KeepPlaying", oc.optionsPanel, go, "ToggleOptions");
 			oc.preResultsPanel = PreResults(popups);
 			oc.resultsPanel = Results(popups, oc);
+			Leaderboard(screen);
 			return oc;
 		}
 
@@ -348,6 +349,28 @@ namespace Host
 			loot.powerUpAnimationCount = Label("RewardCount", lootGo);
 			results.lootPanel = oc.lootPanel = loot;
 			return go;
+		}
+
+		/// <summary>The friends' leaderboard of the level, which the results slide up when Facebook is connected.</summary>
+		static void Leaderboard(GameObject screen)
+		{
+			GameObject go = Go("LeaderboardPanel", screen, false);
+			go.transform.localPosition = new Vector3(0f, -685f, 0f);
+			LeaderboardPanel panel = go.AddComponent<LeaderboardPanel>();
+			GameObject scroll = Go("LeaderboardScroll", go);
+			scroll.AddComponent<UIPanel>();
+			panel.dragPanel = scroll.AddComponent<UIDraggablePanel>();
+			panel.gridRoot = Go("LeaderboardGrid", scroll).AddComponent<UIGrid>();
+			panel.gridRoot.cellWidth = 120f;
+			Button("Me", go, go, "OnClickMe");
+			Button("NumberOne", go, go, "OnClickNumberOne");
+			panel.cellPrefab = Engine.CreatePrefab("LeaderboardCell");
+			LeaderboardCell cell = panel.cellPrefab.AddComponent<LeaderboardCell>();
+			cell.rankLabel = Label("Rank", panel.cellPrefab);
+			cell.nameLabel = Label("Name", panel.cellPrefab);
+			cell.scoreLabel = Label("FriendScore", panel.cellPrefab);
+			cell.avatarTexture = Go("Avatar", panel.cellPrefab).AddComponent<UITexture>();
+			cell.giftButton = Button("Gift", panel.cellPrefab, panel.cellPrefab, "OnClickGift").AddComponent<UISprite>();
 		}
 
 		/// <summary>No lives left to retry: the lives panel (refill with coins, ask friends, notifications).</summary>

@@ -55,7 +55,7 @@ namespace Host
 				"!2o Friend Well done! Match more supplies to reach the goal."),
 			new Spec("Score", "moves=2 score=1500 colors=AFGRW 4,6=G| 5,6=G 6,5=G 6,0=@"),
 			new Spec("Gems", "moves=10 gem=A:6 colors=AFGRW"),
-			new Spec("Slime", "moves=10 slime=4 colors=AFGRW 0,3=A~ 1,3=A~ 2,3=R~ 6,6=R~"),
+			new Spec("Slime", "moves=10 slime=3 colors=AFGRW 0,3=A~ 1,3=A~ 2,3=R~"),
 			new Spec("Fence", "moves=10 fence=2 colors=AFGRW 0,3=A# 5,5=A#"),
 			new Spec("Ice", "moves=10 ice=2 colors=AFGRW 0,3=A= 6,6=R="),
 			new Spec("Crate", "moves=10 crate=2 colors=AFGRW 2,4=C1 5,1=C2"),

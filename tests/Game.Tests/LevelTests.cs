@@ -1,4 +1,5 @@
 using System.IO;
+using Host;
 using System.Threading;
 using UnityEngine.Hosting;
 using Xunit;
@@ -8,17 +9,52 @@ namespace Game.Tests
 	/// <summary>The jobs of a level (L1-L12), each played through the host on the master package's puzzles.</summary>
 	public class LevelTests
 	{
-		/// <summary>Opens a level of the master package, with Random seeded, and waits out its objective sticker.</summary>
+		/// <summary>
+		/// Plays into a level of the master package as a player does: the title's Play (or back to the map),
+		/// the level's node and the level panel's Play, with the levels before it cleared and Random seeded;
+		/// then waits out the level's objective sticker.
+		/// </summary>
 		internal static string ToLevel(Play game, int level, int seed = 1)
 		{
-			if (!game.Session.Show().Contains("board:"))
+			bool title = !game.Session.Show().Contains("board:") && !Overworld.Show().Contains("map x:");
+			if (title)
 			{
 				game.WaitFor("Play");
 			}
+			PuzzlePackage master = PuzzlePackageManager.GetPackageByName("MasterDK");
+			for (int i = 1; i < level; i++)
+			{
+				if (SaveData.GetStars(master.GetLevelData(i)) == 0)
+				{
+					SaveData.SaveScore(master.GetLevelData(i), 1000);
+					SaveData.SaveStars(master.GetLevelData(i), 3);
+				}
+			}
+			if (title)
+			{
+				game.Do("click Play");
+			}
+			else
+			{
+				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("Overworld");
+				game.Do("wait 1");
+			}
+			for (int i = 0; i < 20 && !Overworld.Show().Contains("map x:"); i++)
+			{
+				game.Do("wait 0.5");
+			}
+			game.Do("wait 1");
 			Engine.Seed(seed);
-			SceneManager scenes = SingletonMonoBehaviour<SceneManager>.Instance;
-			scenes.CurrentLevelData = PuzzlePackageManager.GetPackageByName("MasterDK").GetLevelData(level);
-			scenes.LoadLevel("LevelScene");
+			if (Overworld.Click("Level " + level) != null)
+			{
+				game.Do("click PlayLevel");
+			}
+			else
+			{
+				// A node the map doesn't show yet (its later pages): what the level panel's Play does.
+				SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = master.GetLevelData(level);
+				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("LevelScene");
+			}
 			game.Do("wait 1");
 			game.WaitFor("board:");
 			return game.Do("wait 4");
@@ -70,12 +106,8 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				game.WaitFor("Play");
-				Engine.Seed(1);
-				SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = PuzzlePackageManager.GetPackageByName("MasterDK").GetLevelData(16);
-				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("LevelScene");
-				game.WaitFor("No more moves! Shuffling...");
-				string shown = game.Do("wait 4");
+				string shown = ToLevel(game, 16);
+				Assert.DoesNotContain("    0 A   F   G   R   W   A   F", shown);
 				Assert.DoesNotContain("hint:", shown);
 				Thread.Sleep(3100);
 				Assert.Contains("hint:", game.Do("wait 0.5"));
@@ -88,7 +120,7 @@ namespace Game.Tests
 			string[][] levels =
 			{
 				new[] { "3", "swipe 2 2 down", "objective: gem A 3/6" },
-				new[] { "4", "swipe 2 2 down", "objective: slime 3/4" },
+				new[] { "4", "swipe 2 2 down", "objective: slime 3/3" },
 				new[] { "5", "swipe 2 2 down", "objective: fence 1/2" },
 				new[] { "6", "swipe 2 2 down", "objective: ice 1/2" },
 				new[] { "7", "swipe 2 2 down", "objective: crate 1/2" },
@@ -142,7 +174,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PowerUpsFromTheInventory()
+		public void PowerUpsFromTheInventoryOrBought()
 		{
 			using (Play game = new Play(true))
 			{
@@ -150,22 +182,33 @@ namespace Game.Tests
 				game.Do("click Cheats", "click Restock");
 				string shown = ToLevel(game, 19);
 				Assert.Contains("SniperShotCount: 6", shown);
-				Assert.Contains("BodyguardCount: 2", shown);
 				shown = game.Do("click SniperShot", "tap 4 4", "wait 2");
 				Assert.Contains("SniperShotCount: 5", shown);
 				Assert.Contains("score: 50  moves: 3", shown);
 				shown = game.Do("click Bodyguard", "tap 3 3", "wait 2");
 				Assert.Contains("BodyguardCount: 1", shown);
 				Assert.Contains("    3 A   A   R   B", shown);
+				shown = game.Do("click Grenade", "click UsePowerUp", "wait 1");
+				Assert.Contains("GrenadeCount: 3", shown);
+				Assert.Contains("@", Board(shown));
+			}
+			using (Play game = new Play())
+			{
+				ToLevel(game, 19);
+				CurrencyManager.Instance.AwardCoins(5);
+				Assert.Contains("popup: BuyPowerupsPopup", game.Do("click SniperShot"));
+				string shown = game.Do("click BuyPowerUp", "click UsePowerUp", "tap 4 4", "wait 2");
+				Assert.Contains("score: 50  moves: 3", shown);
+				Assert.Equal(0, CurrencyManager.Instance.Balance);
 			}
 		}
 
 		[Fact]
-		public void AWinPlaysTheMadnessAndSavesTheStarsAndTheLifeAndTheReward()
+		public void AWinPlaysTheMadnessSavesTheStarsGivesTheLifeBackAndOpensTheNextNode()
 		{
 			using (Play game = new Play())
 			{
-				ToLevel(game, 20);
+				ToLevel(game, 4);
 				game.Do("swipe 2 2 down", "wait 1.5");
 				Assert.Equal(4, SaveData.Lives);
 				game.WaitFor("zombie madness!");
@@ -173,6 +216,19 @@ namespace Game.Tests
 				game.WaitFor("Star3: *");
 				Assert.Equal(5, SaveData.Lives);
 				Assert.Equal(3, SaveData.GetStars(SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData));
+				game.Do("click Continue", "wait 1");
+				for (int i = 0; i < 20 && !Overworld.Show().Contains("map x:"); i++)
+				{
+					game.Do("wait 0.5");
+				}
+				Assert.Contains("4 cleared***, 5 available", Overworld.Show());
+			}
+			// A first three-star win from level 19 on brings its reward: this level's, a sniper shot.
+			using (Play game = new Play())
+			{
+				ToLevel(game, 20);
+				game.Do("swipe 2 2 down");
+				game.WaitFor("LEVEL COMPLETE!", 20);
 				Assert.Contains("SniperShotCount: 1", game.Do("wait 6"));
 			}
 		}
@@ -228,6 +284,9 @@ namespace Game.Tests
 				game.Do("click Retry");
 				shown = game.WaitFor("score: 0  moves: 2");
 				Assert.DoesNotContain("LEVEL FAILED", shown);
+				game.Do("wait 4", "click Menu", "click QuitLevel", "wait 1", "click QuitConfirm", "wait 1");
+				SaveData.Lives = 0;
+				Assert.Contains("LivesTitle: No More Lives", game.Do("click Retry"));
 			}
 		}
 
@@ -249,6 +308,12 @@ namespace Game.Tests
 				Assert.Contains("Speech: Well done!", shown);
 				Assert.DoesNotContain("///", shown);
 				Assert.DoesNotContain("Speech:", game.Do("click TutorialGuy"));
+				// A power-up lesson: coins for the first sniper shot, which then clears the shown tile.
+				Assert.Contains("SniperLesson: Tap the sniper shot!", ToLevel(game, 12));
+				shown = game.Do("click SniperShot", "click BuyPowerUp", "click UsePowerUp");
+				Assert.Contains("Speech: Tap the glowing tile", shown);
+				Assert.Contains("    5 /// /// /// /// W ! /// ///", shown);
+				Assert.Contains("score: 50", game.Do("tap 4 5", "wait 2"));
 			}
 		}
 
@@ -268,13 +333,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ResultsShareAThreeStarScoreAndRateTheGame()
+		public void ResultsShowTheFriendsShareAThreeStarScoreAndRateTheGame()
 		{
 			using (Play game = new Play())
 			{
+				game.WaitFor("Play");
+				game.Do("click Facebook", "wait 2");
 				ToLevel(game, 19);
 				game.Do("swipe 2 2 down");
 				game.WaitFor("LEVEL COMPLETE!", 20);
+				Assert.Contains("Rank: 1", game.WaitFor("Name: Alex"));
 				game.Do("click Share", "wait 1");
 				Assert.Contains("I just scored", File.ReadAllText(Path.Combine(game.DataPath, "facebook-graph.json")));
 				Assert.Contains("review asked", game.Do("click Rate"));
