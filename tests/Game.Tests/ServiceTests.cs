@@ -96,6 +96,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheMapReportsStarsAndAchievementsToPlayGames()
+		{
+			using (Play game = new Play(developmentBuild: true))
+			{
+				game.WaitFor("Play");
+				game.Do("click Cheats", "click UnlockLevels", "wait 1");
+				game.ToMap();
+				int stars = SaveData.GetTotalStars(Master);
+				Assert.Equal(stars, PlayGameServices.GetScore("LEADERBOARD_ID_STARS"));
+				Assert.Contains(PlayGameServices.getAllAchievementMetadata(), a => a.completedSteps == stars);
+			}
+		}
+
+		[Fact]
 		public void TenThreeStarWinsOfAVersionAskForAReviewOnce()
 		{
 			using (Play game = new Play())

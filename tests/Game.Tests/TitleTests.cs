@@ -28,6 +28,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PlayRunsTheTransitionIntoTheMap()
+		{
+			using (Play game = new Play())
+			{
+				game.WaitFor("Play");
+				game.Do("click Play");
+				Assert.True(SingletonMonoBehaviour<SceneManager>.Instance.IsLoadingLevel);
+				game.WaitFor("scene: TransitionEndScene");
+				game.WaitFor("scene: Overworld");
+				game.Do("wait 1");
+				Assert.False(SingletonMonoBehaviour<SceneManager>.Instance.IsLoadingLevel);
+				Assert.Null(Object.FindObjectOfType<TitlePanel>());
+				Assert.Null(Object.FindObjectOfType<TransitionScene>());
+			}
+		}
+
+		[Fact]
 		public void SettingsOpenAndCloseAndNotificationsAreRemembered()
 		{
 			string data = Play.NewDataPath();
