@@ -1,5 +1,4 @@
 using System.IO;
-using Host;
 using System.Threading;
 using UnityEngine.Hosting;
 using Xunit;
@@ -16,7 +15,7 @@ namespace Game.Tests
 		/// </summary>
 		internal static string ToLevel(Play game, int level, int seed = 1)
 		{
-			bool title = !game.Session.Show().Contains("board:") && !Overworld.Show().Contains("map x:");
+			bool title = game.Session.Show().Contains("scene: TitleScene");
 			if (title)
 			{
 				game.WaitFor("Play");
@@ -39,23 +38,10 @@ namespace Game.Tests
 				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("Overworld");
 				game.Do("wait 1");
 			}
-			for (int i = 0; i < 20 && !Overworld.Show().Contains("map x:"); i++)
-			{
-				game.Do("wait 0.5");
-			}
+			game.WaitFor("map x:");
 			game.Do("wait 1");
 			Engine.Seed(seed);
-			if (Overworld.Click("Level " + level) != null)
-			{
-				game.Do("click PlayLevel");
-			}
-			else
-			{
-				// A node the map doesn't show yet (its later pages): what the level panel's Play does.
-				SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = master.GetLevelData(level);
-				SingletonMonoBehaviour<SceneManager>.Instance.LoadLevel("LevelScene");
-			}
-			game.Do("wait 1");
+			game.Do("click Level " + level, "click PlayLevel", "wait 1");
 			game.WaitFor("board:");
 			return game.Do("wait 4");
 		}
@@ -217,11 +203,7 @@ namespace Game.Tests
 				Assert.Equal(5, SaveData.Lives);
 				Assert.Equal(3, SaveData.GetStars(SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData));
 				game.Do("click Continue", "wait 1");
-				for (int i = 0; i < 20 && !Overworld.Show().Contains("map x:"); i++)
-				{
-					game.Do("wait 0.5");
-				}
-				Assert.Contains("4 cleared***, 5 available", Overworld.Show());
+				Assert.Contains("4 cleared***, 5 available", game.WaitFor("map x:"));
 			}
 			// A first three-star win from level 19 on brings its reward: this level's, a sniper shot.
 			using (Play game = new Play())
