@@ -229,7 +229,8 @@ namespace Host
 			words.tweenAlpha = Tween<TweenSpriteAlpha>(word, 2f, combo, "OnFinish");
 			oc.comboWords = words;
 
-			oc.mapMenu = Menu(go, oc);
+			oc.mapMenu = Overworld.Menu(go, oc.gameObject);
+			Button("QuitLevel", oc.mapMenu.dropMenu, oc.gameObject, "ToggleOptions");
 			oc.helpPanel = oc.mapMenu.helpPanel = TitleScene.HelpPanel(popups);
 			oc.optionsPanel = Go("OptionsPanel", popups, false);
 			oc.optionsPanel.AddComponent<OptionsPanel>();
@@ -238,7 +239,7 @@ namespace Host
 			Button("KeepPlaying", oc.optionsPanel, go, "ToggleOptions");
 			oc.preResultsPanel = PreResults(popups);
 			oc.resultsPanel = Results(popups, oc);
-			Leaderboard(screen);
+			Overworld.Leaderboard(screen);
 			return oc;
 		}
 
@@ -264,23 +265,6 @@ namespace Host
 			cell.aeAnimator = go.AddComponent<AEAnimator>();
 			cell.label = Label(name, go);
 			return cell;
-		}
-
-		/// <summary>The level's drop menu: sound, music, help and quit.</summary>
-		static MapMenu Menu(GameObject parent, ObjectiveController oc)
-		{
-			GameObject go = Go("MapMenu", parent);
-			MapMenu menu = go.AddComponent<MapMenu>();
-			Button("Menu", go, go, "ToggleDropMenu");
-			menu.overlay = Button("CloseMenu", go, go, "ToggleDropMenu", false);
-			menu.dropMenu = Go("DropMenu", go, false);
-			Button("Sound", menu.dropMenu, go, "MuteSound");
-			menu.soundCheckmark = Label("SoundOff", menu.dropMenu, "sound off").gameObject;
-			Button("Music", menu.dropMenu, go, "MuteMusic");
-			menu.musicCheckmark = Label("MusicOff", menu.dropMenu, "music off").gameObject;
-			Button("Help", menu.dropMenu, oc.gameObject, "ToggleHelp");
-			Button("QuitLevel", menu.dropMenu, oc.gameObject, "ToggleOptions");
-			return menu;
 		}
 
 		/// <summary>Out of moves, time or against fire: continue with coins, free after a video, or end.</summary>
@@ -330,7 +314,7 @@ namespace Host
 			results.rateButton = Button("Rate", go, go, "Rate");
 			results.shareButton = Button("Share", go, go, "Share");
 			results.lootLabel = Label("LootMessage", go);
-			results.noLivesPopup = NoLives(go);
+			results.noLivesPopup = Overworld.GetMoreLivesPanel(go, "NoLivesPopup").gameObject;
 			Popups.CoinBalance(go, null, "OnBuyClick");
 
 			GameObject lootGo = Go("LootPanel", go);
@@ -348,46 +332,6 @@ namespace Host
 			loot.powerUpAnimationBubble = Go("RewardBubble", lootGo).AddComponent<UISprite>();
 			loot.powerUpAnimationCount = Label("RewardCount", lootGo);
 			results.lootPanel = oc.lootPanel = loot;
-			return go;
-		}
-
-		/// <summary>The friends' leaderboard of the level, which the results slide up when Facebook is connected.</summary>
-		static void Leaderboard(GameObject screen)
-		{
-			GameObject go = Go("LeaderboardPanel", screen, false);
-			go.transform.localPosition = new Vector3(0f, -685f, 0f);
-			LeaderboardPanel panel = go.AddComponent<LeaderboardPanel>();
-			GameObject scroll = Go("LeaderboardScroll", go);
-			scroll.AddComponent<UIPanel>();
-			panel.dragPanel = scroll.AddComponent<UIDraggablePanel>();
-			panel.gridRoot = Go("LeaderboardGrid", scroll).AddComponent<UIGrid>();
-			panel.gridRoot.cellWidth = 120f;
-			Button("Me", go, go, "OnClickMe");
-			Button("NumberOne", go, go, "OnClickNumberOne");
-			panel.cellPrefab = Engine.CreatePrefab("LeaderboardCell");
-			LeaderboardCell cell = panel.cellPrefab.AddComponent<LeaderboardCell>();
-			cell.rankLabel = Label("Rank", panel.cellPrefab);
-			cell.nameLabel = Label("Name", panel.cellPrefab);
-			cell.scoreLabel = Label("FriendScore", panel.cellPrefab);
-			cell.avatarTexture = Go("Avatar", panel.cellPrefab).AddComponent<UITexture>();
-			cell.giftButton = Button("Gift", panel.cellPrefab, panel.cellPrefab, "OnClickGift").AddComponent<UISprite>();
-		}
-
-		/// <summary>No lives left to retry: the lives panel (refill with coins, ask friends, notifications).</summary>
-		static GameObject NoLives(GameObject parent)
-		{
-			GameObject go = Go("NoLivesPopup", parent, false);
-			GetMoreLives lives = go.AddComponent<GetMoreLives>();
-			lives.titleLabel = Label("LivesTitle", go);
-			GameObject timer = Go("LivesTimer", go);
-			lives.timerObjects = new[] { timer };
-			lives.timerLabel = Label("NextLife", timer);
-			lives.askFriendsButton = Button("AskFriends", go, go, "AskFriendsClicked");
-			lives.getMoreLivesButton = Button("RefillLives", go, go, "GetMoreLivesClicked");
-			lives.coinLabel = Label("RefillCost", lives.getMoreLivesButton);
-			lives.coinBalance = Popups.CoinBalance(go, null, "OnBuyClick");
-			lives.notificationToggleSprite = Button("Notifications", go, go, "NotificationClicked").AddComponent<UISprite>();
-			Button("CloseLives", go, go, "Dismiss");
 			return go;
 		}
 	}

@@ -96,9 +96,10 @@ namespace Host
 			map.playerMarker = markerObject;
 		}
 
-		static GetMoreLives GetMoreLivesPanel(GameObject popups)
+		/// <summary>The lives panel (refill with coins, ask friends, notifications), of the map and of the level's results.</summary>
+		public static GetMoreLives GetMoreLivesPanel(GameObject popups, string name = "GetMoreLives")
 		{
-			GameObject go = Go("GetMoreLives", popups, false);
+			GameObject go = Go(name, popups, false);
 			GetMoreLives panel = go.AddComponent<GetMoreLives>();
 			panel.titleLabel = Label("LivesTitle", go);
 			GameObject timer = Go("NextLife", go);
@@ -116,7 +117,15 @@ namespace Host
 
 		static void MapMenu(GameObject screen)
 		{
-			GameObject go = Go("MapMenu", screen);
+			MapMenu menu = Menu(screen, null);
+			Button("Exit", menu.dropMenu, menu.gameObject, "ExitToMainMenu");
+			menu.helpPanel = TitleScene.HelpPanel(screen);
+		}
+
+		/// <summary>The drop menu of the map and the level: sound, music and help (sent to helpTarget, or the menu).</summary>
+		public static MapMenu Menu(GameObject parent, GameObject helpTarget)
+		{
+			GameObject go = Go("MapMenu", parent);
 			MapMenu menu = go.AddComponent<MapMenu>();
 			Button("Menu", go, go, "ToggleDropMenu");
 			menu.overlay = Button("CloseMenu", go, go, "ToggleDropMenu", false);
@@ -125,9 +134,8 @@ namespace Host
 			menu.soundCheckmark = Label("SoundOff", menu.dropMenu, "sound off").gameObject;
 			Button("Music", menu.dropMenu, go, "MuteMusic");
 			menu.musicCheckmark = Label("MusicOff", menu.dropMenu, "music off").gameObject;
-			Button("Help", menu.dropMenu, go, "ToggleHelp");
-			Button("Exit", menu.dropMenu, go, "ExitToMainMenu");
-			menu.helpPanel = TitleScene.HelpPanel(screen);
+			Button("Help", menu.dropMenu, helpTarget ?? go, "ToggleHelp");
+			return menu;
 		}
 
 		/// <summary>"LocationPanel" (found by name, so always active) and its panel, shown over the map.</summary>
@@ -161,8 +169,8 @@ namespace Host
 			Button("CloseLevel", panel, go, "DismissPanel");
 		}
 
-		/// <summary>The friends' leaderboard, waiting below the screen (y -685) until the level panel slides it up.</summary>
-		static void Leaderboard(GameObject screen)
+		/// <summary>The friends' leaderboard, waiting below the screen (y -685) until the level panel (or the level's results) slides it up.</summary>
+		public static void Leaderboard(GameObject screen)
 		{
 			GameObject go = Go("LeaderboardPanel", screen, false);
 			LeaderboardPanel panel = go.AddComponent<LeaderboardPanel>();
