@@ -90,8 +90,6 @@ namespace Host
 			GameObject popups, screen;
 			GuiRoot(out popups, out screen);
 			Scenes.Audio();
-			GameObject music = Go("Music");
-			music.AddComponent<MusicController>().source = music.AddComponent<AudioSource>();
 			UITexture background = Go("Background Display", screen).AddComponent<UITexture>();
 			// The objectives come first: ObjectiveController.Start sets Main before GameModule.Start loads the level.
 			ObjectiveController objectives = Objectives(screen, popups);

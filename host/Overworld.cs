@@ -25,8 +25,6 @@ namespace Host
 			GameObject popups, screen;
 			GuiRoot(out popups, out screen);
 			Scenes.Audio();
-			GameObject music = Go("Music");
-			music.AddComponent<MusicController>().source = music.AddComponent<AudioSource>();
 
 			PopupMenu popupMenu = Go("PopupMenu", screen).AddComponent<PopupMenu>();
 			popupMenu.getMoreLivesPopup = GetMoreLivesPanel(popups);

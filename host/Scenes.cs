@@ -33,7 +33,7 @@ namespace Host
 			Transition("Transition", "DoneTransitioning", false);
 		}
 
-		/// <summary>The music and sound sources that AudioController plays through.</summary>
+		/// <summary>The sound sources that AudioController plays through, and its music source, which MusicController mutes.</summary>
 		public static GameObject Audio()
 		{
 			GameObject go = Go("AudioController");
@@ -42,7 +42,7 @@ namespace Host
 				Go("Source " + i, go).AddComponent<AudioSource>();
 			}
 			GameObject music = Engine.CreatePrefab("MusicSource");
-			music.AddComponent<AudioSource>();
+			music.AddComponent<MusicController>().source = music.AddComponent<AudioSource>();
 			go.AddComponent<AudioController>().musicSourcePrefab = music;
 			return go;
 		}

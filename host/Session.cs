@@ -150,11 +150,12 @@ namespace Host
 			foreach (GameObject go in ActiveObjects())
 			{
 				UILabel label = go.GetComponent<UILabel>();
-				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+				// The map's nodes are summed up by the map's own lines (`click Level N` taps one).
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text) && go.GetComponentInParent<MapNode>() == null)
 				{
 					sb.Append("label ").Append(Name(go)).Append(": ").Append(label.text.Replace("\n", " / ")).Append('\n');
 				}
-				if (Clickable(go) && !buttons.Contains(Name(go)))
+				if (Clickable(go) && !buttons.Contains(Name(go)) && go.GetComponentInParent<MapNode>() == null)
 				{
 					buttons.Add(Name(go));
 				}
