@@ -14,8 +14,20 @@ namespace Host
 			Prefab("UI/Transition", Transition("Transition", "LoadNextScene", true));
 			Popups.Register();
 			Packages.Register();
+			Store();
 			LevelScene.Register();
 			Overworld.Register();
+		}
+
+		/// <summary>The billing inventory of the game's project: its four coin packs.</summary>
+		static void Store()
+		{
+			string[] prices = { "$0.99", "$4.99", "$9.99", "$19.99" };
+			Unibiller.Inventory.Clear();
+			for (int i = 0; i < prices.Length; i++)
+			{
+				Unibiller.Inventory.Add(new PurchasableItem(CurrencyManager.CURRENCY_PACK_ID_PREFIX + (i + 1), prices[i]));
+			}
 		}
 
 		/// <summary>The scene change: a fade whose tween sends LoadNextScene (start) or DoneTransitioning (end).</summary>

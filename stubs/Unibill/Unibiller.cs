@@ -1,10 +1,10 @@
 // Stand-in for the Unibill billing plugin (Unibiller, PurchasableItem, PurchaseEvent, UnibillState).
-// A plain replacement that lets the game's code run headless: the store lists the game's coin packs,
-// every purchase ends cancelled (unpaid), and the virtual currency ledger is kept in PlayerPrefs.
+// A plain replacement that lets the game's code run headless: the store lists the products the host
+// sets up as the project's inventory (the coin packs), every purchase ends cancelled (unpaid), and
+// the virtual currency ledger is kept in PlayerPrefs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using UnityEngine;
 
 public enum UnibillState
@@ -39,9 +39,10 @@ public class PurchaseEvent
 public static class Unibiller
 {
 	const string CURRENCY_KEY = "Unibill.currency.";
-	static readonly string[] PACK_PRICES = { "$0.99", "$4.99", "$9.99", "$19.99" };
-
 	static List<PurchasableItem> items;
+
+	/// <summary>The store's products as the game's project sets them up (the host fills it).</summary>
+	public static readonly List<PurchasableItem> Inventory = new List<PurchasableItem>();
 
 	public static event Action<UnibillState> onBillerReady;
 	public static event Action<PurchasableItem> onPurchaseCancelled;
@@ -59,7 +60,7 @@ public static class Unibiller
 	// Builds the inventory (the store's product list), adds any runtime products, and reports ready.
 	public static void Initialise(List<PurchasableItem> runtimeProducts)
 	{
-		items = Inventory();
+		items = new List<PurchasableItem>(Inventory);
 		if (runtimeProducts != null)
 		{
 			items.AddRange(runtimeProducts);
@@ -144,26 +145,5 @@ public static class Unibiller
 	{
 		PlayerPrefs.SetString(CURRENCY_KEY + currencyId, balance.ToString(CultureInfo.InvariantCulture));
 		PlayerPrefs.Save();
-	}
-
-	// The inventory is set up in the game's project; here it is the game's four coin packs, whose ids
-	// are its CurrencyManager.CURRENCY_PACK_ID_PREFIX followed by 1 to 4.
-	static List<PurchasableItem> Inventory()
-	{
-		List<PurchasableItem> list = new List<PurchasableItem>();
-		foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-		{
-			Type manager = assembly.GetType("CurrencyManager");
-			FieldInfo prefix = manager == null ? null : manager.GetField("CURRENCY_PACK_ID_PREFIX");
-			if (prefix != null)
-			{
-				for (int i = 0; i < PACK_PRICES.Length; i++)
-				{
-					list.Add(new PurchasableItem((string)prefix.GetValue(null) + (i + 1), PACK_PRICES[i]));
-				}
-				break;
-			}
-		}
-		return list;
 	}
 }
