@@ -5,7 +5,8 @@ namespace Host
 {
 	/// <summary>
 	/// The level packages: the master package "MasterDK/MasterDK" that ships with the game, with one
-	/// level for each kind of objective, a star gate partway and its map page.
+	/// level for each kind of objective and a star gate partway; what the bucket's bundles hold (a
+	/// newer master package and the event package). Their map pages are MapPages'.
 	/// </summary>
 	public static class Packages
 	{

@@ -3,7 +3,7 @@ using UnityEngine.Hosting;
 
 namespace Host
 {
-	/// <summary>Touches on the board and the map, through the FingerGestures events (filled with those scenes).</summary>
+	/// <summary>Touches on the board and the map, through the FingerGestures events.</summary>
 	public static class Touches
 	{
 		/// <summary>A finger down on the board's tile, moved 80 pixels toward DIR, then up, a frame between steps.</summary>
