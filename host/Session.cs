@@ -17,7 +17,7 @@ namespace Host
 		public bool Quit { get { return Engine.QuitRequested; } }
 
 		/// <summary>Where HTTP goes instead of the stand-in game server (the setting GAME_SERVER_URL); null starts the stand-in.</summary>
-		public string ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		public string ServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL") is string url && url != "" ? url : null;
 
 		public void Start()
 		{

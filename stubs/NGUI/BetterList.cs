@@ -77,11 +77,18 @@ public class BetterList<T>
 		buffer[size] = default(T);
 	}
 
+	// Trims the buffer to size and returns it: an empty list has no buffer, and gives null.
 	public T[] ToArray()
 	{
-		T[] result = new T[size];
-		if (size > 0) Array.Copy(buffer, result, size);
-		return result;
+		if (size == 0)
+			buffer = null;
+		else if (size < buffer.Length)
+		{
+			T[] trimmed = new T[size];
+			Array.Copy(buffer, trimmed, size);
+			buffer = trimmed;
+		}
+		return buffer;
 	}
 
 	// Stable insertion sort: equal items keep their order.

@@ -46,7 +46,14 @@ namespace Game.Tests
 			}
 			Assert.DoesNotContain("error:", output.ToString());
 			Assert.DoesNotContain("no button", output.ToString());
+			NoErrors();
 			return Session.Show();
+		}
+
+		/// <summary>Fails on an exception that the game threw and the engine stand-in logged, as Unity's console would show it.</summary>
+		public static void NoErrors()
+		{
+			Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors));
 		}
 
 		/// <summary>The names of the buttons that `show` lists.</summary>
@@ -70,10 +77,12 @@ namespace Game.Tests
 				string shown = Session.Show();
 				if (shown.Contains(text))
 				{
+					NoErrors();
 					return shown;
 				}
 				Engine.Step();
 			}
+			NoErrors();
 			string last = Session.Show();
 			Assert.Contains(text, last);
 			return last;
@@ -118,6 +127,7 @@ namespace Game.Tests
 			{
 				Delete(DataPath);
 			}
+			NoErrors();
 		}
 
 		public static void Delete(string dataPath)
