@@ -560,7 +560,11 @@ public class SaveData
 
     public static void ClearSaveFile()
     {
-        packageSaveData.Clear();
+        // Each package stays, emptied, so that the save writes its levels over the old ones.
+        foreach ( string package in new List<string>( packageSaveData.Keys ) )
+        {
+            packageSaveData[package] = new PackageSaveData();
+        }
         OneTimeDeals.Clear();
 
         SingletonMonoBehaviour<CurrencyManager>.Instance.ResetCoins();

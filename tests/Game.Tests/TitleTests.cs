@@ -85,7 +85,8 @@ namespace Game.Tests
 		[Fact]
 		public void ResetAfterConfirmationWipesProgressAndCancelKeepsIt()
 		{
-			using (Play game = new Play(developmentBuild: true))
+			string data = Play.NewDataPath();
+			using (Play game = new Play(developmentBuild: true, dataPath: data))
 			{
 				game.WaitFor("Play");
 				game.Do("click Cheats", "click UnlockLevels", "wait 1");
@@ -97,6 +98,13 @@ namespace Game.Tests
 				Assert.Equal(0, SaveData.GetTotalStars(master));
 				Assert.Equal(SaveData.LIFE_MAXIMUM, SaveData.Lives);
 			}
+			// The reset lasts: the next run starts from nothing too.
+			using (Play game = new Play(dataPath: data))
+			{
+				Assert.Contains("nodes: 1 available, 2 locked", game.ToMap());
+				Assert.Equal(SaveData.LIFE_MAXIMUM, SaveData.Lives);
+			}
+			Play.Delete(data);
 		}
 
 		[Fact]
