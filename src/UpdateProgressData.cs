@@ -17,7 +17,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 [System.Serializable]
-public class UpdateProgressData : RequestData, ISerializable
+public class UpdateProgressData : RequestData, ISerializable, IDeserializationCallback
 {
     [System.Serializable]
     private class SessionData : ISerializable
@@ -147,12 +147,19 @@ public class UpdateProgressData : RequestData, ISerializable
     private List<PlayData> playLog = new List<PlayData>();
 
     public UpdateProgressData() {}
+    private SessionData[] sessionData;
+    private PlayData[] playData;
+
     public UpdateProgressData(SerializationInfo info, StreamingContext context)
     {
-        SessionData[] sessionData = (SessionData[]) info.GetValue("sessionLog", typeof(object));
-        sessionLog.AddRange(sessionData);
+        sessionData = (SessionData[]) info.GetValue("sessionLog", typeof(object));
+        playData = (PlayData[]) info.GetValue("playLog", typeof(object));
+    }
 
-        PlayData[] playData = (PlayData[]) info.GetValue("playLog", typeof(object));
+    // The arrays' elements are filled in only once the whole graph is read.
+    public void OnDeserialization(object sender)
+    {
+        sessionLog.AddRange(sessionData);
         playLog.AddRange(playData);
     }
 

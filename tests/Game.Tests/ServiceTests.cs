@@ -77,6 +77,12 @@ namespace Game.Tests
 		public void SessionAndPlayLogsReachTheServerAndEventsTheAnalytics()
 		{
 			string data = Play.NewDataPath();
+			// While the server can't be reached, a play is kept for a later upload.
+			using (Play game = new Play(dataPath: data, serverUrl: "http://127.0.0.1:1"))
+			{
+				LevelTests.ToLevel(game, 1);
+				game.Do("click Menu", "click QuitLevel", "wait 1", "click QuitConfirm", "wait 1");
+			}
 			using (Play game = new Play(dataPath: data))
 			{
 				game.WaitFor("Play");
@@ -91,6 +97,7 @@ namespace Game.Tests
 			{
 				game.Do("wait 1");
 				Assert.Contains("\"session_log\":[{", game.ServerState());
+				Assert.Contains("\"outcome\":\"quit\"", game.ServerState());
 			}
 			Play.Delete(data);
 		}
