@@ -12,6 +12,8 @@ namespace Host
 			GameObject popups, panel;
 			GuiRoot(out popups, out panel);
 			Scenes.Audio();
+			// The game's parameters start with the title, and ask the server for its values.
+			Go("GameParameters").AddComponent<GameParameters>();
 
 			GameObject title = Go("TitlePanel", panel);
 			TitlePanel titlePanel = title.AddComponent<TitlePanel>();

@@ -60,11 +60,13 @@ namespace Game.Tests
 		public void GameParametersComeFromTheServerAndAreRemembered()
 		{
 			string data = Play.NewDataPath();
+			// A new player's first launch: the first popup already shows the server's values.
 			using (Play game = new Play(dataPath: data))
 			{
-				GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate);
-				game.Do("wait 1");
-				Assert.Equal(40, GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate));
+				game.ToMap();
+				string shown = game.Do("click Store");
+				Assert.Contains("PackCoins: 650", shown);
+				Assert.Contains("PackBonus: BONUS / 30%", shown);
 			}
 			using (Play game = new Play(dataPath: data, serverUrl: "http://127.0.0.1:1"))
 			{
