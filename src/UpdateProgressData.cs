@@ -146,10 +146,10 @@ public class UpdateProgressData : RequestData, ISerializable, IDeserializationCa
     private List<SessionData> sessionLog = new List<SessionData>();
     private List<PlayData> playLog = new List<PlayData>();
 
-    public UpdateProgressData() {}
     private SessionData[] sessionData;
     private PlayData[] playData;
 
+    public UpdateProgressData() {}
     public UpdateProgressData(SerializationInfo info, StreamingContext context)
     {
         sessionData = (SessionData[]) info.GetValue("sessionLog", typeof(object));
