@@ -270,6 +270,7 @@ namespace Host
 		{
 			GameObject go = Go("PreResultsPanel", popups, false);
 			PreResultsPanel panel = go.AddComponent<PreResultsPanel>();
+			go.AddComponent<OverlayPopupPanel>();
 			panel.titleLabel = Label("PreResultsTitle", go);
 			GameObject free = Button("FreeMoves", go, go, "FreeMoves");
 			panel.freeMovesButton = free.AddComponent<UIButton>();
@@ -287,6 +288,7 @@ namespace Host
 		{
 			GameObject go = Go("ResultsPanel", popups, false);
 			ResultsPanel results = go.AddComponent<ResultsPanel>();
+			go.AddComponent<OverlayPopupPanel>();
 			results.successObject = Go("Success", go, false);
 			Label("SuccessTitle", results.successObject, "LEVEL COMPLETE!");
 			Button("Continue", results.successObject, go, "ReturnToMapSuccess");

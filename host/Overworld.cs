@@ -98,6 +98,7 @@ namespace Host
 		public static GetMoreLives GetMoreLivesPanel(GameObject popups, string name = "GetMoreLives")
 		{
 			GameObject go = Go(name, popups, false);
+			go.AddComponent<OverlayPopupPanel>();
 			GetMoreLives panel = go.AddComponent<GetMoreLives>();
 			panel.titleLabel = Label("LivesTitle", go);
 			GameObject timer = Go("NextLife", go);
@@ -143,6 +144,7 @@ namespace Host
 			MapLocationInfo info = go.AddComponent<MapLocationInfo>();
 			info.popupMenu = popupMenu;
 			GameObject panel = Go("LevelPanel", popups, false);
+			panel.AddComponent<OverlayPopupPanel>();
 			info.panel = panel;
 			info.levelLabel = Label("LevelTitle", panel);
 			info.star1 = Label("Star1", panel, "*").gameObject;

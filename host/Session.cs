@@ -171,7 +171,7 @@ namespace Host
 			return sb.ToString();
 		}
 
-		/// <summary>What the outside services show over the game: ads, the achievements screen, a web view, the review prompt.</summary>
+		/// <summary>What the outside services show over the game: ads, the achievements screen, a web view, the review prompt, the notifications.</summary>
 		static string Services()
 		{
 			StringBuilder sb = new StringBuilder();
@@ -201,6 +201,10 @@ namespace Host
 			if (EtceteraAndroid.ReviewAsked)
 			{
 				sb.Append("review asked: ").Append(EtceteraAndroid.ReviewTitle).Append('\n');
+			}
+			foreach (EtceteraAndroid.Notification notification in EtceteraAndroid.Notifications)
+			{
+				sb.Append("notification scheduled: ").Append(notification.Title).Append(" at ").Append(notification.Due.ToString("yyyy-MM-dd HH:mm:ss")).Append('\n');
 			}
 			return sb.ToString();
 		}

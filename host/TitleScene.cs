@@ -26,6 +26,7 @@ namespace Host
 			GameObject menu = Go("SettingsMenu", panel);
 			TitleSettingsMenu settings = menu.AddComponent<TitleSettingsMenu>();
 			GameObject settingsPanel = Go("SettingsPanel", menu, false);
+			settingsPanel.AddComponent<OverlayPopupPanel>();
 			settings.settingsMenu = settingsPanel;
 			titlePanel.settingsPanel = settingsPanel;
 			Button("Help", settingsPanel, menu, "ToggleTutorial");
@@ -37,6 +38,7 @@ namespace Host
 
 			GameObject reset = Go("ResetProgress", panel, false);
 			reset.AddComponent<ResetProgress>();
+			reset.AddComponent<OverlayPopupPanel>();
 			settings.resetProgress = reset;
 			Label("ResetMessage", reset, "Reset all game progress?");
 			Button("ConfirmReset", reset, reset, "Reset");
@@ -50,6 +52,7 @@ namespace Host
 			GameObject cheatMenu = Engine.CreatePrefab("CheatMenu");
 			TitleSettingsMenu cheats = cheatMenu.AddComponent<TitleSettingsMenu>();
 			cheats.settingsMenu = Go("CheatPanel", cheatMenu, false);
+			cheats.settingsMenu.AddComponent<OverlayPopupPanel>();
 			Button("UnlockLevels", cheats.settingsMenu, cheatMenu, "UnlockLevels");
 			Button("Restock", cheats.settingsMenu, cheatMenu, "Restock");
 			Button("CloseCheats", cheats.settingsMenu, cheatMenu, "ToggleSettings");
@@ -61,6 +64,7 @@ namespace Host
 		{
 			GameObject help = Go("HelpPanel", parent, false);
 			TutorialPanel tutorial = help.AddComponent<TutorialPanel>();
+			help.AddComponent<OverlayPopupPanel>();
 			string[] pages = { "Swap two tiles to match three or more.", "Meet the level's objective before the moves run out.", "Use power-ups when you are stuck." };
 			tutorial.pages = new GameObject[pages.Length];
 			for (int i = 0; i < pages.Length; i++)

@@ -892,6 +892,7 @@ public partial class M3Board : MonoBehaviour
                     dict.Remove(type);
 
                 slot.BasicType = type;
+                slot.LockBasicType = false;
             }
         }
     }

@@ -4,7 +4,7 @@
  * activates the popup and slides it in from below (upDirection) or from above to where it rests.
  * Dismiss tells the popup by OnPopupDismissed, then deactivates it, so it can be shown again; it
  * also takes a panel that was shown by SetActive, and ignores null. NoActivePopups is true when
- * no displayed popup is still active.
+ * no popup is still active, whether Display showed it or it was opened with an OverlayPopupPanel.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -26,11 +26,16 @@ public static class OverlayPopup
 		}
 	}
 
+	public static void Opened(GameObject popup)
+	{
+		popups.Remove(popup);
+		popups.Add(popup);
+	}
+
 	public static void Display(GameObject popup, bool upDirection)
 	{
 		if (popup == null) return;
-		popups.Remove(popup);
-		popups.Add(popup);
+		Opened(popup);
 		if (NGUITools.GetActive(popup)) return;
 
 		if (!restPositions.ContainsKey(popup)) restPositions[popup] = popup.transform.localPosition;

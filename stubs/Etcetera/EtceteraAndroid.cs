@@ -1,8 +1,22 @@
 // Stand-in for Prime31's Etcetera Android plugin (EtceteraAndroid). A plain replacement that lets the
 // game's code run headless: nothing is opened on a device; each call records what was asked in a
-// public field, so the host can show it.
+// public field, so the host can show it. Local notifications are kept while the run lasts, each
+// with the time it is due; none is posted.
+using System;
+using System.Collections.Generic;
+
 public static class EtceteraAndroid
 {
+	public class Notification
+	{
+		public DateTime Due;
+		public string Title;
+		public string Subtitle;
+	}
+
+	// The local notifications scheduled and not cancelled.
+	public static readonly List<Notification> Notifications = new List<Notification>();
+
 	// The page last asked for, and whether the inline web view is open.
 	public static string LastWebViewUrl;
 	public static bool InlineWebViewOpen;
@@ -33,5 +47,16 @@ public static class EtceteraAndroid
 		ReviewAsked = true;
 		ReviewTitle = title;
 		ReviewMessage = message;
+	}
+
+	public static int scheduleNotification(long secondsFromNow, string title, string subtitle, string tickerText, string extraData)
+	{
+		Notifications.Add(new Notification { Due = DateTime.Now.AddSeconds(secondsFromNow), Title = title, Subtitle = subtitle });
+		return Notifications.Count;
+	}
+
+	public static void cancelAllNotifications()
+	{
+		Notifications.Clear();
 	}
 }

@@ -52,6 +52,25 @@ namespace Game.Tests
 			return string.Join("\n", System.Array.FindAll(shown.Split('\n'), l => l.StartsWith("    ")));
 		}
 
+		/// <summary>Whether three tiles of a colour stand in a row or a column of the board that show answers.</summary>
+		static bool MatchStands(string shown)
+		{
+			string[] rows = Board(shown).Split('\n');
+			for (int r = 0; r < rows.Length; r++)
+			{
+				for (int c = 6; c < rows[r].Length; c += 4)
+				{
+					char tile = rows[r][c];
+					if ("AFGRWD".IndexOf(tile) >= 0 && ((c + 8 < rows[r].Length && rows[r][c + 4] == tile && rows[r][c + 8] == tile)
+						|| (r + 2 < rows.Length && rows[r + 1].Length > c && rows[r + 2].Length > c && rows[r + 1][c] == tile && rows[r + 2][c] == tile)))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
 		[Fact]
 		public void StartShowsTheObjectiveAndTheFirstMoveTakesALife()
 		{
@@ -94,6 +113,7 @@ namespace Game.Tests
 			{
 				string shown = ToLevel(game, 16);
 				Assert.DoesNotContain("    0 A   F   G   R   W   A   F", shown);
+				Assert.False(MatchStands(shown), Board(shown));
 				Assert.DoesNotContain("hint:", shown);
 				Thread.Sleep(3100);
 				Assert.Contains("hint:", game.Do("wait 0.5"));
@@ -308,9 +328,12 @@ namespace Game.Tests
 				Assert.Contains("SoundOff: sound off", game.Do("click Menu", "click Sound"));
 				Assert.Equal(1, SaveData.SoundMuted);
 				Assert.Contains("popup: HelpPanel", game.Do("click Help"));
+				// The back key opens the options only when no popup is open.
+				Assert.DoesNotContain("popup: OptionsPanel", game.Do("key escape", "wait 1"));
 				game.Do("click CloseHelp");
-				Assert.Contains("popup: OptionsPanel", game.Do("click Menu", "click QuitLevel", "wait 1"));
+				Assert.Contains("popup: OptionsPanel", game.Do("key escape", "wait 1"));
 				Assert.Contains("LEVEL FAILED", game.Do("click QuitConfirm", "wait 1"));
+				Assert.DoesNotContain("popup: OptionsPanel", game.Do("key escape", "wait 1"));
 			}
 		}
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Host;
@@ -77,7 +78,8 @@ namespace Game.Tests
 			{
 				game.ToMap();
 				Assert.DoesNotContain("popup: LevelPanel", game.Do("click Level 2"));
-				string shown = game.Do("click Level 1");
+				string shown = game.Do("click Level 1", "key escape", "wait 2");
+				Assert.Contains("scene: Overworld", shown);
 				Assert.Contains("LevelTitle: LEVEL 1", shown);
 				Assert.Contains("TargetScore: " + Master.GetLevelData(1).StarGoals[0], shown);
 				Assert.DoesNotContain("PowerUpsTitle", shown);
@@ -85,7 +87,7 @@ namespace Game.Tests
 				shown = game.Do("click PlayLevel", "wait 1");
 				Assert.DoesNotContain("popup: LevelPanel", shown);
 				Assert.Contains("popup: GetMoreLives", shown);
-				Assert.Contains("LivesTitle: No More Lives", shown);
+				Assert.Contains("LivesTitle: No More Lives", game.Do("key escape", "wait 2"));
 				SaveData.Lives = 5;
 				game.Do("click CloseLives", "click Level 1", "click PlayLevel", "wait 2");
 				game.WaitFor("board:");
@@ -187,15 +189,20 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				game.ToMap();
+				game.WaitFor("Play");
 				SaveData.Lives = 3;
+				// Entering the map schedules the notification of full lives, due in two regenerations.
+				Match due = Regex.Match(game.ToMap(), @"notification scheduled: Your lives are full! at (.*)\n");
+				Assert.InRange(DateTime.Parse(due.Groups[1].Value) - DateTime.Now, TimeSpan.FromSeconds(2 * SaveData.LIFE_REGEN_SECONDS - 15), TimeSpan.FromSeconds(2 * SaveData.LIFE_REGEN_SECONDS));
 				// The counter looks once a second and shows the change a quarter second later.
 				string shown = game.Do("wait 1.5", "click LifeCounter");
 				Assert.Contains("label Lives: 3", shown);
 				Assert.Matches(@"LifeTimer: 19:5\d", shown);
 				Assert.Contains("LivesTitle: 3 Lives Left", shown);
 				Assert.Contains("notifications: on", shown);
-				Assert.Contains("notifications: off", game.Do("click Notifications", "wait 0.1"));
+				shown = game.Do("click Notifications", "wait 0.1");
+				Assert.Contains("notifications: off", shown);
+				Assert.DoesNotContain("notification scheduled", shown);
 				Assert.False(SingletonMonoBehaviour<NotificationManager>.Instance.NotificationsEnabled);
 				Assert.Contains("popup: BuyCoinsPopup", game.Do("click RefillLives"));
 				CurrencyManager.Instance.AwardCoins(100);
@@ -259,7 +266,7 @@ namespace Game.Tests
 				string shown = game.Do("click Menu", "click Sound", "click Music");
 				Assert.Contains("SoundOff: sound off", shown);
 				Assert.Contains("MusicOff: music off", shown);
-				Assert.Contains("PageText: ", game.Do("click Help"));
+				Assert.Contains("PageText: ", game.Do("click Help", "key escape", "wait 2"));
 			}
 			using (Play game = new Play(dataPath: data))
 			{

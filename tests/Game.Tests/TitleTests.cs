@@ -140,7 +140,8 @@ namespace Game.Tests
 		{
 			using (Play game = new Play())
 			{
-				string shown = game.Do("key escape");
+				Assert.DoesNotContain("QUIT?", game.Do("click Settings", "key escape"));
+				string shown = game.Do("click CloseSettings", "key escape");
 				Assert.Contains("popup: GenericPopup", shown);
 				Assert.Contains("QUIT?", shown);
 				shown = game.Do("click Cancel");
