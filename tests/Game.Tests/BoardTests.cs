@@ -59,11 +59,15 @@ namespace Game.Tests
 				string shown = game.Do("swipe 2 2 down", "wait 2");
 				Assert.Equal("A  ", Cell(shown, 0, 3));
 				Assert.Contains("score: 100", shown);
+				Assert.Contains("objective: fence 1/2", shown);
 				Assert.Equal("A =", Cell(LevelTests.ToLevel(game, 6), 0, 3));
-				Assert.Equal("A  ", Cell(game.Do("swipe 2 2 down", "wait 2"), 0, 3));
+				shown = game.Do("swipe 2 2 down", "wait 2");
+				Assert.Equal("A  ", Cell(shown, 0, 3));
+				Assert.Contains("objective: ice 1/2", shown);
 				LevelTests.ToLevel(game, 7);
 				shown = game.Do("swipe 2 2 down", "wait 2");
 				Assert.Equal("C2 ", Cell(shown, 5, 1));
+				Assert.Contains("objective: crate 1/2", shown);
 				Assert.DoesNotContain("C1", shown);
 			}
 		}

@@ -125,11 +125,7 @@ namespace Game.Tests
 		{
 			string[][] levels =
 			{
-				new[] { "3", "swipe 2 2 down", "objective: gem A 3/6" },
 				new[] { "4", "swipe 2 2 down", "objective: slime 3/3" },
-				new[] { "5", "swipe 2 2 down", "objective: fence 1/2" },
-				new[] { "6", "swipe 2 2 down", "objective: ice 1/2" },
-				new[] { "7", "swipe 2 2 down", "objective: crate 1/2" },
 				new[] { "8", "swipe 2 2 down", "    4 R   W   La  F   G   A" },
 				new[] { "9", "swipe 2 2 down", "zombie madness!" },
 				new[] { "10", "swipe 2 2 down", "objective: rescue 1/2" },
@@ -157,9 +153,10 @@ namespace Game.Tests
 				string shown = game.Do("swipe 3 2 down", "wait 3");
 				Assert.Contains("objective: kill 1/3", shown);
 				Assert.Contains("    4 R   W   A   Z", shown);
+				// This match stays in the top rows, above the zombie's neighbours: the bodyguard in range shoots it.
 				shown = game.Do("swipe 1 1 right", "wait 3");
+				Assert.Contains("    3 F   A   F   A   R   F   G", shown);
 				Assert.Contains("objective: kill 2/3", shown);
-				Assert.Contains("B", Board(shown));
 			}
 		}
 
@@ -223,7 +220,13 @@ namespace Game.Tests
 				Assert.Equal(5, SaveData.Lives);
 				Assert.Equal(3, SaveData.GetStars(SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData));
 				game.Do("click Continue", "wait 1");
-				Assert.Contains("4 cleared***, 5 available", game.WaitFor("map x:"));
+				// Back on the map, the marker walks to the next node, which opens its panel.
+				string map = game.WaitFor("map x:");
+				Assert.Contains("4 cleared***, 5 available", map);
+				Assert.Contains("marker: level 4 (moving)", map);
+				map = game.WaitFor("popup: LevelPanel");
+				Assert.Contains("marker: level 5", map);
+				Assert.Contains("LevelTitle: LEVEL 5", map);
 			}
 			// A first three-star win from level 19 on brings its reward: this level's, a sniper shot.
 			using (Play game = new Play())

@@ -38,21 +38,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NodesShowTheirStateAndStarsAndAWinUnlocksTheNextWithTheMarker()
+		public void NodesShowTheirStateAndStarsAndTheMarkerStandsAtTheNextLevel()
 		{
 			using (Play game = new Play())
 			{
 				string shown = game.ToMap();
 				Assert.Contains("nodes: 1 available, 2 locked, 3 locked", shown);
 				Assert.Contains("marker: level 1\n", shown);
-				// A win of level 1 with three stars (what the level saves), back on the map.
-				SingletonMonoBehaviour<SceneManager>.Instance.LastLevelPlayed = 1;
-				shown = Cleared(game, 1, 3);
-				Assert.Contains("nodes: 1 cleared***, 2 available, 3 locked", shown);
-				Assert.Contains("marker: level 1 (moving)", shown);
-				shown = game.WaitFor("popup: LevelPanel");
-				Assert.Contains("marker: level 2", shown);
-				Assert.Contains("LevelTitle: LEVEL 2", shown);
+				// The unlock after a win is played in the level's tests (a won level, then Continue).
+				shown = Cleared(game, 2, 1);
+				Assert.Contains("nodes: 1 cleared*, 2 cleared*, 3 available, 4 locked", shown);
+				Assert.Contains("marker: level 3\n", shown);
 			}
 		}
 

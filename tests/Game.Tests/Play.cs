@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Host;
 using UnityEngine.Hosting;
@@ -25,9 +27,9 @@ namespace Game.Tests
 			Session.ServerUrl = serverUrl;
 			ownsData = dataPath == null;
 			DataPath = dataPath ?? NewDataPath();
+			NewProcessStatics();
 			Engine.DataPath = DataPath;
 			Engine.DevelopmentBuild = developmentBuild;
-			ClearGameStatics();
 			Session.Start();
 		}
 
@@ -104,20 +106,50 @@ namespace Game.Tests
 			return File.Exists(path) ? File.ReadAllText(path) : "";
 		}
 
-		/// <summary>The game's static state lives on between runs in one process: a new run starts clean.</summary>
-		static void ClearGameStatics()
+		/// <summary>The static fields of the game, the host and the stand-ins as a new process holds them, read before the first run.</summary>
+		static readonly Dictionary<FieldInfo, object> FirstStatics = ReadStatics();
+
+		static Dictionary<FieldInfo, object> ReadStatics()
 		{
-			SaveData.packageSaveData.Clear();
-			SaveData.PowerUpsDict.Clear();
-			SaveData.PowerUpsLimitDict.Clear();
-			SaveData.OneTimeDeals.Clear();
-			TransitionScene.nextScene = null;
-			PlayGameServices.AchievementsShown = false;
-			EtceteraAndroid.ReviewAsked = false;
-			EtceteraAndroid.LastWebViewUrl = null;
-			GoogleMobileAds.Api.BannerView.All.Clear();
-			ChartboostSDK.CBExternal.ShownCount = 0;
-			AdColony.VideosPlayed = 0;
+			Dictionary<FieldInfo, object> values = new Dictionary<FieldInfo, object>();
+			foreach (Assembly assembly in new[] { typeof(SaveData).Assembly, typeof(Engine).Assembly, typeof(Session).Assembly })
+			{
+				foreach (Type type in assembly.GetTypes())
+				{
+					if (type.ContainsGenericParameters)
+					{
+						continue;
+					}
+					foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (!field.IsLiteral)
+						{
+							values[field] = field.GetValue(null);
+						}
+					}
+				}
+			}
+			return values;
+		}
+
+		/// <summary>
+		/// The statics live on between runs in one process: the run before ends (its objects are destroyed), and each
+		/// field takes back the value a new process starts with, a collection emptied.
+		/// </summary>
+		static void NewProcessStatics()
+		{
+			Engine.Reset();
+			foreach (KeyValuePair<FieldInfo, object> first in FirstStatics)
+			{
+				if (first.Value != null && first.Value.GetType().Namespace == "System.Collections.Generic")
+				{
+					first.Value.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(first.Value, null);
+				}
+				if (!first.Key.IsInitOnly)
+				{
+					first.Key.SetValue(null, first.Value);
+				}
+			}
 		}
 
 		public void Dispose()

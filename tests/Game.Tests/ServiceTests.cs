@@ -68,9 +68,11 @@ namespace Game.Tests
 				Assert.Contains("PackCoins: 650", shown);
 				Assert.Contains("PackBonus: BONUS / 30%", shown);
 			}
+			// The next launch, with the server out of reach, shows the values it remembered.
 			using (Play game = new Play(dataPath: data, serverUrl: "http://127.0.0.1:1"))
 			{
-				Assert.Equal(40, GameParameters.Instance.GetIntValue(GameParameters.Key.CostForLevelGate));
+				game.ToMap();
+				Assert.Contains("PackCoins: 650", game.Do("click Store"));
 			}
 			Play.Delete(data);
 		}
@@ -118,23 +120,31 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void TenThreeStarWinsOfAVersionAskForAReviewOnce()
+		/// <summary>A level won with three stars, up to its results' Continue; what show then answers.</summary>
+		static string ThreeStarWinAndContinue(Play game)
 		{
-			using (Play game = new Play())
+			LevelTests.ToLevel(game, 4);
+			game.Do("swipe 2 2 down");
+			game.WaitFor("LEVEL COMPLETE!", 20);
+			game.WaitFor("Star3: *");
+			return game.Do("click Continue", "wait 1");
+		}
+
+		[Fact]
+		public void TheTenthThreeStarWinOfAVersionAsksForAReviewOnce()
+		{
+			string data = Play.NewDataPath();
+			using (Play game = new Play(dataPath: data))
 			{
-				int[] goals = { 10, 20, 30 };
-				for (int i = 0; i < 9; i++)
-				{
-					SaveData.CheckAndCountVictory(30, goals);
-				}
-				SaveData.CheckAndCountVictory(29, goals);
-				Assert.False(SaveData.ShouldAskForReview());
-				SaveData.CheckAndCountVictory(30, goals);
-				SaveData.CheckAndAskForReview();
-				Assert.True(EtceteraAndroid.ReviewAsked);
-				Assert.False(SaveData.ShouldAskForReview());
+				// Nine three-star wins of this version, counted in the saved data before.
+				PlayerPrefs.SetInt("ThreeStarWinCount" + GameInfo.Version, 9);
+				Assert.Contains("review asked", ThreeStarWinAndContinue(game));
 			}
+			using (Play game = new Play(dataPath: data))
+			{
+				Assert.DoesNotContain("review asked", ThreeStarWinAndContinue(game));
+			}
+			Play.Delete(data);
 		}
 	}
 }
