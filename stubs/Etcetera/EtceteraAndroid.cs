@@ -11,7 +11,6 @@ public static class EtceteraAndroid
 	{
 		public DateTime Due;
 		public string Title;
-		public string Subtitle;
 	}
 
 	// The local notifications scheduled and not cancelled.
@@ -51,7 +50,7 @@ public static class EtceteraAndroid
 
 	public static int scheduleNotification(long secondsFromNow, string title, string subtitle, string tickerText, string extraData)
 	{
-		Notifications.Add(new Notification { Due = DateTime.Now.AddSeconds(secondsFromNow), Title = title, Subtitle = subtitle });
+		Notifications.Add(new Notification { Due = DateTime.Now.AddSeconds(secondsFromNow), Title = title });
 		return Notifications.Count;
 	}
 
