@@ -57,7 +57,8 @@ public class FacebookUser
                 // keep using a picture they were given earlier.
                 if (mPicture != null) Object.Destroy(mPicture);
                 mPicture = result.Texture;
-                foreach (PictureLoadedDelegate current in mPictureCallbackList)
+                // A copy is walked, so a callback may remove itself or load again.
+                foreach (PictureLoadedDelegate current in mPictureCallbackList.ToArray())
                 {
                     current(mPicture);
                 }
@@ -80,7 +81,7 @@ public class FacebookUser
                 // read from the full record.
                 mResponse = FacebookResponse.Deserialize(result.Text);
                 mDetailed = true;
-                foreach (DetailsLoadedDelegate current in mDetailsCallbackList)
+                foreach (DetailsLoadedDelegate current in mDetailsCallbackList.ToArray())
                 {
                     current(this);
                 }

@@ -67,6 +67,8 @@ public class GameModule : MonoBehaviour
 	void NextLevel()
 	{
 		currentLevel++;
+		SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = SingletonMonoBehaviour<SceneManager>.Instance.CurrentPackage.GetLevelData(currentLevel);
+		BuildLevel(SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData);
 		
 		StartCoroutine(DelayedLoad());
 	}

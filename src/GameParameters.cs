@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class GameParameters : SingletonMonoBehaviour<GameParameters>
 {
@@ -157,17 +158,17 @@ public class GameParameters : SingletonMonoBehaviour<GameParameters>
 		
 		dict.Add(Key.FreeAmountForExtraMoves, FREE_AMOUNT_FOR_EXTRA_MOVES.ToString());
 		dict.Add(Key.FreeAmountForExtraTime, FREE_AMOUNT_FOR_EXTRA_TIME.ToString());
-		dict.Add(Key.FreeAmountForClearFire, FREE_AMOUNT_FOR_CLEAR_FIRE.ToString());
+		dict.Add(Key.FreeAmountForClearFire, FREE_AMOUNT_FOR_CLEAR_FIRE.ToString(CultureInfo.InvariantCulture));
 		
 		dict.Add(Key.PaidAmountForExtraMoves, PAID_AMOUNT_FOR_EXTRA_MOVES.ToString());
 		dict.Add(Key.PaidAmountForExtraTime, PAID_AMOUNT_FOR_EXTRA_TIME.ToString());
-		dict.Add(Key.PaidAmountForClearFire, PAID_AMOUNT_FOR_CLEAR_FIRE.ToString());
+		dict.Add(Key.PaidAmountForClearFire, PAID_AMOUNT_FOR_CLEAR_FIRE.ToString(CultureInfo.InvariantCulture));
 		
-		dict.Add(Key.CoinRewardProbability1, COIN_REWARD_PROBABILITY_1.ToString());
-		dict.Add(Key.CoinRewardProbability2, COIN_REWARD_PROBABILITY_2.ToString());
-		dict.Add(Key.CoinRewardProbability3, COIN_REWARD_PROBABILITY_3.ToString());
-		dict.Add(Key.CoinRewardProbability4, COIN_REWARD_PROBABILITY_4.ToString());
-		dict.Add(Key.CoinRewardProbability5, COIN_REWARD_PROBABILITY_5.ToString());
+		dict.Add(Key.CoinRewardProbability1, COIN_REWARD_PROBABILITY_1.ToString(CultureInfo.InvariantCulture));
+		dict.Add(Key.CoinRewardProbability2, COIN_REWARD_PROBABILITY_2.ToString(CultureInfo.InvariantCulture));
+		dict.Add(Key.CoinRewardProbability3, COIN_REWARD_PROBABILITY_3.ToString(CultureInfo.InvariantCulture));
+		dict.Add(Key.CoinRewardProbability4, COIN_REWARD_PROBABILITY_4.ToString(CultureInfo.InvariantCulture));
+		dict.Add(Key.CoinRewardProbability5, COIN_REWARD_PROBABILITY_5.ToString(CultureInfo.InvariantCulture));
 	}
 	
 	private void Load()
@@ -207,7 +208,7 @@ public class GameParameters : SingletonMonoBehaviour<GameParameters>
 	
 	public float GetFloatValue(Key key)
 	{
-		return float.Parse(dict[key]);
+		return float.Parse(dict[key], CultureInfo.InvariantCulture);
 	}
 	
 	public class GetUpdatedDictsData : RequestData

@@ -23,8 +23,8 @@ public class GetMoreLives : MonoBehaviour {
 		this.timerLabel.text = string.Format("{0:D2}:{1:D2}", (SaveData.RegenCounter / 60), (SaveData.RegenCounter % 60));
 		
 		NGUITools.SetActive(this.askFriendsButton, SaveData.Lives <= 5);
-		NGUITools.SetActive(this.getMoreLivesButton, SaveData.Lives <= 5);
-		NGUITools.SetActive(this.coinBalance, SaveData.Lives <= 5);
+		NGUITools.SetActive(this.getMoreLivesButton, SaveData.Lives < 5);
+		NGUITools.SetActive(this.coinBalance, SaveData.Lives < 5);
 		
 		if (SaveData.Lives <= 0) {
 			this.titleLabel.text = "No More Lives";

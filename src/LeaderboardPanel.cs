@@ -3,7 +3,7 @@
  * web service once the slide has finished. It then fills a scrolling grid with one cell per entry.
  * While filling, it records the horizontal offset of the player's own cell for the Me button. It
  * also picks the entry listed just before the player as the next target and latches that choice
- * until Hide. Hide slides the panel off, destroys the cells and deactivates the object.
+ * until the next response or Hide. Hide slides the panel off, destroys the cells and deactivates the object.
  */
 using UnityEngine;
 
@@ -20,7 +20,7 @@ public class LeaderboardPanel : MonoBehaviour
     /// </summary>
     private float mePosition;
     /// <summary>
-    /// Set when the player's own entry is reached while filling; only Hide clears it.
+    /// Set when the player's own entry is reached while filling; each response and Hide clear it.
     /// </summary>
     private bool hasNextTargetData = false;
     
@@ -137,9 +137,9 @@ public class LeaderboardPanel : MonoBehaviour
 
         float currentPosition = 0.0f;
         mePosition = 0.0f;
-        // mePosition and the target restart for each response; hasNextTargetData keeps its value
-        // until Hide.
+        // mePosition and the target restart for each response, and so does the latch.
         nextFacebookTarget = null;
+        hasNextTargetData = false;
 
         foreach (WebServiceResponse entry in entries)
         {

@@ -197,8 +197,9 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 		mPlayMoves = moves;
 		mPlayPauses = pauses;
 		LogData.LogPlay(mPlayLevelData, mPlayStartTime, mPlayDuration, mPlayScore, mPlayStars, mPlayOutcome, mPlayMoves, mPlayPauses, mPlayPowerups, mPlayCombos, mPlayGameplay);
-		// The powerup list is emptied after logging so the next board starts with none.
+		// The powerup and combo lists are emptied after logging so the next board starts with none.
 		mPlayPowerups.Clear();
+		mPlayCombos.Clear();
 		UpdateProgressData.SaveToPrefs(LogData);
 	}
 

@@ -301,7 +301,7 @@ public partial class M3Board : MonoBehaviour {
 
             for(int j = (i + 1), jMax = matches.size; j < jMax; j++)
             {
-                if(matches[j].slots.size < 3 || matches[i].IsConsumed)
+                if(matches[j].slots.size < 3 || matches[j].IsConsumed)
                 {
                     continue;
                 }
@@ -607,7 +607,7 @@ public partial class M3Board : MonoBehaviour {
             {
                 M3Slot zombieMadnessSlot = zombieMadnessSlots[0];
                 zombieMadnessSlots.RemoveAt(0);
-                int randomIndex = Random.Range(0, zombieMadnessSlots.size);
+                int randomIndex = Random.Range(0, zombieMadnessSlots.size + 1);
                 zombieMadnessSlots.Insert(randomIndex, zombieMadnessSlot);
             }
 

@@ -632,6 +632,7 @@ public partial class M3Board : MonoBehaviour {
 			if(GetCandidateSlots().size == 0 && ObjectiveController.Main != null)
 			{
 				ObjectiveController.Main.FailLevel(false);
+				break;
 			}
 		}
 	}

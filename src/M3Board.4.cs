@@ -161,6 +161,8 @@ public partial class M3Board : MonoBehaviour
     public void ProtectorsAction(M3Slot specificProtector = null, float range = 255f)
     {
         Dictionary<M3Slot, M3Slot> protectorsWithTargets = GetProtectorTargets(range);
+        // Every shot of this action is cleared in one cascade, so input comes back once all are done.
+        BetterList<MatchInfo> gunMatches = new BetterList<MatchInfo>();
 
         foreach (M3Slot protector in protectorsWithTargets.Keys)
         {
@@ -185,11 +187,9 @@ public partial class M3Board : MonoBehaviour
                     false
                 );
 
-                BetterList<MatchInfo> gunMatches = new BetterList<MatchInfo>();
                 MatchInfo gunMatch = new MatchInfo();
                 gunMatch.slots.Add(zombie);
                 gunMatches.Add(gunMatch);
-                StartCoroutine(ProtectorCascade(gunMatches));
             }
             else if (protector.SlotMobStatus == M3Slot.MobStatus.Tapped) {
                 BoardAnimationController.Main.AddAnimation("reloading", protector.transform.localPosition, 0f, true, "BoardAnimations", false);
@@ -197,6 +197,8 @@ public partial class M3Board : MonoBehaviour
                 protector.SlotMobStatus = M3Slot.MobStatus.None;
             }
         }
+
+        if (gunMatches.size > 0) StartCoroutine(ProtectorCascade(gunMatches));
     }
 
 	public IEnumerator ProtectorCascade(BetterList<MatchInfo> matches)

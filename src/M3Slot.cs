@@ -645,7 +645,7 @@ public class M3Slot : MonoBehaviour
 	public bool BossAttackTick()
 	{
 		// Set value if it's not set
-		if (mNextBossAttack == 0)
+		if (mNextBossAttack <= 0)
 			mNextBossAttack = UnityEngine.Random.Range(minBossAttackFrequency, Mathf.Max(maxBossAttackFrequency, minBossAttackFrequency) + 1);
 		
 		mNextBossAttack--;

@@ -287,7 +287,7 @@ public class MapBoardInput : MonoBehaviour
 	public void Focus (Vector3 position, bool ignoreClamp = false)
 	{
 		Vector3 newPosition = new Vector3(-position.x * transform.localScale.x, -position.y * transform.localScale.y, transform.localPosition.z);
-		TweenTranslation (newPosition, false);
+		TweenTranslation (newPosition, ignoreClamp);
 	}
 	
 	Vector3 CalculateSlotPosition(GameObject slotObject)

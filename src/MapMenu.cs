@@ -46,7 +46,7 @@ public class MapMenu : MonoBehaviour {
 		else {
 			SaveData.SoundMuted = 0;
 		}
-		SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent( "Drop-down Menu - Mute Sound Toggled", new string[] { "Toggle = " + ( SaveData.SoundMuted == 1 ? "Unmuted" : "Muted" ) } );
+		SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent( "Drop-down Menu - Mute Sound Toggled", new string[] { "Toggle = " + ( SaveData.SoundMuted == 1 ? "Muted" : "Unmuted" ) } );
 		
 		ToggleSoundCheckmark();		
 	}
@@ -59,7 +59,7 @@ public class MapMenu : MonoBehaviour {
 		else {
 			SaveData.MusicMuted = 0;
 		}
-		SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent( "Drop-down Menu - Mute Music Toggled", new string[] { "Toggle = " + ( SaveData.MusicMuted == 1 ? "Unmuted" : "Muted" ) } );
+		SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent( "Drop-down Menu - Mute Music Toggled", new string[] { "Toggle = " + ( SaveData.MusicMuted == 1 ? "Muted" : "Unmuted" ) } );
 
 		MusicController.Main.Mute( SaveData.MusicMuted == 1 );
 		ToggleMusicCheckmark();

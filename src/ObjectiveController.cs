@@ -402,7 +402,7 @@ public class ObjectiveController : MonoBehaviour {
 	private void SetBlankLimit()
 	{
 		hasTurnLimit = false ;
-		hasTurnLimit = false ;
+		hasTimerLimit = false ;
 		
 		limitTitle.text = string.Empty ;
 		limitLabel.text = string.Empty ;
@@ -733,7 +733,7 @@ public class ObjectiveController : MonoBehaviour {
 					}
 					
 					if ( puzzleProgress.Limit <= 0 ) {
-						SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent("Out of Moves Popup - Displayed", new string[] { "Level = " + SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.ToString() });
+						SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent("Out of Moves Popup - Displayed", new string[] { "Level = " + SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level.ToString() });
 						WarningNoMoves () ;
 					}
 				}
@@ -1712,7 +1712,7 @@ public class ObjectiveController : MonoBehaviour {
 				SaveData.RemovePowerUpInventory ( "pu_game_grenade", 1 ) ;
 				AudioController.Main.PlaySound ( "fireball", false ) ;
 				SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_grenade");
-				SaveData.TotalGrenadesUsed -- ;
+				SaveData.TotalGrenadesUsed ++ ;
 			});
 		}
 	
@@ -1731,7 +1731,7 @@ public class ObjectiveController : MonoBehaviour {
 		//  log powerup usage
 		SaveData.RemovePowerUpInventory ( "pu_game_hammer", 1 ) ;
 		SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_hammer");
-		SaveData.TotalSniperShotsUsed -- ;
+		SaveData.TotalSniperShotsUsed ++ ;
 		M3Board.Main.PowerUpMode = M3Board.PowerUp.None ;
 		UpdateHammerButton () ;
 		hammerUsed = true ;
@@ -1741,7 +1741,7 @@ public class ObjectiveController : MonoBehaviour {
 		//  log powerup usage
 		SaveData.RemovePowerUpInventory ( "pu_game_reinforce", 1 ) ;
 		SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_reinforce");
-		SaveData.TotalBodyguardsUsed -- ;
+		SaveData.TotalBodyguardsUsed ++ ;
 		M3Board.Main.PowerUpMode = M3Board.PowerUp.None ;
 		UpdateBodyguardButton () ;
 		bodyguardUsed = true ;

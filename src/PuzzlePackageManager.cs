@@ -23,7 +23,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 
 	public PuzzlePackage CurrentEventPackage {
 		get {
-			if (checkPackageCount!=0 || currentDownloads.Count>0) {
+			if (checkPackageCount!=0 || currentDownloads.Count>0 || currentPackages==null) {
 				currentEventPackages = null;
 				return null;
 			}
@@ -33,6 +33,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 				foreach (string packageName in currentPackages) {
 					if (packageName==PuzzlePackageManager.MASTER_PACKAGE_NAME) continue;
 					PuzzlePackage p = PuzzlePackageManager.GetPackageByName(packageName);
+					if (p==null) continue; // listed, but neither in the resources nor downloaded
 					if (!p.HasExpired) {
 						currentEventPackages.Add(p);
 					}
@@ -81,8 +82,11 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 			download.Progress = progress;
 		},
 		delegate(byte[] bytes) {
-			SavePackage(packageName, bytes);
-			UnloadPackage(packageName);
+			// A failed download hands no bytes: the package on the device stays.
+			if (bytes!=null) {
+				SavePackage(packageName, bytes);
+				UnloadPackage(packageName);
+			}
 			download.Progress = 1.0f;
 			currentDownloads.Remove(packageName);
 		});

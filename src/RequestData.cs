@@ -98,8 +98,8 @@ public abstract class RequestData {
         string text = string.Empty;
         foreach(string key in mData.Keys) {
             // Each entry is written as key=value followed by a semicolon and space, in the map's
-            // enumeration order. The client key comes last.
-            text += key + "=" + mData[key] + "; ";
+            // enumeration order, a list or dictionary as the JSON that is sent. The client key comes last.
+            text += key + "=" + (mData[key] is IList || mData[key] is IDictionary ? Json.Serialize(mData[key]) : mData[key]) + "; ";
         }
         
         text += "key=" + WebServiceManager.Instance.ClientKey;

@@ -79,79 +79,86 @@ public class ResourceManager : SingletonMonoBehaviour<ResourceManager>
         bucket.Clear();
 
         string marker = String.Empty;
-        while (true)
+        // The flag is cleared however the listing ends, an exception included, so waiters go on.
+        try
         {
-            // build URL
-            string url = "http://" + (Debug.isDebugBuild ? BUCKET_NAME_DEV : BUCKET_NAME_PROD) + ".s3.amazonaws.com/?prefix=" + PREFIX_GAME + "/" + GameInfo.Version + "/";
-
-            url += PREFIX_ANDROID;
-
-            if(!string.IsNullOrEmpty(marker))
+            while (true)
             {
-                url += "&marker=" + marker;
-            }
+                // build URL
+                string url = "http://" + (Debug.isDebugBuild ? BUCKET_NAME_DEV : BUCKET_NAME_PROD) + ".s3.amazonaws.com/?prefix=" + PREFIX_GAME + "/" + GameInfo.Version + "/";
 
-            // get authorization info
-            string dateString = GenerateDateString(System.DateTime.Now);
-            string authorization = GenerateAuthorization("GET", dateString, Debug.isDebugBuild ? BUCKET_NAME_DEV : BUCKET_NAME_PROD);
+                url += PREFIX_ANDROID;
 
-            HTTP.Request request = new HTTP.Request("GET", url);
-            request.headers.Add("Date", dateString);
-            request.headers.Add("Authorization", authorization);
-            request.timeout = REQUEST_TIMEOUT;
-            request.Send();
-
-            while(!request.isDone)
-            {
-                yield return new WaitForEndOfFrame();
-            }
-
-            if(request.exception != null)
-            {
-                if(Debug.isDebugBuild) Debug.LogException(request.exception);
-                break;
-            }
-
-            if(request.response.status != 200)
-            {
-                if(Debug.isDebugBuild) Debug.Log("GetBucket Error " + request.response.status + ": " + request.response.Text);
-                break;
-            }
-
-            // parse XML
-            string xml = request.response.Text;
-            if(Debug.isDebugBuild) Debug.Log("GetBucket Response: " + request.response.Text);
-
-            Dictionary<string, object> info;
-            List<Dictionary<string, string>> contents;
-            DeserializeBucketXml(xml, out info, out contents);
-            
-            foreach(Dictionary<string, string> content in contents)
-            {
-                if(content["Key"].EndsWith("/"))
+                if(!string.IsNullOrEmpty(marker))
                 {
-                    continue;
+                    url += "&marker=" + marker;
                 }
 
-                BucketObject resourceItem = new BucketObject();
-                resourceItem.key = content["Key"];
-                resourceItem.lastModified = DateTime.Parse(content["LastModified"]);
-                bucket.Add(resourceItem);
+                // get authorization info
+                string dateString = GenerateDateString(System.DateTime.Now);
+                string authorization = GenerateAuthorization("GET", dateString, Debug.isDebugBuild ? BUCKET_NAME_DEV : BUCKET_NAME_PROD);
+
+                HTTP.Request request = new HTTP.Request("GET", url);
+                request.headers.Add("Date", dateString);
+                request.headers.Add("Authorization", authorization);
+                request.timeout = REQUEST_TIMEOUT;
+                request.Send();
+
+                while(!request.isDone)
+                {
+                    yield return new WaitForEndOfFrame();
+                }
+
+                if(request.exception != null)
+                {
+                    if(Debug.isDebugBuild) Debug.LogException(request.exception);
+                    break;
+                }
+
+                if(request.response.status != 200)
+                {
+                    if(Debug.isDebugBuild) Debug.Log("GetBucket Error " + request.response.status + ": " + request.response.Text);
+                    break;
+                }
+
+                // parse XML
+                string xml = request.response.Text;
+                if(Debug.isDebugBuild) Debug.Log("GetBucket Response: " + request.response.Text);
+
+                Dictionary<string, object> info;
+                List<Dictionary<string, string>> contents;
+                DeserializeBucketXml(xml, out info, out contents);
+            
+                foreach(Dictionary<string, string> content in contents)
+                {
+                    if(content["Key"].EndsWith("/"))
+                    {
+                        continue;
+                    }
+
+                    BucketObject resourceItem = new BucketObject();
+                    resourceItem.key = content["Key"];
+                    resourceItem.lastModified = DateTime.Parse(content["LastModified"]);
+                    bucket.Add(resourceItem);
+                }
+
+
+                // check if there are more to come
+                string truncated = info["IsTruncated"] as string;
+                if(truncated != "true")
+                {
+                    bucketInitialized = true;
+                    break;
+                }
+
+                // The listing gives no next marker: the next page starts after its last key.
+                marker = contents[contents.Count - 1]["Key"];
             }
-
-
-            // check if there are more to come
-            string truncated = info["IsTruncated"] as string;
-            if(truncated != "true")
-            {
-                bucketInitialized = true;
-                break;
-            }
-
-            marker = info["Marker"] as string;
         }
-
-        gettingBucket = false;
+        finally
+        {
+            gettingBucket = false;
+        }
     }
 
     private IEnumerator GetAllKeys(GetAllFilesDelegate onGetAllFiles)
@@ -188,7 +195,7 @@ public class ResourceManager : SingletonMonoBehaviour<ResourceManager>
 
         foreach(BucketObject bucketObject in bucket)
         {
-            if(bucketObject.key.EndsWith(filename))
+            if(bucketObject.key.EndsWith("/" + filename))
             {
                 if(onInfo != null) onInfo(true, bucketObject.lastModified);
                 yield break;
@@ -233,12 +240,14 @@ public class ResourceManager : SingletonMonoBehaviour<ResourceManager>
         if(request.exception != null)
         {
             if(Debug.isDebugBuild) Debug.LogException(request.exception);
+            if(onComplete != null) onComplete(null);
             yield break;
         }
 
         if(request.response.status != 200)
         {
             if(Debug.isDebugBuild) Debug.Log("GetObject Error " + request.response.status + ": " + request.response.Text);
+            if(onComplete != null) onComplete(null);
             yield break;
         }
 

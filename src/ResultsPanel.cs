@@ -119,7 +119,7 @@ public class ResultsPanel : MonoBehaviour
 				if(skipAnimation)
 				{
 					EnableStar(star2);
-					EnableStar(star3);
+					if(score >= starGoals[2]) EnableStar(star3);
 					yield break;
 				}
 			}

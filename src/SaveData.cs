@@ -439,7 +439,7 @@ public class SaveData
             return;
         }
 
-        DateTime lastLifeDateTime = DateTime.Parse( PlayerPrefs.GetString( "nextLife" ) );
+        DateTime lastLifeDateTime = DateTime.ParseExact( PlayerPrefs.GetString( "nextLife" ), "MM/dd/yyyy HH:mm:ss", null );
 
         // apply new lives
         while ( Lives < LIFE_MAXIMUM && DateTime.Compare( DateTime.Now, lastLifeDateTime ) > 0 )

@@ -214,6 +214,7 @@ public class SpriteAnimator : MonoBehaviour
 	public void Stop()
 	{
 		shouldPlay = false;
+		isPlaying = false;
 		
 		if( hideWhenFinished )
 		{

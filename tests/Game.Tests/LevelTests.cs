@@ -258,7 +258,8 @@ namespace Game.Tests
 		[Fact]
 		public void OutOfTimeOrTooMuchFireContinuesFreeAfterAVideo()
 		{
-			using (Play game = new Play())
+			// On a device whose decimal mark is a comma: the server's "0.5" still clears half the fire.
+			using (Play game = new Play(culture: "de-DE"))
 			{
 				ToLevel(game, 16);
 				string shown = game.Do("tap 0 0", "wait 31");
@@ -269,6 +270,7 @@ namespace Game.Tests
 				ToLevel(game, 21);
 				shown = game.Do("swipe 2 0 right", "wait 4");
 				Assert.Contains("TOO MUCH FIRE!", shown);
+				Assert.Contains("CLEAR 50% OF FIRE FOR FREE", shown);
 				Assert.Contains("    0 ^   ^   A   ^", shown);
 				shown = game.Do("click FreeMoves", "wait 3");
 				Assert.DoesNotContain("popup: PreResultsPanel", shown);

@@ -183,7 +183,8 @@ namespace Game.Tests
 		[Fact]
 		public void LivesCountDownAndGetMoreLivesRefillsWithCoins()
 		{
-			using (Play game = new Play())
+			// On a device whose dates read day first.
+			using (Play game = new Play(culture: "de-DE"))
 			{
 				game.WaitFor("Play");
 				SaveData.Lives = 3;

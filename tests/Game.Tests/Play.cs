@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -20,10 +21,18 @@ namespace Game.Tests
 		public readonly Session Session = new Session();
 		public readonly string DataPath;
 		readonly bool ownsData;
+		readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
-		/// <summary>A run in a new data folder, or in the folder of an earlier run (which its caller deletes).</summary>
-		public Play(bool developmentBuild = false, string dataPath = null, string serverUrl = null)
+		/// <summary>
+		/// A run in a new data folder, or in the folder of an earlier run (which its caller deletes); on a device
+		/// set to the named culture, as the host started under that locale.
+		/// </summary>
+		public Play(bool developmentBuild = false, string dataPath = null, string serverUrl = null, string culture = null)
 		{
+			if (culture != null)
+			{
+				CultureInfo.CurrentCulture = new CultureInfo(culture);
+			}
 			Session.ServerUrl = serverUrl;
 			ownsData = dataPath == null;
 			DataPath = dataPath ?? NewDataPath();
@@ -154,6 +163,7 @@ namespace Game.Tests
 
 		public void Dispose()
 		{
+			CultureInfo.CurrentCulture = culture;
 			Session.Stop();
 			if (ownsData)
 			{

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -81,9 +82,11 @@ namespace Game.Tests
 		public void SessionAndPlayLogsReachTheServerAndEventsTheAnalytics()
 		{
 			string data = Play.NewDataPath();
-			// While the server can't be reached, a play is kept for a later upload.
+			// While the server can't be reached, plays are kept for a later upload: a board with a match, then one without.
 			using (Play game = new Play(dataPath: data, serverUrl: "http://127.0.0.1:1"))
 			{
+				LevelTests.ToLevel(game, 3);
+				game.Do("swipe 2 2 down", "wait 3", "click Menu", "click QuitLevel", "wait 1", "click QuitConfirm", "wait 1");
 				LevelTests.ToLevel(game, 1);
 				game.Do("click Menu", "click QuitLevel", "wait 1", "click QuitConfirm", "wait 1");
 			}
@@ -102,6 +105,8 @@ namespace Game.Tests
 				game.Do("wait 1");
 				Assert.Contains("\"session_log\":[{", game.ServerState());
 				Assert.Contains("\"outcome\":\"quit\"", game.ServerState());
+				// Only the board with the match logs combos.
+				Assert.Single(Regex.Matches(game.ServerState(), "\"combos\":\\{\""));
 			}
 			Play.Delete(data);
 		}

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Text;
+using System.Xml;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
@@ -14,6 +17,15 @@ namespace Game.Tests
 				string shown = game.WaitFor("buttons: Play");
 				Assert.DoesNotContain("LOADING", shown);
 			}
+			// A listing that is a network's sign-in page, not XML: the check ends all the same.
+			using (FakeBucket bucket = new FakeBucket(path => (200, Encoding.UTF8.GetBytes("<!DOCTYPE html><html><head><meta charset=\"utf-8\"></head><body>Sign in</body></html>"))))
+			using (Play game = new Play(serverUrl: bucket.Url))
+			{
+				Engine.RunSeconds(2);
+				Assert.Contains(Engine.Errors, e => e is XmlException);
+				Engine.Errors.Clear();
+				game.WaitFor("buttons: Play");
+			}
 		}
 
 		[Fact]
@@ -24,6 +36,23 @@ namespace Game.Tests
 				Assert.Contains("FINISHED!", game.WaitFor("FINISHED!", 1));
 				game.WaitFor("Play");
 				Assert.True(SingletonMonoBehaviour<SceneManager>.Instance.MasterPackage.isAssetBundle);
+			}
+			// A listing in two pages: the package on the second is found too.
+			string files = Path.Combine(System.AppContext.BaseDirectory, "GameServer", "Data", "bucket", "1.0.3", "android");
+			using (FakeBucket bucket = new FakeBucket(path => !path.StartsWith("/?") ? (200, File.ReadAllBytes(Path.Combine(files, Path.GetFileName(path))))
+				: path.EndsWith("&marker=dragonkingdoms/1.0.3/android/EventDK.unity3d") ? FakeBucket.Listing(false, "MasterDK.unity3d") : FakeBucket.Listing(true, "EventDK.unity3d")))
+			using (Play game = new Play(serverUrl: bucket.Url))
+			{
+				game.WaitFor("FINISHED!");
+				Assert.True(SingletonMonoBehaviour<SceneManager>.Instance.MasterPackage.isAssetBundle);
+			}
+			// Downloads that fail: the game goes on with the packages it holds, and without the event.
+			using (FakeBucket bucket = new FakeBucket(path => path.StartsWith("/?") ? FakeBucket.Listing(false, "EventDK.unity3d", "MasterDK.unity3d") : (500, new byte[0])))
+			using (Play game = new Play(serverUrl: bucket.Url))
+			{
+				game.WaitFor("FINISHED!");
+				Assert.DoesNotContain("event button", game.ToMap());
+				Assert.False(SingletonMonoBehaviour<SceneManager>.Instance.MasterPackage.isAssetBundle);
 			}
 		}
 
