@@ -18,6 +18,7 @@ namespace Game.Tests
 			{
 				game.WaitFor("Play");
 				game.Do("click Cheats", "click UnlockLevels", "wait 1", "click Cheats", "click Restock");
+				SaveData.TotalZombiesKilled = 7;
 				SaveData.Lives = SaveData.Lives - 1;
 			}
 			using (Play game = new Play(dataPath: data))
@@ -27,6 +28,7 @@ namespace Game.Tests
 				Assert.Equal(1337, SaveData.GetScore(Master.GetLevelData(1)));
 				Assert.Equal(6, SaveData.GetPowerUpInventory("pu_game_hammer"));
 				Assert.Equal(SaveData.LIFE_MAXIMUM - 1, SaveData.Lives);
+				Assert.Equal(7, SaveData.TotalZombiesKilled);
 				Assert.InRange(SaveData.RegenCounter, 1, SaveData.LIFE_REGEN_SECONDS);
 			}
 			Play.Delete(data);
