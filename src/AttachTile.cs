@@ -17,7 +17,6 @@ public class AttachTile : MonoBehaviour
 	};
 
 	public Type AttachType;
-	private Type mType;
 
 	private M3Slot mHostSlot;
 	private GameObject mHostTile;
