@@ -214,7 +214,7 @@ namespace Host
 			all.Sort((a, b) => a.levelID.CompareTo(b.levelID));
 			foreach (MapNode node in all)
 			{
-				string text = (node is EndNode ? "end" : node.levelID.ToString()) + " " + node.Node_State.ToString().ToLower();
+				string text = (node is EndNode ? "end" : node.levelID.ToString()) + " " + node.State.ToString().ToLower();
 				LevelNode level = node as LevelNode;
 				if (level != null && level.star1 != null)
 				{

@@ -26,7 +26,7 @@ public abstract class MapNode : MonoBehaviour
 		}
 	}
 	
-	public PuzzleData PreqrequisiteLevelData(int index)
+	public PuzzleData PrerequisiteLevelData(int index)
 	{
 		return GetComponentInParent<MapPage>().package.GetLevelData(levelPrerequisites[index]);
 	}
@@ -53,7 +53,7 @@ public abstract class MapNode : MonoBehaviour
 		}
 	}
 	
-	public NodeState Node_State
+	public NodeState State
 	{
 		get {
 			return nodeState;
@@ -161,7 +161,7 @@ public abstract class MapNode : MonoBehaviour
 			for ( int i = 0; i < levelPrerequisites.Length; ++i ) // check prerequisites
 			{
 				// if it is the tutorial prereq, available
-				if ( PreqrequisiteLevelData( i ) == null || SaveData.GetScore( PreqrequisiteLevelData( i ) ) > 0 )
+				if ( PrerequisiteLevelData( i ) == null || SaveData.GetScore( PrerequisiteLevelData( i ) ) > 0 )
 				{
 					nodeState = ( hasGate && !isGateOpened ) ? NodeState.Gated : NodeState.Available;
 				}
