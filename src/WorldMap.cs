@@ -72,45 +72,45 @@ public class WorldMap : MonoBehaviour {
 		if(this.plantMarker) {
 			this.plantMarker = false;
 			
-			MapNode[] mNode = this.gameObject.GetComponentsInChildren<MapNode>(true);
-			int fromNode = 0;
-			int toNode = 0;
+			MapNode[] nodes = this.gameObject.GetComponentsInChildren<MapNode>(true);
+			int fromMapID = 0;
+			int toMapID = 0;
 			
 			Vector3 fromPoint = new Vector3(0f,0f,0f);
 			Vector3 toPoint = new Vector3(0f,0f,0f);
 			
 			if(SceneManager.Instance.LastLevelPlayed == HighestLevelFinished) {
 				MapBoardInput.TouchPanel.DisableTouch = true;
-				foreach(MapNode m in mNode) {
+				foreach(MapNode m in nodes) {
 
-                    if (m.levelID == SceneManager.Instance.LastLevelPlayed) { fromNode = m.MapID; fromPoint = this.transform.InverseTransformPoint(m.transform.position); }
-                    if (m.levelID == SceneManager.Instance.LastLevelPlayed + 1) { toNode = m.MapID; toPoint = this.transform.InverseTransformPoint(m.transform.position); }
+                    if (m.levelID == SceneManager.Instance.LastLevelPlayed) { fromMapID = m.MapID; fromPoint = this.transform.InverseTransformPoint(m.transform.position); }
+                    if (m.levelID == SceneManager.Instance.LastLevelPlayed + 1) { toMapID = m.MapID; toPoint = this.transform.InverseTransformPoint(m.transform.position); }
 				}
 			}
 			
 			MapNode nodeToCenterMapAround = null;
-			if(fromNode > 0 && toNode > 0) {
+			if(fromMapID > 0 && toMapID > 0) {
 
-                TweenPosition tP = playerMarker.GetComponent<TweenPosition>();
-                tP.from = new Vector3(fromPoint.x, fromPoint.y, playerMarker.transform.localPosition.z);
-                tP.to = new Vector3(toPoint.x, toPoint.y, playerMarker.transform.localPosition.z);
-                tP.duration = 2f;
-                tP.Reset();
-                tP.Play(true);
+                TweenPosition markerTween = playerMarker.GetComponent<TweenPosition>();
+                markerTween.from = new Vector3(fromPoint.x, fromPoint.y, playerMarker.transform.localPosition.z);
+                markerTween.to = new Vector3(toPoint.x, toPoint.y, playerMarker.transform.localPosition.z);
+                markerTween.duration = 2f;
+                markerTween.Reset();
+                markerTween.Play(true);
 			}
 			else {
-                int larg = 1;
+                int highestLevelID = 1;
                 MapNode lastFinishedNode = null;
-                foreach(MapNode m in mNode) {
+                foreach(MapNode m in nodes) {
                     if (m.levelID == HighestLevelFinished + 1) { playerMarker.transform.position = new Vector3(m.transform.position.x, m.transform.position.y, playerMarker.transform.position.z); }
-                    if (m.levelID > larg) { larg = m.levelID; lastFinishedNode = m; if (HighestLevelFinished >= larg) { playerMarker.transform.position = new Vector3(m.transform.position.x, m.transform.position.y, playerMarker.transform.position.z); } }
+                    if (m.levelID > highestLevelID) { highestLevelID = m.levelID; lastFinishedNode = m; if (HighestLevelFinished >= highestLevelID) { playerMarker.transform.position = new Vector3(m.transform.position.x, m.transform.position.y, playerMarker.transform.position.z); } }
                     if (SceneManager.Instance.LastLevelPlayed != -1) {
                         if (SceneManager.Instance.LastLevelPlayed != HighestLevelFinished) {
                             if (m.levelID == SceneManager.Instance.LastLevelPlayed) { nodeToCenterMapAround = m; }
                         }
                     }
                 }
-                if (lastFinishedNode != null && HighestLevelFinished == larg) { playerMarker.transform.position = new Vector3(lastFinishedNode.transform.position.x, lastFinishedNode.transform.position.y, playerMarker.transform.position.z); }
+                if (lastFinishedNode != null && HighestLevelFinished == highestLevelID) { playerMarker.transform.position = new Vector3(lastFinishedNode.transform.position.x, lastFinishedNode.transform.position.y, playerMarker.transform.position.z); }
 				MapBoardInput.TouchPanel.DisableTouch = false;
 			}
 			
