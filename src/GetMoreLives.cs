@@ -17,18 +17,18 @@ public class GetMoreLives : MonoBehaviour {
 		SaveData.UpdateLives();
 		
 		foreach (var timerObject in this.timerObjects) {
-			NGUITools.SetActive(timerObject, SaveData.Lives < 5);
+			NGUITools.SetActive(timerObject, SaveData.Lives < SaveData.LIFE_MAXIMUM);
 		}
 		
 		this.timerLabel.text = string.Format("{0:D2}:{1:D2}", (SaveData.RegenCounter / 60), (SaveData.RegenCounter % 60));
 		
-		NGUITools.SetActive(this.askFriendsButton, SaveData.Lives <= 5);
-		NGUITools.SetActive(this.getMoreLivesButton, SaveData.Lives < 5);
-		NGUITools.SetActive(this.coinBalance, SaveData.Lives < 5);
+		NGUITools.SetActive(this.askFriendsButton, SaveData.Lives <= SaveData.LIFE_MAXIMUM);
+		NGUITools.SetActive(this.getMoreLivesButton, SaveData.Lives < SaveData.LIFE_MAXIMUM);
+		NGUITools.SetActive(this.coinBalance, SaveData.Lives < SaveData.LIFE_MAXIMUM);
 		
 		if (SaveData.Lives <= 0) {
 			this.titleLabel.text = "No More Lives";
-		} else if (SaveData.Lives >= 5) {
+		} else if (SaveData.Lives >= SaveData.LIFE_MAXIMUM) {
 			this.titleLabel.text = "Lives Full";
 		} else if (SaveData.Lives == 1) {
 			this.titleLabel.text = "1 Life Left";

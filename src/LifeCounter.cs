@@ -40,7 +40,7 @@ public class LifeCounter : MonoBehaviour
 
 	private void FormatTimerLabel(int seconds)
 	{
-		if (SaveData.Lives >= 5)
+		if (SaveData.Lives >= SaveData.LIFE_MAXIMUM)
 			this.timerLabel.text = "FULL";
 		else
 			this.timerLabel.text = string.Format("{0:D2}:{1:D2}", seconds/60, seconds%60);

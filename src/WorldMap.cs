@@ -144,7 +144,7 @@ public class WorldMap : MonoBehaviour {
 
 		AudioController.Main.PlayMusic("map_music", true);
 		
-		if (SaveData.Lives < 5) {
+		if (SaveData.Lives < SaveData.LIFE_MAXIMUM) {
 			SingletonMonoBehaviour<NotificationManager>.Instance.ScheduleNotification(NotificationManager.NotificationType.FullLives);
 		}
 		
