@@ -79,6 +79,6 @@ public class LoginPanel : MonoBehaviour
 			return;
 		}
 		
-		playerTexture.mainTexture = (Texture)result.Texture;
+		playerTexture.mainTexture = result.Texture;
 	}
 }

@@ -104,7 +104,7 @@ public class MapBoardInput : MonoBehaviour
 					delta += finger.DeltaPosition;
 				}
 			}
-			delta /= (float)mFingerList.size;
+			delta /= mFingerList.size;
 			
 			delta *= mScreenHeightFactor;
 			
@@ -115,7 +115,7 @@ public class MapBoardInput : MonoBehaviour
 			{
 				Vector3 newPosition = worldMap.transform.localPosition + new Vector3( delta.x, 0f, 0f );
 				worldMap.transform.localPosition = Translate(newPosition);
-				mMapDragDistance += Mathf.Abs((float)delta.x);
+				mMapDragDistance += Mathf.Abs(delta.x);
 			}
 		}
 		else // not touching

@@ -126,7 +126,7 @@ public class WorldMap : MonoBehaviour {
 
 	private void Start() {
         UIRoot root = NGUITools.FindInParents<UIRoot>(this.gameObject);
-        this.mapWidth = (4f / 6f) * (float)root.activeHeight;
+        this.mapWidth = (4f / 6f) * root.activeHeight;
 
 		this.package = SceneManager.Instance.CurrentPackage;
 		
