@@ -6,8 +6,6 @@ using UnityEngine;
 
 public class ComicSlider : MonoBehaviour
 {
-    public ComicSlider() { }
-
     private static ComicSlider main = null;
     public static ComicSlider Main { get { return main; } }
 

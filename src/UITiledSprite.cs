@@ -7,10 +7,6 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class UITiledSprite : UISlicedSprite
 {
-    public UITiledSprite() : base()
-    {
-    }
-
     public override UISprite.Type type
     {
         get

@@ -15,28 +15,24 @@ public class UIViewport : MonoBehaviour
     public Transform bottomRight;
     private Camera mCam;
 
-    public UIViewport() : base()
-    {
-    }
-
     private void LateUpdate()
     {
         if ((this.topLeft != null) && (this.bottomRight != null))
         {
-            Vector3 vector = this.sourceCamera.WorldToScreenPoint(this.topLeft.position);
-            Vector3 vector2 = this.sourceCamera.WorldToScreenPoint(this.bottomRight.position);
+            Vector3 topLeftPoint = this.sourceCamera.WorldToScreenPoint(this.topLeft.position);
+            Vector3 bottomRightPoint = this.sourceCamera.WorldToScreenPoint(this.bottomRight.position);
             // Screen y grows upward, so the bottom-right marker gives the rect's y. For example, a
             // 1000x500 screen with markers at (100,400) and (600,100) gives (0.1, 0.2, 0.5, 0.6).
-            Rect rect = new Rect(vector.x / ((float) Screen.width), vector2.y / ((float) Screen.height), (vector2.x - vector.x) / ((float) Screen.width), (vector.y - vector2.y) / ((float) Screen.height));
-            float num = this.fullSize * rect.height;
+            Rect rect = new Rect(topLeftPoint.x / Screen.width, bottomRightPoint.y / Screen.height, (bottomRightPoint.x - topLeftPoint.x) / Screen.width, (topLeftPoint.y - bottomRightPoint.y) / Screen.height);
+            float size = this.fullSize * rect.height;
             // Writes happen only on change, so the camera is not reset every frame.
             if (rect != this.mCam.rect)
             {
                 this.mCam.rect = rect;
             }
-            if (this.mCam.orthographicSize != num)
+            if (this.mCam.orthographicSize != size)
             {
-                this.mCam.orthographicSize = num;
+                this.mCam.orthographicSize = size;
             }
         }
     }
