@@ -12,7 +12,7 @@ public class MapAnimationRoot : MonoBehaviour
 			var go = NGUITools.AddChild(gameObject, mapAnimation, false, false);
 			go.name = mapAnimation.name;
 
-			go.transform.localScale = new Vector3(width / 640, go.transform.localScale.y, go.transform.localScale.z);
+			go.transform.localScale = new Vector3(width / MapPage.MAP_WIDTH, go.transform.localScale.y, go.transform.localScale.z);
 			}
 		}
 }
