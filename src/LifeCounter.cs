@@ -25,8 +25,8 @@ public class LifeCounter : MonoBehaviour
 	
 	private IEnumerator SetLivesLabel()
 	{
-		int liveStatus = int.Parse(this.livesLabel.text);
-		if (liveStatus == SaveData.Lives)
+		int shownLives = int.Parse(this.livesLabel.text);
+		if (shownLives == SaveData.Lives)
 			yield break;
 
 		NGUITools.SetActive(this.quantityPulseSprite.gameObject, true);
