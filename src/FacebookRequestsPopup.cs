@@ -23,7 +23,7 @@ public class FacebookRequestsPopup : SingletonPopup<FacebookRequestsPopup> {
 	public static void Show() {
 		var instance = SingletonPopup<FacebookRequestsPopup>.Display("UI/FacebookRequestsPopup", false);
 		
-		instance.CheckForLifeRequests();
+		instance.FillRequestList();
 	}
 	
 	private static bool HasNewRequests() {
@@ -51,7 +51,7 @@ public class FacebookRequestsPopup : SingletonPopup<FacebookRequestsPopup> {
 		return false;
 	}
 	
-	private void CheckForLifeRequests() {
+	private void FillRequestList() {
 		this.listDraggablePanel.ResetPosition();
 		this.ClearGrid();
 		
