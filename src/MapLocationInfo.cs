@@ -111,10 +111,10 @@ public class MapLocationInfo : MonoBehaviour {
         NGUITools.SetActive( star3, ( stars >= 3 ) );
 		
 		// hide power-ups for the tutorial
-        NGUITools.SetActive( powerUpTitle, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < 12 ) );
-        NGUITools.SetActive( powerUpObject1, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < 12 ) );
-        NGUITools.SetActive( powerUpObject2, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < 15 ) );
-        NGUITools.SetActive( powerUpObject3, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < 18 ) );
+        NGUITools.SetActive( powerUpTitle, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < PowerUps.LEVEL_REQ_HAMMER ) );
+        NGUITools.SetActive( powerUpObject1, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < PowerUps.LEVEL_REQ_HAMMER ) );
+        NGUITools.SetActive( powerUpObject2, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < PowerUps.LEVEL_REQ_GRENADE ) );
+        NGUITools.SetActive( powerUpObject3, mLevelData.Package.name != "MasterDK" || !( mLevelData.Level < PowerUps.LEVEL_REQ_REINFORCE ) );
 		OnSaveDataChanged();
 		
 		// show the leaderboard for this level
