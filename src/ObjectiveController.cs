@@ -304,11 +304,11 @@ public class ObjectiveController : MonoBehaviour {
 	private void	LoadPuzzle	()
 
 		{ 
-			if ( mPuzzleCard.ObjectiveMask[7] ) AudioController.Main.PlaySound ( "boss_angry", false ) ;
+			if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Boss] ) AudioController.Main.PlaySound ( "boss_angry", false ) ;
 			
 			if ( mPuzzleCard.ZombieHorde ) HordeLayer.Main.SpawnHordeWave () ;
 			
-			if ( mPuzzleCard.ObjectiveMask[3] ) {
+			if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Ingredient] ) {
 				M3Board.Main.ingredientSpawnMod.IngredientSpawnChance = mPuzzleCard.IngredientSpawnChance / 100f ;
 				M3Board.Main.ingredientSpawnMod.IngredientCap = mPuzzleCard.IngredientCap ;
 			} else {
@@ -324,7 +324,7 @@ public class ObjectiveController : MonoBehaviour {
 				M3Board.Main.ingredientSpawnMod.TimeBonusCap = 0 ;
 			}
 			
-			if ( mPuzzleCard.ObjectiveMask[6] ) {
+			if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Cache] ) {
 				M3Board.Main.ingredientSpawnMod.CacheSpawnChance = mPuzzleCard.CacheSpawnChance / 100f ;
 				M3Board.Main.ingredientSpawnMod.CacheCap = mPuzzleCard.CacheCap ;
 			} else {
@@ -607,7 +607,7 @@ public class ObjectiveController : MonoBehaviour {
 			
 			if ( !scoreSlotFound ) scoreSlot = slots[slots.Length/2] ;
 			
-			if ( mPuzzleCard.ObjectiveMask[1] ) {	//	Score Only Puzzle
+			if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Score] ) {	//	Score Only Puzzle
 				for ( int i = 0; i < mPuzzleCard.objectives.Length; i++ ) {
 					
 					PuzzleObjective objective = mPuzzleCard.objectives[i] ;
@@ -803,7 +803,7 @@ public class ObjectiveController : MonoBehaviour {
 			}
 			
 			if ( puzzleComplete ) {
-				extraMoves += mPuzzleCard.ObjectiveMask[4] ? 0 : puzzleProgress.Limit ;
+				extraMoves += mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Survive] ? 0 : puzzleProgress.Limit ;
 				victory = true ;
 			}
 		}
@@ -811,10 +811,10 @@ public class ObjectiveController : MonoBehaviour {
 	public	void	CheckZombieObjective	()
 	
 		{
-			if ( mPuzzleCard.ObjectiveMask[2] && mPuzzleCard.GetProgressForType(PuzzleObjective.Type.Kill) >= mPuzzleCard.GetGoalForType(PuzzleObjective.Type.Kill) && !victory) {
+			if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Kill] && mPuzzleCard.GetProgressForType(PuzzleObjective.Type.Kill) >= mPuzzleCard.GetGoalForType(PuzzleObjective.Type.Kill) && !victory) {
 				specialSwap = true;
 				EndOfTurn();
-			} else if ( mPuzzleCard.ObjectiveMask[7] && mPuzzleCard.GetProgressForType(PuzzleObjective.Type.Boss) >= mPuzzleCard.GetGoalForType(PuzzleObjective.Type.Boss ) && !victory) {
+			} else if ( mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Boss] && mPuzzleCard.GetProgressForType(PuzzleObjective.Type.Boss) >= mPuzzleCard.GetGoalForType(PuzzleObjective.Type.Boss ) && !victory) {
 				specialSwap = true;
 				EndOfTurn();
 			}
@@ -874,7 +874,7 @@ public class ObjectiveController : MonoBehaviour {
 			CreateObjective ( i, card.objectives[i] ) ;
 		}
 		
-		if (card.ObjectiveMask[4])
+		if (card.ObjectiveMask[(int)PuzzleObjective.Type.Survive])
 		{
 			SetBlankLimit();
 		}
