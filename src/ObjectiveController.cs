@@ -550,15 +550,15 @@ public class ObjectiveController : MonoBehaviour {
 
 							switch ( slot.BossType ) {
 								case ( M3Slot.BossEnemyType.Tank ) :
-									points = 1000 ;
+									points = SCORE_BOSS_KILL_TANK ;
 									break ;
 
 								case ( M3Slot.BossEnemyType.Icy ) :
-									points = 1000 ;
+									points = SCORE_BOSS_KILL_ICY ;
 									break ;
 
 								case ( M3Slot.BossEnemyType.Drake ) :
-									points = 1000 ;
+									points = SCORE_BOSS_KILL_DRAKE ;
 									break ;
 
 								default :
@@ -1237,17 +1237,17 @@ public class ObjectiveController : MonoBehaviour {
 		{
 			BetterList<KeyValuePair<PowerUps.Type, float>> candidateList = new BetterList<KeyValuePair<PowerUps.Type, float>>();
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= 14)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= PowerUps.LEVEL_DROP_HAMMER)
 			{
 				candidateList.Add(new KeyValuePair<PowerUps.Type, float>(PowerUps.Type.GameHammer, 50));
 			}
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= 17)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= PowerUps.LEVEL_DROP_GRENADE)
 			{
 				candidateList.Add(new KeyValuePair<PowerUps.Type, float>(PowerUps.Type.GameGrenade, 30));
 			}
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= 18)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level >= PowerUps.LEVEL_DROP_REINFORCE)
 			{
 				candidateList.Add(new KeyValuePair<PowerUps.Type, float>(PowerUps.Type.GameReinforce, 20));
 			}
@@ -1572,13 +1572,13 @@ public class ObjectiveController : MonoBehaviour {
 			
 			//  Check unlocks
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < 12)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < PowerUps.LEVEL_REQ_HAMMER)
 				NGUITools.SetActive ( powerUpObject1, false ) ;
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < 15)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < PowerUps.LEVEL_REQ_GRENADE)
 				NGUITools.SetActive ( powerUpObject2, false ) ;
 			
-			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < 18)
+			if (SingletonMonoBehaviour<SceneManager>.Instance.IsCurrentlyMaster && SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData.Level < PowerUps.LEVEL_REQ_REINFORCE)
 				NGUITools.SetActive ( powerUpObject3, false ) ;
 		}
 		
