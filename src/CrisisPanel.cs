@@ -237,7 +237,7 @@ public class CrisisPanel : MonoBehaviour
 			}
 			else if (objective.type == PuzzleObjective.Type.Boss)
 			{
-				bool matchFound = false;
+				bool bossFound = false;
 				bool miniBossFound = false;
 				bool drakeFound = false;
 				foreach (M3Slot slot in M3Board.Main.Slots)
@@ -245,7 +245,7 @@ public class CrisisPanel : MonoBehaviour
 					if (slot.IsBoss)
 					{
 						if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Tank)
-							matchFound = true;
+							bossFound = true;
 						else if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Icy)
 							miniBossFound = true;
 						else if (slot.AssociatedBossSlot.BossType == M3Slot.BossEnemyType.Drake)
@@ -258,7 +258,7 @@ public class CrisisPanel : MonoBehaviour
 					iconAnimators[i].runtimeAnimatorController = M3Slot.GetAnimationController("FirebossAnimations");
 					iconAnimators[i].Play("fireboss_zombie");
 				}
-				else if (matchFound)
+				else if (bossFound)
 				{
 					needIcons[i].sprite = BossSprite;
 					iconAnimators[i].runtimeAnimatorController = M3Slot.GetAnimationController("BossAnimations");
