@@ -196,7 +196,7 @@ public class LootPanel : MonoBehaviour
 	
 	private void ShowCoins()
 	{	
-		float angle = 360f/ (float)rewardAmount;
+		float angle = 360f/ rewardAmount;
 		
 		for ( int i=0; i<rewardAmount; ++i )
 		{

@@ -1446,7 +1446,7 @@ public class ObjectiveController : MonoBehaviour {
 		{
 			if ( decrement ) {
 				int val;
-				int amount = mPuzzleCard.Objective_TurnLimit > 0 ? 1 : 1;
+				int amount = 1;
 
 				if ( int.TryParse ( limitLabel.text, out val ) ) {
 					val = val - amount;
