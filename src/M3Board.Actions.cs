@@ -89,7 +89,7 @@ public partial class M3Board : MonoBehaviour {
 					LineClear(triggerSlot, triggerSlot.DetonationShape, (int)Mathf.Max(boardDimensions.x, boardDimensions.y), 1).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -111,7 +111,7 @@ public partial class M3Board : MonoBehaviour {
 					CrucibleSlash(triggerSlot, (int)Mathf.Max(boardDimensions.x, boardDimensions.y), 1).ToArray(),
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -130,7 +130,7 @@ public partial class M3Board : MonoBehaviour {
 					slots,
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -151,7 +151,7 @@ public partial class M3Board : MonoBehaviour {
 					LineClear(triggerSlot, M3Slot.Shape.Horizontal, (int)Mathf.Max(boardDimensions.x, boardDimensions.y), 3).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -166,7 +166,7 @@ public partial class M3Board : MonoBehaviour {
 					LineClear(triggerSlot, M3Slot.Shape.Vertical, (int)Mathf.Max(boardDimensions.x, boardDimensions.y), 3).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear2 == null)
 					return;
@@ -184,7 +184,7 @@ public partial class M3Board : MonoBehaviour {
 					Explosion(triggerSlot, 1).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -201,7 +201,7 @@ public partial class M3Board : MonoBehaviour {
 					Explosion(triggerSlot, 2).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -222,7 +222,7 @@ public partial class M3Board : MonoBehaviour {
 					CacheGlobal(true, action.ColorBound).ToArray(), 
 					M3Action.ActionType.Clear, 
 					1,
-					0.15f);
+					ACTION_WAIT_TIME);
 						
 				if(powerUpClear == null)
 					return;
@@ -244,7 +244,7 @@ public partial class M3Board : MonoBehaviour {
 						CacheGlobal(true, action.ColorBound).ToArray(), 
 						M3Action.ActionType.Clear, 
 						1,
-						0.15f);
+						ACTION_WAIT_TIME);
 						
 					if(powerUpClear == null)
 						return;
@@ -263,7 +263,7 @@ public partial class M3Board : MonoBehaviour {
 						CacheGlobal(true, FindMostCommonBasicSlotType()).ToArray(), 
 						M3Action.ActionType.Clear, 
 						1,
-						0.15f);
+						ACTION_WAIT_TIME);
 						
 					if(powerUpClear == null)
 						return;
@@ -302,7 +302,7 @@ public partial class M3Board : MonoBehaviour {
 						orderedSlots[i],
 						M3Action.ActionType.Clear, 
 						1,
-						0.15f,
+						ACTION_WAIT_TIME,
 						new BoardAnimation.PackedData(){prefix = "special_break", location = orderedSlots[i].transform.localPosition});
 						
 					if(powerUpClear == null)

@@ -71,7 +71,7 @@ public partial class M3Board : MonoBehaviour
 
 		if (cruciblesCreated > 0)
 		{
-			yield return new WaitForSeconds(0.5f);
+			yield return new WaitForSeconds(CRUCIBLE_ANIMATION_PAUSE);
 		}
 	}
 
@@ -594,7 +594,7 @@ public partial class M3Board : MonoBehaviour
 		originTween.style = UITweener.Style.Once;
 		
 		
-		TweenPosition targetTween = TweenPosition.Begin(targetSlot.gameObject, 0.01f, originSlot.transform.localPosition);
+		TweenPosition targetTween = TweenPosition.Begin(targetSlot.gameObject, ZOMBIE_SWAP_DURATION, originSlot.transform.localPosition);
 		targetTween.method = UITweener.Method.EaseInOut;
 		targetTween.delay = 0.0f;
 		targetTween.style = UITweener.Style.Once;
@@ -664,7 +664,7 @@ public partial class M3Board : MonoBehaviour
 				distanceQueue.Add(diffToOrigin.sqrMagnitude);
 			}
 
-			float threshold = 128 * 128;
+			float threshold = SLOT_SIZE_DIAG * SLOT_SIZE_DIAG;
 			float delay = 0.0f;
 			while (slotQueue.size > 0)
 			{
@@ -684,8 +684,8 @@ public partial class M3Board : MonoBehaviour
 					}
 				}
 
-				threshold += 128 * 128;
-				delay += 0.01f;
+				threshold += SLOT_SIZE_DIAG * SLOT_SIZE_DIAG;
+				delay += CLEAR_TWEEN_DELAY;
 			}
 		}
 

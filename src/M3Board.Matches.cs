@@ -632,7 +632,7 @@ public partial class M3Board : MonoBehaviour {
 
                 TriggerClearCallback(actionClearSlots);
 
-                M3Action.AddWait(queue, 0.1f);
+                M3Action.AddWait(queue, CRUCIBLE_DETONATE_DELAY);
             }
         }
         // only detonate one tile if there are no zombie madness tiles
@@ -867,7 +867,7 @@ public partial class M3Board : MonoBehaviour {
                 }
             }
         }
-        else if (attachType[2])
+        else if (attachType[(int)AttachTile.Type.Ice])
         {
             BoardOverlayer.Main.ClearAttachedTile(actionSlot, AttachTile.Type.Ice);
             shouldClearAdjacent = false;
@@ -882,7 +882,7 @@ public partial class M3Board : MonoBehaviour {
             }
             shouldClearAdjacent = false;
         }
-        else if (attachType[1])
+        else if (attachType[(int)AttachTile.Type.Prison])
         {
             // Only break the chain when the chained slot itself is cleared, not when an adjacent slot is
             if (!isAdjacentSlot)
@@ -914,7 +914,7 @@ public partial class M3Board : MonoBehaviour {
                 clearSlots.Add(actionSlot);
             }
 
-            if (attachType[0])
+            if (attachType[(int)AttachTile.Type.Brush])
             {
                 BoardOverlayer.Main.ClearAttachedTile(actionSlot, AttachTile.Type.Brush);
             }

@@ -110,24 +110,24 @@ public partial class M3Board : MonoBehaviour
 
                 // hardcoded zombie spawning
                 if (slot.BossAttack == M3Slot.BossAttackType.SpawnZombies) {
-                    var transformedSlots = TransformRandomSlotsIntoZombies(slot.GetBossAttackCount(), 0.15f, ref validSpawnZombieTargets);
+                    var transformedSlots = TransformRandomSlotsIntoZombies(slot.GetBossAttackCount(), BOSS_TARGET_TWEEN_DURATION, ref validSpawnZombieTargets);
                     BossTargetSlots(slot, transformedSlots);
-                    M3Camera.Main.Shake(0.15f, 0.5f);
+                    M3Camera.Main.Shake(BOSS_TARGET_TWEEN_DURATION, 0.5f);
                 }
 
                 //hardcoded freeze slots
 				else if (slot.BossAttack == M3Slot.BossAttackType.CastIce) {
-					var frozenSlots = FreezeRandomSlots(slot.GetBossAttackCount(), 0.15f, ref validCastIceTargets);
+					var frozenSlots = FreezeRandomSlots(slot.GetBossAttackCount(), BOSS_TARGET_TWEEN_DURATION, ref validCastIceTargets);
 					BossTargetSlots(slot, frozenSlots);
-					M3Camera.Main.Shake(0.15f, 0.5f);
+					M3Camera.Main.Shake(BOSS_TARGET_TWEEN_DURATION, 0.5f);
 				} else if (slot.BossAttack == M3Slot.BossAttackType.CastFire) {
-					var ignitedSlots = IgniteRandomSlots(slot.GetBossAttackCount(), 0.15f, ref validCastFireTargets);
+					var ignitedSlots = IgniteRandomSlots(slot.GetBossAttackCount(), BOSS_TARGET_TWEEN_DURATION, ref validCastFireTargets);
 					BossTargetSlots(slot, ignitedSlots);
-					M3Camera.Main.Shake(0.15f, 0.5f);
+					M3Camera.Main.Shake(BOSS_TARGET_TWEEN_DURATION, 0.5f);
 				}
 
 				AudioController.Main.PlaySound("boss_attack", false);
-                yield return new WaitForSeconds(1.0f);
+                yield return new WaitForSeconds(BOSS_STAGGER_DELAY);
             }
         }
 

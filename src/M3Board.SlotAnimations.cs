@@ -191,7 +191,7 @@ public partial class M3Board : MonoBehaviour {
             var bounce1 = slot.gameObject.AddComponent<TweenPath>();
             bounce1.Positions = new Vector3[2];
             bounce1.Positions[0] = collapse.Positions[collapse.Positions.Length - 1];
-            bounce1.Positions[1] = collapse.Positions[collapse.Positions.Length - 1] + (22.5f * Vector3.up);
+            bounce1.Positions[1] = collapse.Positions[collapse.Positions.Length - 1] + (SLOT_SIZE * COLLAPSE_BOUNCE_FACTOR * Vector3.up);
             bounce1.Speed = COLLAPSE_BOUNCE_SPEED;
             bounce1.method = UITweener.Method.EaseOut;
             bounce1.delay = collapse.duration + collapse.delay;
@@ -199,7 +199,7 @@ public partial class M3Board : MonoBehaviour {
 
             var bounce2 = slot.gameObject.AddComponent<TweenPath>();
             bounce2.Positions = new Vector3[2];
-            bounce2.Positions[0] = collapse.Positions[collapse.Positions.Length - 1] + (22.5f * Vector3.up);
+            bounce2.Positions[0] = collapse.Positions[collapse.Positions.Length - 1] + (SLOT_SIZE * COLLAPSE_BOUNCE_FACTOR * Vector3.up);
             bounce2.Positions[1] = collapse.Positions[collapse.Positions.Length - 1];
             bounce2.Speed = COLLAPSE_BOUNCE_SPEED;
             bounce2.method = UITweener.Method.EaseIn;
@@ -245,11 +245,11 @@ public partial class M3Board : MonoBehaviour {
             var slot = refreshAnimation.slots[x];
 
             var refresh = TweenSpriteAlpha.Begin(slot.gameObject, REFRESH_TWEEN_DURATION, refreshAnimation.invertRefresh ? 1 : 0);
-            refresh.delay = 0.01f * x;
+            refresh.delay = REFRESH_TWEEN_DELAY * x;
             refresh.style = UITweener.Style.Once;
 
             animationWaitCounter++;
-            StartCoroutine(OnRefreshFinish(REFRESH_TWEEN_DURATION + (0.01f * x), refresh));
+            StartCoroutine(OnRefreshFinish(REFRESH_TWEEN_DURATION + (REFRESH_TWEEN_DELAY * x), refresh));
         }
     }
 
@@ -303,7 +303,7 @@ public partial class M3Board : MonoBehaviour {
     private IEnumerator PurgeTarget(M3Slot targetSlot, M3Slot originSlot, float stagger, bool withSound) {
         yield return new WaitForSeconds(stagger);
         var shrapnelAnimation = BoardAnimationController.Main.AddAnimation("shrapnel", originSlot.transform.localPosition, 0.0f, false, "BoardAnimations");
-        var shrapnelTween = TweenPosition.Begin(shrapnelAnimation.gameObject, 0.1f, targetSlot.transform.localPosition);
+        var shrapnelTween = TweenPosition.Begin(shrapnelAnimation.gameObject, PURGE_TWEEN_DURATION, targetSlot.transform.localPosition);
         shrapnelTween.method = UITweener.Method.EaseIn;
         shrapnelTween.delay = 0.0f;
         shrapnelTween.style = UITweener.Style.Once;
@@ -315,7 +315,7 @@ public partial class M3Board : MonoBehaviour {
             rotationAngle = delta.x > 0.0f ? -90.0f : 90.0f;
         }
         shrapnelAnimation.transform.localRotation = Quaternion.Euler(0, 0, rotationAngle);
-        yield return new WaitForSeconds(0.1f);
+        yield return new WaitForSeconds(PURGE_TWEEN_DURATION);
 
         while (shrapnelTween.enabled) {
             yield return new WaitForEndOfFrame();
@@ -354,7 +354,7 @@ public partial class M3Board : MonoBehaviour {
                 missileAnimation = BoardAnimationController.Main.AddAnimation("shrapnel", originSlot.transform.localPosition, 0.0f, false, "FirebossAnimations");
             }
             
-            var missileTween = TweenPosition.Begin(missileAnimation.gameObject, 0.15f, targetSlot.transform.localPosition);
+            var missileTween = TweenPosition.Begin(missileAnimation.gameObject, BOSS_TARGET_TWEEN_DURATION, targetSlot.transform.localPosition);
             missileTween.method = UITweener.Method.EaseIn;
             missileTween.delay = 0.0f;
             missileTween.style = UITweener.Style.Once;
@@ -366,11 +366,11 @@ public partial class M3Board : MonoBehaviour {
                 rotationAngle = delta.x > 0.0f ? -90.0f : 90.0f;
             }
             missileAnimation.transform.localRotation = Quaternion.Euler(0, 0, rotationAngle);
-            StartCoroutine(FinishBossTarget(missileAnimation, targetSlot, 0.15f, missileTween));
+            StartCoroutine(FinishBossTarget(missileAnimation, targetSlot, BOSS_TARGET_TWEEN_DURATION, missileTween));
         }
         AudioController.Main.PlaySound("boss_summon");
 
-        StartCoroutine(SecondaryBossTargetSound(0.15f));
+        StartCoroutine(SecondaryBossTargetSound(BOSS_TARGET_TWEEN_DURATION));
     }
 
     private IEnumerator FinishBossTarget(BoardAnimation targetAnimation, M3Slot targetSlot, float duration, TweenPosition tween) {
@@ -464,7 +464,7 @@ public partial class M3Board : MonoBehaviour {
     private IEnumerator FinishBodyguardAttackAnimation(M3Slot targetSlot, M3Slot originSlot) {
         var missileAnimation = BoardAnimationController.Main.AddAnimation("firemissile", originSlot.transform.localPosition, 0.0f, false, "BoardAnimations");
         
-        var missileTween = TweenPosition.Begin(missileAnimation.gameObject, 0.1f, targetSlot.transform.localPosition);
+        var missileTween = TweenPosition.Begin(missileAnimation.gameObject, BODYGUARD_ATTACK_TWEEN_DURATION, targetSlot.transform.localPosition);
         missileTween.method = UITweener.Method.EaseIn;
         missileTween.delay = 0.0f;
         missileTween.style = UITweener.Style.Once;
@@ -477,7 +477,7 @@ public partial class M3Board : MonoBehaviour {
         }
         missileAnimation.transform.localRotation = Quaternion.Euler(0, 0, rotationAngle);
 
-        yield return new WaitForSeconds(0.1f);
+        yield return new WaitForSeconds(BODYGUARD_ATTACK_TWEEN_DURATION);
 
         while (missileTween.enabled) {
             yield return new WaitForEndOfFrame();
@@ -495,7 +495,7 @@ public partial class M3Board : MonoBehaviour {
 
     private IEnumerator FinishWaterDouseAnimation(M3Slot waterSlot, M3Slot fireSlot) {
         var waterAnimation = BoardAnimationController.Main.AddAnimation("watermissile", waterSlot.transform.localPosition, 0.0f, false, "BoardAnimations");
-        var waterTween = TweenPosition.Begin(waterAnimation.gameObject, 0.25f, fireSlot.transform.localPosition);
+        var waterTween = TweenPosition.Begin(waterAnimation.gameObject, WATER_DOUSE_TWEEN_DURATION, fireSlot.transform.localPosition);
         waterTween.method = UITweener.Method.EaseIn;
         waterTween.delay = 0.0f;
         waterTween.style = UITweener.Style.Once;
@@ -508,7 +508,7 @@ public partial class M3Board : MonoBehaviour {
         }
         waterAnimation.transform.localRotation = Quaternion.Euler(0, 0, rotationAngle);
 
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(WATER_DOUSE_TWEEN_DURATION);
 
         while (waterTween.enabled) {
             yield return new WaitForEndOfFrame();
