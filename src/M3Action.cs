@@ -197,7 +197,7 @@ public class M3Action
         M3Action a = new M3Action();
         a.AType = type;
         a.Slots = slots;
-        a.WaitTime = .15f;
+        a.WaitTime = M3Board.ACTION_WAIT_TIME;
         if (colorbind)
         {
             a.IsColorBound = true;
@@ -207,7 +207,7 @@ public class M3Action
         return a;
     }
 
-    public static M3Action AddActionAtIndex(BetterList<M3Action> queue, M3Slot slot, ActionType type, int index, float waitTime = .15f, BoardAnimation.PackedData animationData = null)
+    public static M3Action AddActionAtIndex(BetterList<M3Action> queue, M3Slot slot, ActionType type, int index, float waitTime = M3Board.ACTION_WAIT_TIME, BoardAnimation.PackedData animationData = null)
     {
         if (slot == null)
             return null;
@@ -215,7 +215,7 @@ public class M3Action
         return AddActionAtIndex(queue, new M3Slot[] { slot }, type, index, waitTime, animationData);
     }
 
-    public static M3Action AddActionAtIndex(BetterList<M3Action> queue, M3Slot[] slots, ActionType type, int index, float waitTime = .15f, BoardAnimation.PackedData animationData = null)
+    public static M3Action AddActionAtIndex(BetterList<M3Action> queue, M3Slot[] slots, ActionType type, int index, float waitTime = M3Board.ACTION_WAIT_TIME, BoardAnimation.PackedData animationData = null)
     {
         if (slots == null)
             return null;
@@ -234,7 +234,7 @@ public class M3Action
     /// <summary>
     /// Adds an empty action with a wait time
     /// </summary>
-    public static M3Action AddWait(BetterList<M3Action> queue, float waitTime=.15f)
+    public static M3Action AddWait(BetterList<M3Action> queue, float waitTime=M3Board.ACTION_WAIT_TIME)
     {
         M3Action a = new M3Action();
         a.AType = ActionType.Wait;

@@ -183,7 +183,7 @@ public class M3Slot : MonoBehaviour
 		mSpriteAnimator.runtimeAnimatorController = M3SpriteData.Main.spriteAnimator;
 		transform.localScale = SLOT_SCALE;
 		
-		Size = 90f;
+		Size = M3Board.SLOT_SIZE;
 		
 		// Animated zombies are immune
 		if (Type == SlotType.Conflict && ConflictType == ConflictSlotType.Zombie && ZombieType == HordeSpawnTile.ZombieType.Armored)
