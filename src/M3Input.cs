@@ -108,9 +108,9 @@ public class M3Input : MonoBehaviour
 			return;
 		}
 
-		if ((e as FingerEvent).Hit.collider != null && mTouchStartSlot == null)
+		if (e.Hit.collider != null && mTouchStartSlot == null)
 		{
-			mTouchStartSlot = M3Slot.GetSlotFromCollider((e as FingerEvent).Hit.collider);
+			mTouchStartSlot = M3Slot.GetSlotFromCollider(e.Hit.collider);
 			TriggerStartInputCallback();
 		}
 	}
@@ -126,10 +126,10 @@ public class M3Input : MonoBehaviour
 			return;
 		}
 
-		if (mTouchStartSlot != null && (e as FingerEvent).Finger.DistanceFromStart > minimumDragDistance)
+		if (mTouchStartSlot != null && e.Finger.DistanceFromStart > minimumDragDistance)
 		{
 			// generate our drag direction
-			Vector2 dragDirection = GetDragDirection((e as FingerEvent).Finger.StartPosition, (e as FingerEvent).Finger.Position);
+			Vector2 dragDirection = GetDragDirection(e.Finger.StartPosition, e.Finger.Position);
 
 			// trigger the callback
 			TriggerSlotInputCallback(mTouchStartSlot, dragDirection);
