@@ -9,21 +9,21 @@ public partial class M3Board : MonoBehaviour {
 	{
 		if(action.AType == M3Action.ActionType.Clear)
 		{
-			BetterList<M3Slot> bombs = new BetterList<M3Slot>();
-			BetterList<M3Slot> flames = new BetterList<M3Slot>();
+			BetterList<M3Slot> processedSlots = new BetterList<M3Slot>();
+			BetterList<M3Slot> bossDamageSlots = new BetterList<M3Slot>();
 			BetterList<M3Slot> originalSlots = new BetterList<M3Slot>();
 			BetterList<BetterList<M3Slot>> adjacentSlots = new BetterList<BetterList<M3Slot>>();
 			BetterList<M3Slot> vaults = new BetterList<M3Slot>();
-			bool trigger;
+			bool clearAdjacent;
 		
 			foreach(M3Slot slot in action.Slots)
 			{
 				if(!slot.Active)
 					continue;
 				
-				ProcessSlotClear(bombs, flames, vaults, clearSlots, slot, action.IsColorBound, action.ColorBound, action.ClearOriginSlot, out trigger);
+				ProcessSlotClear(processedSlots, bossDamageSlots, vaults, clearSlots, slot, action.IsColorBound, action.ColorBound, action.ClearOriginSlot, out clearAdjacent);
 			
-				if(trigger)
+				if(clearAdjacent)
 				{
 					originalSlots.Add(slot);
 					BetterList<M3Slot> cache = new BetterList<M3Slot>();
@@ -49,7 +49,7 @@ public partial class M3Board : MonoBehaviour {
 					if(!adjacentSlots[i][j].Active)
 						continue;
 				
-					ProcessSlotClear(bombs, flames, vaults, clearSlots, adjacentSlots[i][j], false, M3Slot.BasicSlotType.Ammo, action.ClearOriginSlot, out trigger, true, originalSlots[i]);
+					ProcessSlotClear(processedSlots, bossDamageSlots, vaults, clearSlots, adjacentSlots[i][j], false, M3Slot.BasicSlotType.Ammo, action.ClearOriginSlot, out clearAdjacent, true, originalSlots[i]);
 				}
 			}
 		
