@@ -223,14 +223,14 @@ public partial class M3Board : MonoBehaviour
     public int GetNumWoundTiles()
     {
         M3Slot[] _slots = GetSlotsSortedByPosition();
-        int cleanCount = 0;
+        int woundCount = 0;
 
         for (int x = 0; x < _slots.Length; x++)
         {
             if (_slots[x].Type == M3Slot.SlotType.Conflict && _slots[x].ConflictType == M3Slot.ConflictSlotType.Wound)
-                cleanCount++;
+                woundCount++;
         }
-        return cleanCount;
+        return woundCount;
     }
 
     public int GetNumZombies()

@@ -242,9 +242,9 @@ public class M3Slot : MonoBehaviour
 		slot.ConflictType = zombie.OriginalConflictType;
 		zombie.OriginalConflictType = tempConflictType;
 		
-		Shape tempDetonationType = slot.DetonationShape;
+		Shape tempDetonationShape = slot.DetonationShape;
 		slot.DetonationShape = zombie.DetonationShape;
-		zombie.DetonationShape = tempDetonationType;
+		zombie.DetonationShape = tempDetonationShape;
 		
 		bool tempEnhanced = slot.enhanced;
 		slot.enhanced = zombie.enhanced;
@@ -258,9 +258,9 @@ public class M3Slot : MonoBehaviour
 		slot.isColorBound = zombie.isColorBound;
 		zombie.isColorBound = tempColorBound;
 		
-		bool tempSwappedFromPrimaryGesture = slot.MarkedDetonation;
+		bool tempMarkedDetonation = slot.MarkedDetonation;
 		slot.MarkedDetonation = zombie.MarkedDetonation;
-		zombie.MarkedDetonation = tempSwappedFromPrimaryGesture;
+		zombie.MarkedDetonation = tempMarkedDetonation;
 		
 		// New Ingredient, VIP, and bodyguard don't kill zombies
 		if ( (slot.Type == SlotType.Special && (slot.SpecialType == SpecialSlotType.Ingredient ||
