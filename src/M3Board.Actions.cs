@@ -331,7 +331,7 @@ public partial class M3Board : MonoBehaviour {
 		{
 			for(int j = -range; j <= range; j++)
 			{
-				for(int i = -((int)((width - 1) / 2)); i <= ((int)((width - 1) / 2)); i++)
+				for(int i = -((width - 1) / 2); i <= ((width - 1) / 2); i++)
 				{
 					if(i == 0 && j == 0) continue;
 					
@@ -354,7 +354,7 @@ public partial class M3Board : MonoBehaviour {
 		{
 			for(int i = -range; i <= range; i++)
 			{
-				for(int j = -((int)((width - 1) / 2)); j <= ((int)((width - 1) / 2)); j++)
+				for(int j = -((width - 1) / 2); j <= ((width - 1) / 2); j++)
 				{
 					if(i == 0 && j == 0) continue;
 					
@@ -383,7 +383,7 @@ public partial class M3Board : MonoBehaviour {
 		
 		for(int j = -range; j <= range; j++)
 		{
-			for(int i = -((int)((width - 1) / 2)); i <= ((int)((width - 1) / 2)); i++)
+			for(int i = -((width - 1) / 2); i <= ((width - 1) / 2); i++)
 			{
 				if(i == 0 && j == 0) continue;
 				
@@ -404,7 +404,7 @@ public partial class M3Board : MonoBehaviour {
 		
 		for(int i = -range; i <= range; i++)
 		{
-			for(int j = -((int)((width - 1) / 2)); j <= ((int)((width - 1) / 2)); j++)
+			for(int j = -((width - 1) / 2); j <= ((width - 1) / 2); j++)
 			{
 				if(i == 0 && j == 0) continue;
 				
