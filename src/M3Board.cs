@@ -966,53 +966,53 @@ public partial class M3Board : MonoBehaviour
                     invalidType[i2] = false;
 
                 // Mark the current material as invalid.
-                int znotype = IndexOfType(mS.BasicType);
-                if (znotype >= 0)
-                    invalidType[znotype] = true;
+                int typeIndex = IndexOfType(mS.BasicType);
+                if (typeIndex >= 0)
+                    invalidType[typeIndex] = true;
 
                 // Check the far left and far right materials.
                 for (int i2 = 0; i2 < 4; i2++) 
                 {
                     if (near[i2] != null && near[i2].Coloured && near[i2].Active && far[i2] != null && far[i2].Coloured && far[i2].Active && near[i2].BasicType == far[i2].BasicType) 
                     {
-                        znotype = IndexOfType(near[i2].BasicType);
-                        if (znotype >= 0)
-                            invalidType[znotype] = true;
+                        typeIndex = IndexOfType(near[i2].BasicType);
+                        if (typeIndex >= 0)
+                            invalidType[typeIndex] = true;
                     }
                 }
 
                 // Also mark an invalid material for a T type match.
                 if (near[0] != null && near[0].Coloured && near[0].Active && near[1] != null && near[1].Coloured && near[1].Active && near[0].BasicType == near[1].BasicType) 
                 {
-                    znotype = IndexOfType(near[0].BasicType);
-                    if (znotype >= 0)
-                        invalidType[znotype] = true;
+                    typeIndex = IndexOfType(near[0].BasicType);
+                    if (typeIndex >= 0)
+                        invalidType[typeIndex] = true;
                 }
                 if (near[2] != null && near[2].Coloured && near[2].Active && near[3] != null && near[3].Coloured && near[3].Active && near[2].BasicType == near[3].BasicType)
                 {
-                    znotype = IndexOfType(near[2].BasicType);
-                    if (znotype >= 0)
-                        invalidType[znotype] = true;
+                    typeIndex = IndexOfType(near[2].BasicType);
+                    if (typeIndex >= 0)
+                        invalidType[typeIndex] = true;
                 }
                 
                 //Find how many types are valid to change the color to, according to the "invalidType" array.
-                int zvalidCnt = maxMatch;
+                int validCnt = maxMatch;
                 for ( int i2 = 0; i2 < maxMatch; i2++) {
                     if (invalidType[i2] == true) {
-                        zvalidCnt--;
+                        validCnt--;
                     }
                 }
                 
                 //Seek a new type for the match.
-                int zpickValidSlotType = UnityEngine.Random.Range(0, zvalidCnt);
+                int pickValidSlotType = UnityEngine.Random.Range(0, validCnt);
                 for (int i2 = 0; i2 < maxMatch; i2++) {
                     
                     //skip until move ahead until we reach the selected Slot type.
                     if (invalidType[i2] == false) {
-                        zpickValidSlotType--;
+                        pickValidSlotType--;
                     }
 
-                    if (zpickValidSlotType < 0) {
+                    if (pickValidSlotType < 0) {
                         mS.BasicType = availableSlotType[i2];
                         break;
                     }
