@@ -148,7 +148,7 @@ public class CurrencyManager : SingletonMonoBehaviour<CurrencyManager> {
 
     public void BuyExtraLives() {
         if (Unibiller.DebitBalance(CURRENCY, GameParameters.Instance.GetIntValue(GameParameters.Key.CostForExtraLives))) {
-            SaveData.Lives = 5;
+            SaveData.Lives = SaveData.LIFE_MAXIMUM;
         }
         else {
             BuyCoinsPopup.Show();

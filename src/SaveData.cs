@@ -6,7 +6,7 @@ public class SaveData
 {
     #region Constants
 
-    public const int LIFE_REGEN_SECONDS = (int)(1200);
+    public const int LIFE_REGEN_SECONDS = 1200;
     public const int LIFE_MAXIMUM = 5;
     public const string IAP_EXTRA_LIVES = "com.renvilia.ZombieMadness.ExtraLives";
     private const int BACKPACK_UPGRADE_LIMIT = 999;

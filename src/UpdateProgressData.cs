@@ -178,8 +178,8 @@ public class UpdateProgressData : RequestData, ISerializable, IDeserializationCa
         }
 
         this["device_id"] = SystemInfo.deviceUniqueIdentifier;
-        this["device_type"] = SystemInfo.deviceModel.Length > 30 ? SystemInfo.deviceModel.Substring(0, 30) : SystemInfo.deviceModel;
-        this["os_version"] = SystemInfo.operatingSystem.Length > 30 ? SystemInfo.operatingSystem.Substring(0, 30) : SystemInfo.operatingSystem;
+        this["device_type"] = SystemInfo.deviceModel.Length > LoggingManager.MAX_SYSTEM_STRING_LENGTH ? SystemInfo.deviceModel.Substring(0, LoggingManager.MAX_SYSTEM_STRING_LENGTH) : SystemInfo.deviceModel;
+        this["os_version"] = SystemInfo.operatingSystem.Length > LoggingManager.MAX_SYSTEM_STRING_LENGTH ? SystemInfo.operatingSystem.Substring(0, LoggingManager.MAX_SYSTEM_STRING_LENGTH) : SystemInfo.operatingSystem;
 
         List<Dictionary<string, object>> logs = new List<Dictionary<string, object>>();
         for(int i=0, iMax=sessionLog.Count; i<iMax; ++i)
