@@ -81,9 +81,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 			// capped at the steps left in the tier. For example, with 70 stars, the 50-star tier
 			// at 20 steps gets clamp(50, 0, 30) = 30, and the 100-star tier at 20 steps gets 50. A
 			// count at or below recorded progress clamps to 0, so nothing is sent.
-			int denomination = Mathf.Clamp(starsEarned - progress[STAR_ACHIEVEMENTS[i]], 0, STAR_REQUIREMENTS[i] - progress[STAR_ACHIEVEMENTS[i]]);
-			if (denomination > 0) {
-				PlayGameServices.incrementAchievement(STAR_ACHIEVEMENTS[i], denomination);
+			int increment = Mathf.Clamp(starsEarned - progress[STAR_ACHIEVEMENTS[i]], 0, STAR_REQUIREMENTS[i] - progress[STAR_ACHIEVEMENTS[i]]);
+			if (increment > 0) {
+				PlayGameServices.incrementAchievement(STAR_ACHIEVEMENTS[i], increment);
 			}
 		}
 		
@@ -93,9 +93,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 			}
 			
 			// Same gap-and-cap rule, applied to kills.
-			int denomination = Mathf.Clamp(zombiesKilled - progress[KILL_ACHIEVEMENTS[i]], 0, KILL_REQUIREMENTS[i] - progress[KILL_ACHIEVEMENTS[i]]);
-			if (denomination > 0) {
-				PlayGameServices.incrementAchievement(KILL_ACHIEVEMENTS[i], denomination);
+			int increment = Mathf.Clamp(zombiesKilled - progress[KILL_ACHIEVEMENTS[i]], 0, KILL_REQUIREMENTS[i] - progress[KILL_ACHIEVEMENTS[i]]);
+			if (increment > 0) {
+				PlayGameServices.incrementAchievement(KILL_ACHIEVEMENTS[i], increment);
 			}
 		}
 
@@ -104,9 +104,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 				continue;
 			}
 			
-			int denomination = Mathf.Clamp(sniperShotsUsed - progress[SNIPER_SHOT_ACHIEVEMENTS[i]], 0, SNIPER_SHOT_REQUIREMENTS[i] - progress[SNIPER_SHOT_ACHIEVEMENTS[i]]);
-			if (denomination > 0) {
-				PlayGameServices.incrementAchievement(SNIPER_SHOT_ACHIEVEMENTS[i], denomination);
+			int increment = Mathf.Clamp(sniperShotsUsed - progress[SNIPER_SHOT_ACHIEVEMENTS[i]], 0, SNIPER_SHOT_REQUIREMENTS[i] - progress[SNIPER_SHOT_ACHIEVEMENTS[i]]);
+			if (increment > 0) {
+				PlayGameServices.incrementAchievement(SNIPER_SHOT_ACHIEVEMENTS[i], increment);
 			}
 		}
 		
@@ -115,9 +115,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 				continue;
 			}
 			
-			int denomination = Mathf.Clamp(grenadesUsed - progress[GRENADE_ACHIEVEMENTS[i]], 0, GRENADE_REQUIREMENTS[i] - progress[GRENADE_ACHIEVEMENTS[i]]);
-			if (denomination > 0) {
-				PlayGameServices.incrementAchievement(GRENADE_ACHIEVEMENTS[i], denomination);
+			int increment = Mathf.Clamp(grenadesUsed - progress[GRENADE_ACHIEVEMENTS[i]], 0, GRENADE_REQUIREMENTS[i] - progress[GRENADE_ACHIEVEMENTS[i]]);
+			if (increment > 0) {
+				PlayGameServices.incrementAchievement(GRENADE_ACHIEVEMENTS[i], increment);
 			}
 		}
 		
@@ -126,9 +126,9 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 				continue;
 			}
 			
-			int denomination = Mathf.Clamp(bodyguardsUsed - progress[BODYGUARD_ACHIEVEMENTS[i]], 0, BODYGUARD_REQUIREMENTS[i] - progress[BODYGUARD_ACHIEVEMENTS[i]]);
-			if (denomination > 0) {
-				PlayGameServices.incrementAchievement(BODYGUARD_ACHIEVEMENTS[i], denomination);
+			int increment = Mathf.Clamp(bodyguardsUsed - progress[BODYGUARD_ACHIEVEMENTS[i]], 0, BODYGUARD_REQUIREMENTS[i] - progress[BODYGUARD_ACHIEVEMENTS[i]]);
+			if (increment > 0) {
+				PlayGameServices.incrementAchievement(BODYGUARD_ACHIEVEMENTS[i], increment);
 			}
 		}
 	}
@@ -150,8 +150,8 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager> {
 		// Maps each achievement ID to its completed step count as reported by the service.
 		Dictionary<string, int> progress = new Dictionary<string, int>();
 		
-		foreach (GPGAchievementMetadata archievement in PlayGameServices.getAllAchievementMetadata()) {
-			progress.Add(archievement.achievementId, archievement.completedSteps);
+		foreach (GPGAchievementMetadata achievement in PlayGameServices.getAllAchievementMetadata()) {
+			progress.Add(achievement.achievementId, achievement.completedSteps);
 		}
 		return progress;
 	}
