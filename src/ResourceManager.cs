@@ -344,8 +344,8 @@ public class ResourceManager : SingletonMonoBehaviour<ResourceManager>
                         
                         if (isContents)
                         {
-                            Dictionary<string,string> bucket = contents[contents.Count-1];
-                            bucket.Add(element, value);
+                            Dictionary<string,string> content = contents[contents.Count-1];
+                            content.Add(element, value);
                         }
                         else
                         {
