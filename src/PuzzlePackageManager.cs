@@ -130,8 +130,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 		PuzzlePackage resource = packagePrefab!=null ? packagePrefab.GetComponent<PuzzlePackage>() : null;
 		
 		if (downloadedPackages.ContainsKey(packageName)) {
-			PuzzlePackage download = downloadedPackages[packageName];
-			return download;
+			return downloadedPackages[packageName];
 		}
 		if (PackageExists(packageName)) {
 			PuzzlePackage download = LoadPackage(packageName);
@@ -213,8 +212,8 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 		return timestamp;
 	}
 	
-	public static string CreateVersionStringFromTimestamp(DateTime version) {
-		return version.ToUniversalTime().ToString("r");
+	public static string CreateVersionStringFromTimestamp(DateTime timestamp) {
+		return timestamp.ToUniversalTime().ToString("r");
 	}
 }
 

@@ -40,8 +40,7 @@ public class WebServiceResponse
         Dictionary<string, object> dictionary = Json.Deserialize(json) as Dictionary<string, object>;
         if(dictionary == null) return null;
 
-        var res = new WebServiceResponse(dictionary);
-        return res;
+        return new WebServiceResponse(dictionary);
     }
 
 
