@@ -17,7 +17,6 @@ namespace UnityEngine
 		internal bool activeSelfValue = true;
 		internal bool dontDestroy;
 		internal bool assetRoot;
-		internal bool destroyQueued;
 		Transform transformValue;
 
 		public int layer;
