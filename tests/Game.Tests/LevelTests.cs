@@ -61,7 +61,7 @@ namespace Game.Tests
 				for (int c = 6; c < rows[r].Length; c += 4)
 				{
 					char tile = rows[r][c];
-					if ("AFGRWD".IndexOf(tile) >= 0 && ((c + 8 < rows[r].Length && rows[r][c + 4] == tile && rows[r][c + 8] == tile)
+					if (Host.Board.Colours.IndexOf(tile) >= 0 && ((c + 8 < rows[r].Length && rows[r][c + 4] == tile && rows[r][c + 8] == tile)
 						|| (r + 2 < rows.Length && rows[r + 1].Length > c && rows[r + 2].Length > c && rows[r + 1][c] == tile && rows[r + 2][c] == tile)))
 					{
 						return true;

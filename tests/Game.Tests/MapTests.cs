@@ -62,8 +62,8 @@ namespace Game.Tests
 				Assert.InRange(x, -400, -300);
 				Assert.Equal(0, MapX(game.Do("drag 500", "wait 2")));
 				// Past the last page of nodes it comes back to it; a drag stops half a page past the edge.
-				Assert.Equal(-(MapPages.MasterPages - 3) * 640, MapX(game.Do("drag -1000", "drag -1000", "wait 3")));
-				Assert.InRange(MapX(game.Do("drag -2000")), -(MapPages.MasterPages - 3) * 640 - 400, -(MapPages.MasterPages - 3) * 640);
+				Assert.Equal(-(MapPages.MasterPages - 3) * MapPage.MAP_WIDTH, MapX(game.Do("drag -1000", "drag -1000", "wait 3")));
+				Assert.InRange(MapX(game.Do("drag -2000")), -(MapPages.MasterPages - 3) * MapPage.MAP_WIDTH - 400, -(MapPages.MasterPages - 3) * MapPage.MAP_WIDTH);
 			}
 		}
 
