@@ -70,8 +70,7 @@ public class AudioController : MonoBehaviour
 
 		if (this.library.ContainsKey(clipName))
 		{
-			AudioSource source = this.AssignAudioPool(this.library[clipName], loop);
-			return source;
+			return this.AssignAudioPool(this.library[clipName], loop);
 		}
 		else 
 			if(Debug.isDebugBuild)

@@ -52,8 +52,7 @@ public class FacebookResponse
         // A reply whose top level is not a JSON object becomes a Dictionary node with a null
         // dictionary.
         Dictionary<string, object> dict = Json.Deserialize(json) as Dictionary<string, object>;
-        FacebookResponse fbResponse = new FacebookResponse(dict);
-        return fbResponse;
+        return new FacebookResponse(dict);
     }
 
     public FacebookResponse this [string key]
